@@ -1,0 +1,51 @@
+using System;
+using System.Net.Http;
+using WSGSharp;
+using Microsoft.WindowsAzure.Storage.Blob;
+using BtsAudit;
+using BRIRIBEX.Model.Enum;
+using Newtonsoft.Json;
+
+
+namespace LantaRo
+{
+	public class IncomingPackageItemResponseAdditionalReview : BtsEntity
+	{
+		public DateTime           ResponseDueDate                   {get;set;}
+		public int                ResponseDueReminderDaysCount      {get;set;}
+		public string             Comment                           {get;set;}
+		/// <summary>
+		/// Null means the review has not been committed yet.
+		/// </summary>
+		public DateTime?          CommitedDate                      {get;set;}
+		public bool?              IsChangedAfterIncludeInResponse   {get;set;}
+		public bool               IsDeleted                         {get;set;}
+
+		/// <summary>
+		/// Each RelatedClass names a relationship and its related class; Source means this entity
+		/// sits at the source end of the link.
+		/// </summary>
+		[RelatedClass("IPItemResp_IPItemRespAdvsResps", "IPItemResp", Direction.Source)]
+		public IncomingPackageItemResponse    IncomingPackageItemResponse {get;set;}
+		[RelatedClass("IPRecip_IPItemRespAdvsResps", "IPRecip", Direction.Source)]
+		public IncomingPackageRecipient    Recipient                 {get;set;}
+		[RelatedClass("IPResp_IPItemRespAdvsResps", "IPResp", Direction.Source)]
+		public IncomingPackagePossibleItemResponse    ResponseType {get;set;}
+		/// <summary>
+		/// Files is read from the target end of its relationship; the false argument sets it apart
+		/// from the single-valued links above.
+		/// </summary>
+		[RelatedClass("IPItemRespAdvsResp_IPItemRespAdvsRespFiles", "IPItemRespAdvsRespFile", Direction.Target, false)]
+		public IncomingPackageItemResponseAdditionalReviewFile[]    Files {get;set;}
+	}
+
+	/// <summary>
+	/// Exposes only get and delete for additional reviews; no create request is built here.
+	/// </summary>
+	public class IncomingPackageItemResponseAdditionalReviewClass : GetDeleteClass<IncomingPackageItemResponseAdditionalReview>
+	{
+		public IncomingPackageItemResponseAdditionalReviewClass(Client client, string className) : base(client, className)
+		{
+		}
+	}
+}

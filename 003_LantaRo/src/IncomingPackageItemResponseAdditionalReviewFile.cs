@@ -1,0 +1,31 @@
+using System.Net.Http;
+using WSGSharp;
+using Microsoft.WindowsAzure.Storage.Blob;
+using BtsAudit;
+using BRIRIBEX.Model.Enum;
+using Newtonsoft.Json;
+using Microsoft.WindowsAzure.Storage;
+namespace LantaRo
+{
+	public class IncomingPackageItemResponseAdditionalReviewFile : BtsEntity
+	{
+		/// <summary>
+		/// Links one attached file record to its additional review; both ends are source-side
+		/// relations.
+		/// </summary>
+		[RelatedClass("IPItemRespAdvsResp_IPItemRespAdvsRespFiles", "IPItemRespAdvsResp", Direction.Source)]
+		public IncomingPackageItemResponseAdditionalReview    AdditionalReview {get;set;}
+		[RelatedClass("File_IPItemRespAdvsRespFiles", "File", Direction.Source)]
+		public File    File {get;set;}
+	}
+
+	/// <summary>
+	/// Read-only access: these link records cannot be created or deleted through this class.
+	/// </summary>
+	public class IncomingPackageItemResponseAdditionalReviewFileClass : GetClass<IncomingPackageItemResponseAdditionalReviewFile>
+	{
+		public IncomingPackageItemResponseAdditionalReviewFileClass(Client client, string className) : base(client, className)
+		{
+		}
+	}
+}

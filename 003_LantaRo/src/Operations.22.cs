@@ -1,0 +1,26 @@
+using System.Net.Http;
+using Newtonsoft.Json;
+using WSGSharp;
+using BRIRIBEX.Model.Enum;
+using Microsoft.WindowsAzure.Storage.Blob;
+using BtsAudit;
+
+namespace LantaRo
+{
+    public partial class Operations
+    {
+        
+        /// <summary>
+        /// Underlying values follow declaration order starting at zero, so NoTemplate is the
+        /// default and inserting members shifts every later value.
+        /// </summary>
+        public enum TemplateType
+        {
+            NoTemplate,
+            ForwardIncoming,
+            CopyIncoming,
+            CopyOutgoing,
+            NewVersion
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using WSGSharp;
+
+namespace LantaRo
+{
+    public class OutgoingPackageAttribute : Attribute
+    {
+        /// <summary>
+        /// Pairs with OutgoingPackage.Attributes through "OP_Attrs".
+        /// </summary>
+        [RelatedClass("OP_Attrs", "OP", Direction.ManyToOne, false)]
+        public OutgoingPackage Package { get; set; }
+    }
+}

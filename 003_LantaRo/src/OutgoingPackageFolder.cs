@@ -1,0 +1,30 @@
+using BtsAudit;
+using WSGSharp;
+
+namespace LantaRo
+{
+    /// <summary>
+    /// Folder in an outgoing package; the attributes map each relation to its relationship class
+    /// and the direction it is handled in.
+    /// </summary>
+    public class OutgoingPackageFolder : Folder
+    {
+        /// <summary>
+        /// Read-only link to the containing folder; null for a folder at the top of a package.
+        /// </summary>
+        [RelatedClass("OPFld_OPFlds", "OPFld", Direction.Retrieve, false)]
+        public OutgoingPackageFolder ParentFolder { get; set; }
+
+        /// <summary>
+        /// Items and attributes use the store direction, so they are written along with the folder.
+        /// </summary>
+        [RelatedClass("OPFld_OPItems", "OPItem", Direction.Store, false)]
+        public OutgoingPackageItem[] Items { get; set; }
+
+        [RelatedClass("OPFld_Attrs", "Attr", Direction.Store, false)]
+        public OutgoingPackageFolderAttribute[] Attributes { get; set; }
+
+        [RelatedClass("OP_OPFlds", "OP", Direction.Retrieve, false)]
+        public OutgoingPackage Package { get; set; }
+    }
+}

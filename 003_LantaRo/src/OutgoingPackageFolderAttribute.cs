@@ -1,0 +1,16 @@
+using System;
+using BtsAudit;
+using WSGSharp;
+
+namespace LantaRo
+{
+    /// <summary>
+    /// Attribute attached to an outgoing package folder through the same relationship the folder
+    /// uses for Attributes.
+    /// </summary>
+    public class OutgoingPackageFolderAttribute : Attribute
+    {
+        [RelatedClass("OPFld_Attrs", "OPFld", Direction.Retrieve, false)]
+        public OutgoingPackageFolder Folder { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using WSGSharp;
+
+namespace LantaRo
+{
+    /// <summary>
+    /// Attribute tied to the project that owns it.
+    /// </summary>
+    public class ProjectAttribute : Attribute
+    {
+        /// <summary>
+        /// Project is reached through the one-way "Proj_Attrs" relation.
+        /// </summary>
+        [RelatedClassAttribute("Proj_Attrs", "Proj", Direction.UniDirectional, false)]
+        public Project Project { get; set; }
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Linq.Expressions;
+using WSGSharp;
+
+namespace LantaRo {
+
+    /// <summary>
+    /// Cover letter template document attached to a project.
+    /// </summary>
+    public class ProjectCoverLetterTemplate : BtsEntity {
+
+        public bool IsDefault { get; set; }
+        public string Description { get; set; }
+
+        // ownership 
+
+        [RelatedClass(name: "Proj_ProjCovLetTmpl", className: "Proj", multiplicity: Multiplicity.OneOrMany, isHardAttachment: false)]
+        public Project Project { get; set; }
+
+        [RelatedClass(name: "File_ProjCovLetTmpl", className: "File", multiplicity: Multiplicity.OneOrMany, isHardAttachment: false)]
+        public File File { get; set; }
+    };
+
+    public class ProjectCoverLetterTemplateClass : Class<ProjectCoverLetterTemplate> {
+
+        public ProjectCoverLetterTemplateClass (Client client, string className) : base (client, className) {
+            
+        }
+
+        /// <summary>
+        /// Description and IsDefault both count toward uniqueness, so the same file in the same
+        /// project with a different description counts as a separate template.
+        /// </summary>
+        public ProjectCoverLetterTemplate Create(string repositoryId, Guid projectId, Guid fileId, string description = null, bool isDefault = false, string authenticationToken = null) {
+            ProjectCoverLetterTemplate instance = new ProjectCoverLetterTemplate() {
+                Description = description,
+                IsDefault = isDefault,
+                Project = new Project(){
+                    Id = projectId
+                },
+                File = new File(){
+                    Id = fileId
+                }
+            };
+
+            return Create(repositoryId: repositoryId, instance: instance,
+                uniquenessPredicate: x => new {
+                    x.Description,
+                    x.IsDefault,
+                    x.Project,
+                    x.File
+                }, authenticationToken: authenticationToken);
+        }
+
+        /// <summary>
+        /// Unsent create message for batching, with the same fields as Create for the duplicate
+        /// check.
+        /// </summary>
+        public ICreateRequestMessage<ProjectCoverLetterTemplate> CreateRequest(string repositoryId, Guid projectId, Guid fileId, string description = null, bool isDefault = false) {
+            ProjectCoverLetterTemplate instance = new ProjectCoverLetterTemplate() {
+                Description = description,
+                IsDefault = isDefault,
+                Project = new Project(){
+                    Id = projectId
+                },
+                File = new File(){
+                    Id = fileId
+                }
+            };
+
+            return m_client.CreateRequest(instance: instance,
+                uniquenessPredicate: x => new {
+                    x.Description,
+                    x.IsDefault,
+                    x.Project,
+                    x.File
+                }, repositoryId: repositoryId);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using BRIRIBEX.Model.Enum;
+using WSGSharp;
+
+namespace LantaRo
+{
+    /// <summary>
+    /// SequenceNumber is not set by the create helpers in ProjectPurposeClass, so the service gives
+    /// it its value.
+    /// </summary>
+    public class ProjectPurpose : Purpose
+    {
+        [RelatedClass("PckgPrpTmpl_Resps", "PckgPurpTmplResp", Direction.Child)]
+        public ProjectPurposeResponse[] Responses;
+
+        [RelatedClass("Proj_PckgPrpTmpl", "Proj", Direction.Parent)]
+        public Project Project { get; set; }
+
+        [RelatedClass("PckgPrpTmpl_OP", "OP", Direction.Child)]
+        public OutgoingPackage[] Packages { get; set; }
+
+        public int SequenceNumber { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+using System.Linq.Expressions;
+using System.Net.Http;
+
+namespace WSGSharp
+{
+}

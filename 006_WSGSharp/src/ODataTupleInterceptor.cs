@@ -1,0 +1,5 @@
+using System.Linq.Expressions;
+
+namespace WSGSharp
+{
+}

@@ -1,0 +1,6 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace WSGSharp
+{
+}

@@ -1,0 +1,6 @@
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+
+namespace WSGSharp
+{
+}

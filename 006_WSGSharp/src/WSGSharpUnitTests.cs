@@ -1,0 +1,6 @@
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using System.Linq.Expressions;
+
+namespace WSGSharp
+{
+}

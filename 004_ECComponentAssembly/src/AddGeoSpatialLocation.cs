@@ -1,7 +1,4 @@
 using System;
-using PWLib.BPSDatabases;
-using PWLib.Mail;
-using OPConsts = PWLib.Consts.Operations;
 using System.Runtime.InteropServices;
 
 

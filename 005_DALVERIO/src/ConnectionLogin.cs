@@ -116,8 +116,7 @@ namespace DALVERIO
                     }
                 }
 
-                // A login counts as usable only if the working-folder check passes. On failure an
-                // error is written, yet success stays true and true is still output.
+                // A login counts as usable only if the working-folder check passes.
                 if (success)
                 {
                     // Live login or interactive SS3 profile, Check if working folder exists for the end user
@@ -126,10 +125,11 @@ namespace DALVERIO
                         WriteVerbose("Working folder exists.");
 
                         // see if this is a service account, just say ADMIN
-                        System.Environment.SetEnvironmentVariable("PWPS_Session_Type", "ADMIN", EnvironmentVariableTarget.Process);
+                        System.Environment.SetEnvironmentVariable("DALVERIO_Session_Type", "ADMIN", EnvironmentVariableTarget.Process);
                     }
                     else
                     {
+                        success = false;
                         // In the message, {1} is the user and {0} is the datasource, and the user
                         // shows as "SSO" when no name was given. DatasourceName is null after a
                         // dialog login, so the datasource appears blank there.
@@ -171,8 +171,6 @@ namespace DALVERIO
 
                 BPSUtilities.WriteLog("Logged out of '{0}'", dsName.ToString());
 
-                // This clears DALVERIO_Session_Type, while login sets PWPS_Session_Type; the two
-                // variable names differ.
                 System.Environment.SetEnvironmentVariable("DALVERIO_Session_Type", "", EnvironmentVariableTarget.Process);
 
                 WriteObject(true);

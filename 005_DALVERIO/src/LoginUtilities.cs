@@ -10,7 +10,7 @@ namespace DALVERIO
         {
             // The session type comes only from this process's environment, so a variable set at
             // user or machine level is never seen; an unset or empty value means no login ran.
-            string sessionType = Environment.GetEnvironmentVariable("DALVERIO_Session_Type", EnvironmentVariableTarget.Process);
+            string sessionType = System.Environment.GetEnvironmentVariable("DALVERIO_Session_Type", EnvironmentVariableTarget.Process);
             if (string.IsNullOrEmpty(sessionType))
                 throw new Exception("Not in controlled session. Operation failed. Use New-PWLogin or New-PWUserLogin");
 

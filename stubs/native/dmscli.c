@@ -1,0 +1,15 @@
+/* Stand-in for dmscli.dll, the native datasource client library that 005's files bind with
+   [DllImport]: each export forwards to the C# implementation of the same name in
+   stubs/PWWrapper/Exports.cs. */
+#include "shim.h"
+
+#define DMSCLI(X) \
+    X(intptr_t, aaApi_GetDatasourceHostname, (int i), (i)) \
+    X(intptr_t, aaApi_GetDatasourceInternalName, (int i), (i)) \
+    X(int, aaApi_GetDatasourceType, (int i), (i)) \
+    X(int, aaApi_GetDatasourceInterfaceType, (int i), (i)) \
+    X(int, aaApi_IsDatasourceSSO, (int i), (i)) \
+    X(int, aaApi_IsDatasourceSTS, (int i), (i)) \
+    X(int, aaApi_SelectDatasourcesByServer2, (unsigned flags, const void *server, unsigned type), (flags, server, type))
+
+SHIM_LIBRARY(DMSCLI)

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using PWWrapper;
+using static PWWrapper.PWWrapper;
 
 namespace DALVERIO
 {

@@ -7,7 +7,6 @@ using System.Management.Automation.Host;
 using System.ComponentModel;
 
 using Bentley.ProjectWise.PowerShell.Common;
-using Bentley.ProjectWise.PowerShell.Common.ProjectWiseUtilities;
 
 namespace DALVERIO
 {
@@ -70,6 +69,9 @@ namespace DALVERIO
                         PWWrapper.aaApi_GetStorageStringProperty(PWWrapper.StorageProperty.ServerName, iIdx),
                         PWWrapper.aaApi_GetStorageStringProperty(PWWrapper.StorageProperty.StoragePath, iIdx)
                         ));
+                    // The Storage constructor selects its own storage area; select them all again
+                    // for the next index.
+                    PWWrapper.aaApi_SelectAllStorages();
                 }
             }
 

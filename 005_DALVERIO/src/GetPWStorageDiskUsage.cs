@@ -5,7 +5,6 @@ using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation.Host;
 using Bentley.ProjectWise.PowerShell.Common;
-using Bentley.ProjectWise.PowerShell.Common.ProjectWiseUtilities;
 using System.IO;
 using System.Runtime.InteropServices;  // for DllImport
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Management.Automation;
 using PWWrapper;
-using BPSUtilityCmdlets;
 namespace DALVERIO
 {
     /// <summary>
@@ -16,11 +15,11 @@ namespace DALVERIO
         /// This one-slot array is only a default. The parameter is mandatory, so binding replaces
         /// it before ProcessRecord runs.
         /// </summary>
-        private PWWrapper.CommonTypes.ProjectWiseFolder[] inputFolders = new PWWrapper.CommonTypes.ProjectWiseFolder[1];
+        private CommonTypes.ProjectWiseFolder[] inputFolders = new CommonTypes.ProjectWiseFolder[1];
 
 
         [Parameter(ParameterSetName = "InputFolder", Position = 0, Mandatory = true, ValueFromPipeline = true)]
-        public PWWrapper.CommonTypes.ProjectWiseFolder[] InputFolder
+        public CommonTypes.ProjectWiseFolder[] InputFolder
         {
             get
             {
@@ -40,21 +39,21 @@ namespace DALVERIO
                 case "InputFolder":
                     System.Collections.Generic.List<CommonTypes.ProjectWiseFolder> lst = new System.Collections.Generic.List<CommonTypes.ProjectWiseFolder>();
 
-                    foreach (PWWrapper.CommonTypes.ProjectWiseFolder folder in inputFolders)
+                    foreach (CommonTypes.ProjectWiseFolder folder in inputFolders)
                     {
                         // OldFullPath is set equal to the freshly read FullPath, so both start out
                         // identical on the emitted object.
-                        folder.FullPath = PWWrapper.PWWrapper.GetProjectNamePath2(folder.ProjectID);
+                        folder.FullPath = PWWrapper.GetProjectNamePath2(folder.ProjectID);
                         folder.OldFullPath = folder.FullPath;
-                        folder.ProjectGUIDString = PWWrapper.PWWrapper.GetProjectGuidStringFromId(folder.ProjectID);
+                        folder.ProjectGUIDString = PWWrapper.GetProjectGuidStringFromId(folder.ProjectID);
                         // ProjectGUID is assigned only when a GUID string came back. Otherwise it
                         // keeps whatever value the folder object already had.
                         if (!string.IsNullOrEmpty(folder.ProjectGUIDString))
                             folder.ProjectGUID = new Guid(folder.ProjectGUIDString);
-                        folder.ProjectURN = PWWrapper.PWWrapper.GetProjectURL(folder.ProjectID);
+                        folder.ProjectURN = PWWrapper.GetProjectURL(folder.ProjectID);
                         if (folder.IsRichProject)
                         {
-                            System.Collections.Generic.SortedList<string, string> pdefs = PWWrapper.PWWrapper.GetProjectPropertyValuesInList(folder.ProjectID);
+                            System.Collections.Generic.SortedList<string, string> pdefs = PWWrapper.GetProjectPropertyValuesInList(folder.ProjectID);
                             foreach (var kva in pdefs)
                             {
                                 // The dictionary is created lazily, so a rich project with no
@@ -294,7 +293,7 @@ namespace DALVERIO
     [Cmdlet(VerbsCommon.Set, "PWFolderGeoSpatialLocation", DefaultParameterSetName = "InputFolders")]
     public class SetPWFolderGeoSpatialLocation : PSCmdlet
     {
-        private PWWrapper.CommonTypes.ProjectWiseFolder[] inputFolders;
+        private CommonTypes.ProjectWiseFolder[] inputFolders;
         /// <summary>
         /// The default box size is 1/36000 of a degree, i.e. 0.1 arc-second. At about 111 km per
         /// degree of latitude that is roughly 3 m.
@@ -303,7 +302,7 @@ namespace DALVERIO
 
         [Parameter(ParameterSetName = "InputFolders", Position = 0,
                 Mandatory = false, ValueFromPipeline = true)]
-        public PWWrapper.CommonTypes.ProjectWiseFolder[] InputFolders
+        public CommonTypes.ProjectWiseFolder[] InputFolders
         {
             get
             {
@@ -395,7 +394,7 @@ namespace DALVERIO
             // is bound. With neither supplied the cmdlet does nothing and logs nothing.
             if (ParameterSetName == "InputFolders" && inputFolders != null)
             {
-                foreach (PWWrapper.CommonTypes.ProjectWiseFolder folder in inputFolders)
+                foreach (CommonTypes.ProjectWiseFolder folder in inputFolders)
                 {
                     if (bIsWKT)
                     {
@@ -403,13 +402,13 @@ namespace DALVERIO
                         // passes a real DocumentID in the same position.
                         if (GeoSpatial.CreateGeoLocationShapeFromWKT(WKT, 0, folder.ProjectID, 0))
                         {
-                            BPSUtilities.WriteLog("Added point location to folder '{0}'", PWWrapper.PWWrapper.GetProjectNamePath2(folder.ProjectID));
+                            BPSUtilities.WriteLog("Added point location to folder '{0}'", PWWrapper.GetProjectNamePath2(folder.ProjectID));
                         }
                         else
                         {
                             // aaApi_GetLastErrorId is read after GetProjectNamePath2 has run, so
                             // it reports the last error as of that later call.
-                            BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", PWWrapper.PWWrapper.GetProjectNamePath2(folder.ProjectID), PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                            BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", PWWrapper.GetProjectNamePath2(folder.ProjectID), PWWrapper.aaApi_GetLastErrorId());
                         }
                     }
                     else
@@ -419,22 +418,22 @@ namespace DALVERIO
                         {
                             if (GeoSpatial.AssignPointToFolder(folder.ProjectID, Latitude, Longitude))
                             {
-                                BPSUtilities.WriteLog("Added location to folder '{0}'", PWWrapper.PWWrapper.GetProjectNamePath2(folder.ProjectID));
+                                BPSUtilities.WriteLog("Added location to folder '{0}'", PWWrapper.GetProjectNamePath2(folder.ProjectID));
                             }
                             else
                             {
-                                BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", PWWrapper.PWWrapper.GetProjectNamePath2(folder.ProjectID), PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                                BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", PWWrapper.GetProjectNamePath2(folder.ProjectID), PWWrapper.aaApi_GetLastErrorId());
                             }
                         }
                         else
                         {
                             if (GeoSpatial.AssignLocationToFolder(folder.ProjectID, Latitude, Longitude, SizeOfBoxInDegrees))
                             {
-                                BPSUtilities.WriteLog("Added location to folder '{0}'", PWWrapper.PWWrapper.GetProjectNamePath2(folder.ProjectID));
+                                BPSUtilities.WriteLog("Added location to folder '{0}'", PWWrapper.GetProjectNamePath2(folder.ProjectID));
                             }
                             else
                             {
-                                BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", PWWrapper.PWWrapper.GetProjectNamePath2(folder.ProjectID), PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                                BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", PWWrapper.GetProjectNamePath2(folder.ProjectID), PWWrapper.aaApi_GetLastErrorId());
                             }
                         }
                     }
@@ -443,7 +442,7 @@ namespace DALVERIO
             else if (!string.IsNullOrEmpty(FolderPath))
             {
 
-                int iFldNo = PWWrapper.PWWrapper.GetProjectNoFromPath(this.FolderPath);
+                int iFldNo = PWWrapper.GetProjectNoFromPath(this.FolderPath);
                 // Any non-positive folder number from the path lookup is treated as "not found".
                 if (iFldNo > 0)
                 {
@@ -451,11 +450,11 @@ namespace DALVERIO
                     {
                         if (GeoSpatial.CreateGeoLocationShapeFromWKT(WKT, 0, iFldNo, 0))
                         {
-                            BPSUtilities.WriteLog("Added point location to folder '{0}'", PWWrapper.PWWrapper.GetProjectNamePath2(iFldNo));
+                            BPSUtilities.WriteLog("Added point location to folder '{0}'", PWWrapper.GetProjectNamePath2(iFldNo));
                         }
                         else
                         {
-                            BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", PWWrapper.PWWrapper.GetProjectNamePath2(iFldNo), PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                            BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", PWWrapper.GetProjectNamePath2(iFldNo), PWWrapper.aaApi_GetLastErrorId());
                         }
                     }
                     else
@@ -470,7 +469,7 @@ namespace DALVERIO
                             }
                             else
                             {
-                                BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", FolderPath, PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                                BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", FolderPath, PWWrapper.aaApi_GetLastErrorId());
                             }
                         }
                         else
@@ -481,7 +480,7 @@ namespace DALVERIO
                             }
                             else
                             {
-                                BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", FolderPath, PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                                BPSUtilities.WriteLog("Error adding location to folder '{0}'. Error: {1}", FolderPath, PWWrapper.aaApi_GetLastErrorId());
                             }
                         }
                     }
@@ -506,12 +505,12 @@ namespace DALVERIO
     [Cmdlet(VerbsCommon.Set, "PWDocumentGeoSpatialLocation", DefaultParameterSetName = "InputDocuments")]
     public class SetPWDocumentGeoSpatialLocation : PSCmdlet
     {
-        private PWWrapper.CommonTypes.ProjectWiseDocument[] inputDocuments;
+        private CommonTypes.ProjectWiseDocument[] inputDocuments;
         private double dSizeOfBoxInDegrees = 1.0 / 36000.0;
 
         [Parameter(ParameterSetName = "InputDocuments", Position = 0,
                 Mandatory = true, ValueFromPipeline = true)]
-        public PWWrapper.CommonTypes.ProjectWiseDocument[] InputDocuments
+        public CommonTypes.ProjectWiseDocument[] InputDocuments
         {
             get
             {
@@ -597,17 +596,17 @@ namespace DALVERIO
                 case "InputDocuments":
                     if (inputDocuments != null)
                     {
-                        foreach (PWWrapper.CommonTypes.ProjectWiseDocument document in inputDocuments)
+                        foreach (CommonTypes.ProjectWiseDocument document in inputDocuments)
                         {
                             if (bIsWKT)
                             {
                                 if (GeoSpatial.CreateGeoLocationShapeFromWKT(WKT, 0, document.ProjectID, document.DocumentID))
                                 {
-                                    BPSUtilities.WriteLog("Added point location to document '{0}'", PWWrapper.PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID));
+                                    BPSUtilities.WriteLog("Added point location to document '{0}'", PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID));
                                 }
                                 else
                                 {
-                                    BPSUtilities.WriteLog("Error adding point location to document '{0}'. Error: {1}", PWWrapper.PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID), PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                                    BPSUtilities.WriteLog("Error adding point location to document '{0}'. Error: {1}", PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID), PWWrapper.aaApi_GetLastErrorId());
                                 }
                             }
                             else
@@ -617,22 +616,22 @@ namespace DALVERIO
                                 {
                                     if (GeoSpatial.AssignPointToDocument(document.ProjectID, document.DocumentID, Latitude, Longitude))
                                     {
-                                        BPSUtilities.WriteLog("Added point location to document '{0}'", PWWrapper.PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID));
+                                        BPSUtilities.WriteLog("Added point location to document '{0}'", PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID));
                                     }
                                     else
                                     {
-                                        BPSUtilities.WriteLog("Error adding point location to document '{0}'. Error: {1}", PWWrapper.PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID), PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                                        BPSUtilities.WriteLog("Error adding point location to document '{0}'. Error: {1}", PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID), PWWrapper.aaApi_GetLastErrorId());
                                     }
                                 }
                                 else
                                 {
                                     if (GeoSpatial.AssignLocationToDocument(document.ProjectID, document.DocumentID, Latitude, Longitude, SizeOfBoxInDegrees))
                                     {
-                                        BPSUtilities.WriteLog("Added location to document '{0}'", PWWrapper.PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID));
+                                        BPSUtilities.WriteLog("Added location to document '{0}'", PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID));
                                     }
                                     else
                                     {
-                                        BPSUtilities.WriteLog("Error adding location to document '{0}'. Error: {1}", PWWrapper.PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID), PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                                        BPSUtilities.WriteLog("Error adding location to document '{0}'. Error: {1}", PWWrapper.GetDocumentNamePath(document.ProjectID, document.DocumentID), PWWrapper.aaApi_GetLastErrorId());
                                     }
                                 }
                                 
@@ -660,11 +659,11 @@ namespace DALVERIO
     [Cmdlet(VerbsCommon.Get, "PWFolderGeoSpatialLocation", DefaultParameterSetName = "InputFolders")]
     public class GetPWFolderGeoSpatialLocation : PSCmdlet
     {
-        private PWWrapper.CommonTypes.ProjectWiseFolder[] inputFolders;
+        private CommonTypes.ProjectWiseFolder[] inputFolders;
 
         [Parameter(ParameterSetName = "InputFolders", Position = 0,
                 Mandatory = false, ValueFromPipeline = true)]
-        public PWWrapper.CommonTypes.ProjectWiseFolder[] InputFolders
+        public CommonTypes.ProjectWiseFolder[] InputFolders
         {
             get
             {
@@ -690,7 +689,7 @@ namespace DALVERIO
 
             if (ParameterSetName == "InputFolders" && inputFolders != null)
             {
-                foreach (PWWrapper.CommonTypes.ProjectWiseFolder folder in inputFolders)
+                foreach (CommonTypes.ProjectWiseFolder folder in inputFolders)
                 {
                     // A 1024-character buffer is allocated per folder, and its Capacity is passed
                     // as the size limit to the native reader.
@@ -715,14 +714,14 @@ namespace DALVERIO
                     {
                         // Nothing is written to the pipeline for a folder whose location could not
                         // be read in any format.
-                        BPSUtilities.WriteLog("Error reading location of folder '{0}'. Error: {1}", PWWrapper.PWWrapper.GetProjectNamePath2(folder.ProjectID), PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                        BPSUtilities.WriteLog("Error reading location of folder '{0}'. Error: {1}", PWWrapper.GetProjectNamePath2(folder.ProjectID), PWWrapper.aaApi_GetLastErrorId());
                     }
                 }
             }
             else if (!string.IsNullOrEmpty(FolderPath))
             {
                 
-                int iFldNo = PWWrapper.PWWrapper.GetProjectNoFromPath(this.FolderPath);
+                int iFldNo = PWWrapper.GetProjectNoFromPath(this.FolderPath);
                 if (iFldNo > 0)
                 {
                     System.Text.StringBuilder resultSB = new System.Text.StringBuilder(1024);
@@ -740,7 +739,7 @@ namespace DALVERIO
                     }
                     else
                     {
-                        BPSUtilities.WriteLog("Error reading location of folder '{0}'. Error: {1}", FolderPath, PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                        BPSUtilities.WriteLog("Error reading location of folder '{0}'. Error: {1}", FolderPath, PWWrapper.aaApi_GetLastErrorId());
                     }
                 }
                 else
@@ -761,11 +760,11 @@ namespace DALVERIO
     [Cmdlet(VerbsCommon.Get, "PWDocumentGeoSpatialLocation", DefaultParameterSetName = "InputDocuments")]
     public class GetPWDocumentGeoSpatialLocation : PSCmdlet
     {
-        private PWWrapper.CommonTypes.ProjectWiseDocument[] inputDocuments;
+        private CommonTypes.ProjectWiseDocument[] inputDocuments;
 
         [Parameter(ParameterSetName = "InputDocuments", Position = 0,
             Mandatory = true, ValueFromPipeline = true)]
-        public PWWrapper.CommonTypes.ProjectWiseDocument[] InputDocuments
+        public CommonTypes.ProjectWiseDocument[] InputDocuments
         {
             get
             {
@@ -808,7 +807,7 @@ namespace DALVERIO
                 return;
             }
 
-            foreach (PWWrapper.CommonTypes.ProjectWiseDocument doc in docs)
+            foreach (CommonTypes.ProjectWiseDocument doc in docs)
             {
                 // A local copy is needed because a property cannot be passed by ref to the native
                 // call.
@@ -830,7 +829,7 @@ namespace DALVERIO
                 }
                 else
                 {
-                    BPSUtilities.WriteLog("Error reading location of document '{0}'. Error: {1}", PWWrapper.PWWrapper.GetDocumentNamePath(docGuid), PWWrapper.PWWrapper.aaApi_GetLastErrorId());
+                    BPSUtilities.WriteLog("Error reading location of document '{0}'. Error: {1}", PWWrapper.GetDocumentNamePath(docGuid), PWWrapper.aaApi_GetLastErrorId());
                 }
                 
             }

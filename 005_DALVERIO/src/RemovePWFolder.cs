@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Management.Automation;
 using System.Data.SqlClient;
 using System.Data;
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 
 namespace DALVERIO
 {
@@ -36,7 +36,7 @@ namespace DALVERIO
             }
         }
 
-        [Parameter(Position = 0, Mandatory = false)]
+        [Parameter(ParameterSetName = "FolderPath", Position = 0, Mandatory = false)]
         public string FolderPath { get; set; }
 
         [Parameter(Position = 1)]

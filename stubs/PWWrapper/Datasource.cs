@@ -33,6 +33,11 @@ namespace PWWrapper
             { ERR_SQL, "The SQL statement failed." },
             { ERR_NO_SERVER, "No datasource is configured on that server." },
             { ERR_DATASOURCE_EXISTS, "The datasource exists already." },
+            { ERR_NOT_FOUND, "The object was not found." },
+            { ERR_NOT_EMPTY, "The folder still holds folders or documents." },
+            { ERR_EXISTS, "An object of that name exists already." },
+            { ERR_NOT_ADMIN, "The current user is not an administrator." },
+            { ERR_INVALID, "Invalid argument." },
         };
 
         private static int s_lastErrorId;
@@ -56,6 +61,7 @@ namespace PWWrapper
         static PWWrapper()
         {
             Exports.Register();
+            SQLiteFunction.RegisterFunction(typeof(ToDate));
         }
 
         /// <summary>The folder that holds one SQLite file per datasource.</summary>
@@ -345,7 +351,9 @@ namespace PWWrapper
             }
             try
             {
-                table = Select(s_current.Connection, sql);
+                string statement = Dialect(sql);
+                if (statement != null)
+                    table = Select(s_current.Connection, statement);
                 table.TableName = tableName;
                 Ok();
             }

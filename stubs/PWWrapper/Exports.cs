@@ -43,6 +43,11 @@ namespace PWWrapper
             return copy;
         }
 
+        internal static unsafe string Text(char* value)
+        {
+            return value == null ? null : new string(value);
+        }
+
         internal static int Bool(bool value)
         {
             return value ? 1 : 0;
@@ -95,6 +100,25 @@ namespace PWWrapper
         public static unsafe int aaApi_SelectDatasourcesByServer2(uint flags, char* server, uint type)
         {
             return PWWrapper.SelectDatasourcesByServer(new string(server));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_CreateStorage(int id, char* name, char* description, char* node, char* path, char* protocol)
+        {
+            return Exports.Bool(PWWrapper.CreateStorage(id, Exports.Text(name), Exports.Text(description), Exports.Text(node), Exports.Text(path), Exports.Text(protocol)));
+        }
+
+        /// <summary>Fills the caller's structure: its size, user free space, user volume size, total volume size, total file size.</summary>
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_GetStorageAttributes(int id, ulong* attributes)
+        {
+            return Exports.Bool(PWWrapper.GetStorageAttributes(id, out attributes[1], out attributes[2], out attributes[3], out attributes[4]));
+        }
+
+        [UnmanagedCallersOnly]
+        public static int aaApi_DowngradeProjectToFolder(int id, int subProjects)
+        {
+            return Exports.Bool(PWWrapper.DowngradeProjectToFolder(id, subProjects != 0));
         }
     }
 }

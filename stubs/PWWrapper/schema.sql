@@ -15,3 +15,108 @@ create table dms_gcfg (
     o_paramno integer primary key,
     o_textval text
 );
+create table dms_setting (
+    o_settingno integer primary key,
+    o_numval integer,
+    o_textval text
+);
+create table dms_proj (
+    o_projectno integer primary key autoincrement,
+    o_parentno integer not null default 0,
+    o_pprjguid text,
+    o_projectname text not null,
+    o_projectdesc text,
+    o_projguid text not null,
+    o_code text,
+    o_defaultstor integer not null default 0,
+    o_envno integer not null default 0,
+    o_workflowno integer not null default 0,
+    o_stateno integer not null default 0,
+    o_type integer not null default 0,
+    o_containertype integer not null default 0,
+    o_classid integer not null default 0,
+    o_instanceid integer not null default 0,
+    o_subprojects text,
+    o_creatorno integer,
+    o_credatetime text,
+    o_updaterno integer,
+    o_updatetime text
+);
+create table dms_stor (
+    o_storno integer primary key autoincrement,
+    o_storname text not null,
+    o_stordesc text,
+    o_nodename text,
+    o_path text not null,
+    o_protocol text
+);
+create table dms_doc (
+    o_itemno integer primary key autoincrement,
+    o_projectno integer not null,
+    o_original integer not null default 0,
+    o_itemname text not null,
+    o_itemdesc text,
+    o_version text,
+    o_versionseq integer not null default 0,
+    o_filename text,
+    o_size integer not null default 0,
+    o_applno integer not null default 0,
+    o_itemtype integer not null default 0,
+    o_workflowno integer not null default 0,
+    o_stateno integer not null default 0,
+    o_storno integer not null default 0,
+    o_status text not null default 'I',
+    o_final integer not null default 0,
+    o_creatorno integer,
+    o_updaterno integer,
+    o_fupdaterno integer,
+    o_credatetime text,
+    o_updatetime text,
+    o_fupdatetime text,
+    o_docguid text not null
+);
+create table dms_env (
+    o_envno integer primary key autoincrement,
+    o_envname text not null,
+    o_envdesc text,
+    o_tabno integer not null
+);
+create table dms_table (
+    o_tabno integer primary key autoincrement,
+    o_tabname text not null
+);
+create table dms_cols (
+    o_tabno integer not null,
+    o_colno integer not null,
+    o_colname text not null,
+    o_coldesc text,
+    o_collen integer,
+    o_precision integer,
+    o_coltype integer
+);
+create table dms_eatd (
+    o_envno integer not null,
+    o_tabno integer not null,
+    o_colno integer not null,
+    o_fldlength integer,
+    o_defval text,
+    o_defvaltype integer not null default 0
+);
+create table dms_workflow (
+    o_workflowno integer primary key autoincrement,
+    o_wfname text not null,
+    o_wfdesc text
+);
+create table dms_state (
+    o_stateno integer primary key autoincrement,
+    o_statename text not null,
+    o_statedesc text
+);
+create table ods_class (
+    o_classid integer primary key autoincrement,
+    o_classname text not null,
+    o_classdesc text,
+    o_tablename text not null,
+    o_catname text,
+    o_modtime text
+);

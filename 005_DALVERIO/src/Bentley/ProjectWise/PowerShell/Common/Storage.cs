@@ -1,5 +1,7 @@
 namespace Bentley.ProjectWise.PowerShell.Common
 {
+    using PWWrapper = DALVERIO.PWWrapper;
+
     #region Storage
     /// <summary>
     /// Storage area details, loaded by ID from the datasource when the object is built.

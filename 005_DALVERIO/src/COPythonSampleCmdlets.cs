@@ -1,6 +1,5 @@
 using System;
 using System.Management.Automation;
-using BPS.PowerShell;
 using System.Collections;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -78,21 +77,22 @@ namespace DALVERIO
                 return;
             }
             // -1 remains if no catalogue entry matches the lowered name. The select below then
-            // gets -1.
+            // gets -1. (Mended: the map is keyed by the lowered name and holds the column id; the
+            // loops compared the ids with the name, so no column ever matched.)
             int columnNumber = -1;
             foreach (DictionaryEntry dict in cols)
             {
-                if (dict.Value.Equals(Column.ToLower()))
+                if (dict.Key.Equals(Column.ToLower()))
                 {
-                    columnNumber = Convert.ToInt32(dict.Key);
+                    columnNumber = Convert.ToInt32(dict.Value);
                 }
             }
             int targetColumnNumber = -1;
             foreach (DictionaryEntry dict in cols)
             {
-                if (dict.Value.Equals(TargetColumn.ToLower()))
+                if (dict.Key.Equals(TargetColumn.ToLower()))
                 {
-                    targetColumnNumber = Convert.ToInt32(dict.Key);
+                    targetColumnNumber = Convert.ToInt32(dict.Value);
                 }
             }
             // Each later step reads from the API's current selection, so the order is environment,

@@ -1,5 +1,5 @@
 using System;
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 using System.Management.Automation;
 
 namespace DALVERIO

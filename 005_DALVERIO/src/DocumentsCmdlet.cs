@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Management.Automation;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 using PWWrapper;
 
 namespace DALVERIO

@@ -11,7 +11,7 @@ using PWSearchAssembly;
 
 namespace DALVERIO
 {
-	using static PWWrapper;
+	using static global::PWWrapper.PWWrapper;
 	using static BPSUtilities;
 
 	class Export

@@ -3,7 +3,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Management.Automation;
 
-using BPSCommonDefinitions;
 
 
 namespace DALVERIO {

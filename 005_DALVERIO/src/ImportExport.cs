@@ -847,9 +847,9 @@ namespace DALVERIO
                     if( !bAbstract )
                     {
                         sExtractedTempFile = Path.Combine( sTemp, drProcess[ "FileName" ].ToString() );
-                        // The trailing backslash stops a sibling folder that shares the temp
+                        // The trailing separator stops a sibling folder that shares the temp
                         // folder's name as a prefix from passing the check.
-                        string sTempRoot = Path.GetFullPath( sTemp ).TrimEnd( "\\".ToCharArray() ) + "\\";
+                        string sTempRoot = Path.GetFullPath( sTemp ).TrimEnd( Path.DirectorySeparatorChar ) + Path.DirectorySeparatorChar;
                         // The file name from the sheet is joined to the temp folder and must still
                         // resolve inside it. A name that climbs out with ".." or is rooted
                         // elsewhere is logged and the row is skipped.

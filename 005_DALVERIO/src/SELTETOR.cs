@@ -156,7 +156,7 @@ namespace DALVERIO
     /// Same source precedence as Save-PWDocumentReport, but it always runs with the fast flag set
     /// and a null file name, and returns every table of the resulting DataSet.
     /// </summary>
-    [Cmdlet(VerbsData.Get, "PWDocumentReportDataTable"), OutputType(typeof(DataTable[]))]
+    [Cmdlet(VerbsCommon.Get, "PWDocumentReportDataTable"), OutputType(typeof(DataTable[]))]
     public class GetPWDocumentReportDataTable : Cmdlet
     {
         private bool bIncludeVersions = false;

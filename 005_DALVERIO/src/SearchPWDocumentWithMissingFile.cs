@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
-using CommonTypes;
-using BPSCommonDefinitions;
+using static DALVERIO.CommonTypes;
 
 using System.Management.Automation;            // Windows Powershell assembly.
 using System.Collections;                       // Arraylist namespace

@@ -1,7 +1,7 @@
 using System;
 using System.Management.Automation;
 using System.Data;
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 
 namespace DALVERIO
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Management.Automation;
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 
 namespace DALVERIO
 {

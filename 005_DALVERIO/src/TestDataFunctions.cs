@@ -139,7 +139,7 @@ namespace DALVERIO
                             // empty when no source file is used.
                             sbAttribCode.AppendFormat(@"{0}{1}", sbFilename.ToString(), sFileExtension);
                             if (ImportExport.CreateNewDocumentOrVersionInFolder(folderID, SourceFile, sbFilename.ToString(),
-                                sbAttribCode.ToString(), sbFilename.ToString(), string.Empty, false, out iDocId))
+                                sbAttribCode.ToString(), sbFilename.ToString(), string.Empty, false, ref iDocId))
                             {
                                 iDocCounter++;
                                 BPSUtilities.WriteLog("{0}/{1} Created", iDocCounter, NumDocuments);
@@ -241,7 +241,7 @@ namespace DALVERIO
 							sbAttribCode.Clear();
 							sbAttribCode.AppendFormat(@"{0}{1}", sbFilename.ToString(), sFileExtension);
 							if (ImportExport.CreateNewDocumentOrVersionInFolder(iEmptyFolderId, SourceFile,
-								sbFilename.ToString(), sbAttribCode.ToString(), sbFilename.ToString(), string.Empty, false, out iDocId))
+								sbFilename.ToString(), sbAttribCode.ToString(), sbFilename.ToString(), string.Empty, false, ref iDocId))
 							{
 								iDocCounter++;
 								iNum++;
@@ -473,7 +473,7 @@ namespace DALVERIO
 						int iDoc = 0;
 						if (ImportExport.CreateNewDocumentOrVersionInFolder(folder.ProjectID,
 							string.Empty, fname, string.Empty, // No file, attributes will be added later on
-							fname, string.Empty, false, out iDoc))
+							fname, string.Empty, false, ref iDoc))
 						{
 							WriteVerbose(string.Format("Created '{0}'", PWWrapper.GetDocumentNamePath(folder.ProjectID, iDoc)));
 							// Initialize document attribute record for updating...

@@ -4,12 +4,11 @@ using System.Management.Automation;            // Windows Powershell assembly.
 using System.IO;
 
 
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 
-using BPSCommonDefinitions;
 
 namespace DALVERIO {
-    [Cmdlet(VerbsCommon.Update, "PWDocumentFile", DefaultParameterSetName="InputDocuments")]
+    [Cmdlet(VerbsData.Update, "PWDocumentFile", DefaultParameterSetName="InputDocuments")]
     public class UpdatePWDocumentFile : Cmdlet {
         /// <summary>
         /// The property setter below replaces this one-slot array when input binds. Its null slot

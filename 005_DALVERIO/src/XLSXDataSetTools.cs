@@ -141,7 +141,18 @@ namespace DALVERIO
 
                             for (int iCol = 0; iCol < table.Columns.Count; iCol++)
                             {
-                                ws.Cell(iRow, iCol + 1).Value = ToCellValue(row[iCol]);
+                                IXLCell cell = ws.Cell(iRow, iCol + 1);
+                                // Reports write a link as "address|text": the cell shows the text
+                                // and links to the address.
+                                string[] link = (row[iCol] as string ?? string.Empty).Split(new[] { '|' }, 2);
+                                Uri address;
+                                if (link.Length == 2 && Uri.TryCreate(link[0], UriKind.Absolute, out address))
+                                {
+                                    cell.Value = link[1];
+                                    cell.SetHyperlink(new XLHyperlink(address));
+                                }
+                                else
+                                    cell.Value = ToCellValue(row[iCol]);
                             }
                             iRow++;
                         }

@@ -82,7 +82,7 @@ namespace WSGSharp
         /// retryCount has become 6 and the message reads "Tried 6 times." HttpRequestException is
         /// wrapped at once and not retried.
         /// </summary>
-        private HttpResponseMessage Send(HttpRequestMessage request)
+        private new HttpResponseMessage Send(HttpRequestMessage request)
         {
             // The library version header is added here, inside Send, so every path through this
             // class carries it, including the batch envelope.

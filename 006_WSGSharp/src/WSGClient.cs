@@ -803,7 +803,7 @@ namespace WSGSharp
             // TreeBuilder.Create is given the parser's prefix lookup so property names resolve the
             // way the parser expects.
             var treeBuilder = (ITreeBuilder)TreeBuilder.Create(m_parser.GetPrefix, propertyAccessExpression);
-            return GetRequestCore(repository, id, treeBuilder);
+            return GetRequestCore<T>(repository, id, treeBuilder);
         }
 
         /// <summary>

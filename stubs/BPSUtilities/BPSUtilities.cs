@@ -25,6 +25,16 @@ public static class BPSUtilities
         }
     }
 
+    /// <summary>The items of a separated list, each its own key and value; blanks and repeats are dropped.</summary>
+    public static System.Collections.Generic.SortedList<string, string> BuildListFromString(string list, string separator)
+    {
+        System.Collections.Generic.SortedList<string, string> items = new System.Collections.Generic.SortedList<string, string>(StringComparer.OrdinalIgnoreCase);
+        foreach (string item in (list ?? "").Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries))
+            if (item.Trim().Length > 0)
+                items[item.Trim()] = item.Trim();
+        return items;
+    }
+
     public static void WriteLog(string format, params object[] args)
     {
         WriteLog(args == null || args.Length == 0 ? format : string.Format(format, args));

@@ -115,10 +115,126 @@ namespace PWWrapper
             return Exports.Bool(PWWrapper.GetStorageAttributes(id, out attributes[1], out attributes[2], out attributes[3], out attributes[4]));
         }
 
+        /// <summary>The create-params structure of a datasource configuration entry, as the caller lays it out.</summary>
+        public unsafe struct DatasourceConfigEntry
+        {
+            public int Size;
+            public char* HostName;
+            public char* Description;
+            public int DbType;
+            public char* OdbcName;
+            public char* DbUserName;
+            public char* DbPassword;
+            public int SSO;
+        }
+
+        /// <summary>Registers a datasource: it is created, with the database user as its administrator.</summary>
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_CreateDatasourceConfigEntry(DatasourceConfigEntry* entry)
+        {
+            return Exports.Bool(PWWrapper.CreateDatasource(Exports.Text(entry->Description), Exports.Text(entry->DbUserName), Exports.Text(entry->DbPassword),
+                Exports.Text(entry->HostName), entry->DbType, entry->SSO != 0));
+        }
+
+        /// <summary>Deletes a document; with the IncludeVersions flag (8) its older versions too.</summary>
+        [UnmanagedCallersOnly]
+        public static int aaApi_DeleteDocument(uint flags, int projectId, int documentId)
+        {
+            return Exports.Bool(PWWrapper.aaApi_DeleteDocument((PWWrapper.DocumentDeleteMasks)(flags & (uint)PWWrapper.DocumentDeleteMasks.IncludeVersions), projectId, documentId));
+        }
+
+        [UnmanagedCallersOnly]
+        public static int aaApi_CodeSerialGenerateInit()
+        {
+            return Exports.Bool(PWWrapper.CodeSerialInit());
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_CodeSerialGenerateFieldAdd(int tableId, int columnId, char* value)
+        {
+            return Exports.Bool(PWWrapper.CodeSerialFieldAdd(tableId, columnId, Exports.Text(value)));
+        }
+
+        /// <summary>The serial-number limits the caller passes: flags, lower and upper limit.</summary>
+        public struct SerialLimits
+        {
+            public uint Flags;
+            public int Lower;
+            public int Upper;
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_CodeSerialGenerate(int environmentId, int tableId, int columnId, SerialLimits* limits, int* records, int count, int* serials)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                int serial = PWWrapper.CodeSerialNext(tableId, columnId, records[i], limits->Lower, limits->Upper);
+                if (serial == 0)
+                    return 0;
+                serials[i] = serial;
+            }
+            return 1;
+        }
+
         [UnmanagedCallersOnly]
         public static int aaApi_DowngradeProjectToFolder(int id, int subProjects)
         {
             return Exports.Bool(PWWrapper.DowngradeProjectToFolder(id, subProjects != 0));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_DeleteWorkflowByName(char* name)
+        {
+            return Exports.Bool(PWWrapper.DeleteWorkflowByName(Exports.Text(name)));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_DeleteStateByName(char* name)
+        {
+            return Exports.Bool(PWWrapper.DeleteStateByName(Exports.Text(name)));
+        }
+
+        [UnmanagedCallersOnly]
+        public static int aaApi_RemoveStateFromWorkflow(int workflowId, int stateId)
+        {
+            return Exports.Bool(PWWrapper.RemoveStateFromWorkflow(workflowId, stateId));
+        }
+
+        /// <summary>The stand-in keeps one kind of table, the attribute table; its description is not kept.</summary>
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_CreateTable(int* id, int type, char* name, char* description)
+        {
+            return Exports.Bool(PWWrapper.CreateTable(ref *id, Exports.Text(name)));
+        }
+
+        /// <summary>The stand-in keeps one kind of environment and neither the table's description nor the flags.</summary>
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_CreateEnv(int* id, int type, char* tableName, char* tableDescription, char* name, char* description, int flags, int attrRecId)
+        {
+            return Exports.Bool(PWWrapper.CreateEnv(ref *id, Exports.Text(tableName), Exports.Text(name), Exports.Text(description)));
+        }
+
+        /// <summary>The caller's attribute definition; the dialog parts (control, font, extras) are not kept.</summary>
+        public unsafe struct AttributeDefinition
+        {
+            public uint Flags;
+            public int EnvironmentId, TableId, ColumnId, ControlType;
+            public char* EditFont;
+            public int EditFontHeight, FieldFlags, DefaultType;
+            public char* DefaultValue;
+            public int FieldLength;
+            public char* FieldFormat;
+            public int FieldAccess, ValueListType;
+            public char* ValueListSource, Extra1, Extra2, Extra3, Extra4, Extra5;
+            public uint VerifyFlags;
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_CreateEnvAttrDef(AttributeDefinition* definition)
+        {
+            return Exports.Bool(PWWrapper.CreateEnvAttrDef(definition->EnvironmentId, definition->TableId, definition->ColumnId, definition->FieldFlags,
+                definition->DefaultType, Exports.Text(definition->DefaultValue), definition->FieldLength, Exports.Text(definition->FieldFormat),
+                definition->FieldAccess, definition->ValueListType, Exports.Text(definition->ValueListSource)));
         }
     }
 }

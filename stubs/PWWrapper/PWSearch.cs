@@ -50,19 +50,21 @@ namespace PWSearchAssembly
         public static DataTable SearchForDocuments(int projectId, bool subFolders, string searchText, bool inName, bool inDescription, bool inFileName,
             string documentName, string fileName, string savedQuery, bool latestOnly, int environmentId, SortedList<string, string> attributes, bool slow)
         {
-            List<int> projects = PWWrapper.PWWrapper.GetBranchProjectNos(projectId, subFolders || projectId <= 0).Cast<int>().ToList();
+            List<int> projects = projectId < 0 ? new List<int>() : PWWrapper.PWWrapper.GetBranchProjectNos(projectId, subFolders || projectId == 0).Cast<int>().ToList();
             string text = string.IsNullOrEmpty(searchText) ? "" : "%" + searchText.Replace('*', '%').Replace('?', '_') + "%";
             DataTable table = PWWrapper.PWWrapper.Query(string.Format(
                 "select d.o_projectno as ProjectID, d.o_itemno as DocumentID, d.o_docguid as DocumentGUID, d.o_itemname as DocumentName, " +
                 "d.o_filename as DocumentFileName, d.o_itemdesc as DocumentDescription, d.o_version as DocumentVersion, d.o_workflowno as WorkflowID, " +
-                "d.o_stateno as StateID, d.o_size as FileSize from dms_doc d join dms_proj p on p.o_projectno = d.o_projectno where d.o_projectno in ({0}) " +
+                "d.o_stateno as StateID, d.o_size as FileSize, d.o_versionseq as DocumentVersionSequence, d.o_updatetime as DocumentUpdateDate, " +
+                "(select o_wfname from dms_workflow w where w.o_workflowno = d.o_workflowno) as Workflow, (select o_statename from dms_state s where s.o_stateno = d.o_stateno) as State " +
+                "from dms_doc d join dms_proj p on p.o_projectno = d.o_projectno where d.o_projectno in ({0}) " +
                 "and (@p0 = '' or (@p1 = 1 and d.o_itemname like @p0) or (@p2 = 1 and d.o_itemdesc like @p0) or (@p3 = 1 and d.o_filename like @p0)) " +
                 "and (@p4 = '' or d.o_itemname like @p4) and (@p5 = '' or d.o_filename like @p5) " +
-                "and (@p6 = 0 or not exists (select 1 from dms_doc v where v.o_original = d.o_itemno)) and (@p7 = 0 or p.o_envno = @p7) " +
+                "and (@p6 = 0 or d.o_original = 0) and (@p7 = 0 or p.o_envno = @p7) " +
                 "order by d.o_projectno, d.o_itemname", projects.Count == 0 ? "0" : string.Join(",", projects)),
                 text, inName ? 1 : 0, inDescription ? 1 : 0, inFileName ? 1 : 0, (documentName ?? "").Replace('*', '%'), (fileName ?? "").Replace('*', '%'),
                 latestOnly ? 1 : 0, environmentId);
-            table = Typed(table, "ProjectID", "DocumentID", "WorkflowID", "StateID");
+            table = Typed(table, "ProjectID", "DocumentID", "WorkflowID", "StateID", "DocumentVersionSequence");
             if (attributes != null && attributes.Count > 0)
                 foreach (DataRow row in table.Rows.Cast<DataRow>().ToList())
                 {
@@ -71,6 +73,36 @@ namespace PWSearchAssembly
                         table.Rows.Remove(row);
                 }
             return table;
+        }
+
+        public static DataTable SearchForDocumentsMinMemory(int projectId, bool subFolders, string searchText, bool inName, bool inDescription, bool inFileName,
+            string documentName, string fileName, string savedQuery, bool latestOnly, int environmentId, SortedList<string, string> attributes, bool slow)
+        {
+            return SearchForDocuments(projectId, subFolders, searchText, inName, inDescription, inFileName, documentName, fileName, savedQuery, latestOnly, environmentId, attributes, slow);
+        }
+
+        /// <summary>
+        /// Runs a saved search (dms_query) by name: its folder (with subfolders or not), its search
+        /// text in names, descriptions and file names, and its document and file name patterns.
+        /// </summary>
+        public static DataTable SearchForDocumentsByQueryName(string queryName, bool slow)
+        {
+            DataTable query = PWWrapper.PWWrapper.Query("select * from dms_query where lower(o_name) = lower(@p0)", queryName);
+            if (query.Rows.Count == 0)
+                return SearchForDocuments(-1, false, "", false, false, false, "", "", "", false, 0, null, slow);
+            DataRow q = query.Rows[0];
+            return SearchForDocuments(Convert.ToInt32(q["o_projectno"]), Convert.ToInt32(q["o_subfolders"]) != 0, q["o_searchtext"].ToString(), true, true, true,
+                q["o_docname"].ToString(), q["o_filename"].ToString(), queryName, true, 0, null, slow);
+        }
+
+        public static DataTable SearchForDocumentsByQueryNameMinMemory(string queryName, bool slow)
+        {
+            return SearchForDocumentsByQueryName(queryName, slow);
+        }
+
+        public static DataTable SearchForDocumentsByQueryNameReturningWorkflowsStatesFileSizes(string queryName, bool slow)
+        {
+            return SearchForDocumentsByQueryName(queryName, slow);
         }
 
         /// <summary>The same table with the named columns as Int32, which is how callers read them.</summary>

@@ -21,20 +21,22 @@ namespace PWWrapper
             STORAGEKEY = 5, Storage = 5, StorageAreaId = 5, StorageID = 5, Storage_Area = 5, Project_storageno = 5, aaAPI_PJ_STORAGEID = 5, lStorageId = 5,
             Environment = 6, EnvironmentId = 6, MAINENVIRONMENTKEY = 6,
             WorkflowId = 7, aaAPI_PJ_WORKFLOW = 7,
-            CodeName = 8, aaAPI_PJ_CODE = 8, Project_foldername = 8,
+            CodeName = 8, aaAPI_PJ_CODE = 8, Project_foldername = 8, PW_PRJ_PROP_FILE_SYSTEM_DIR = 8,
             PROJECT_TYPE = 9, PROJECTTYPEKEY = 9, aaAPI_PJ_PROJECTTYPE = 9,
             ClassId = 10, PJCLASS_ID = 10, PJ_PROP_RICH_CLASSID = 10, ProjClassId = 10, aaAPI_PJ_RP_CLASSID = 10,
             PJ_PROP_RICH_INSTANCEID = 11, aaAPI_PJ_RP_OBJECTID = 11,
-            PATH = 12, ProjectNamePath = 12,
+            PATH = 12, ProjectNamePath = 12, LongName = 12,
             Guid = 13,
             aaAPI_PJ_HAS_CHILD = 14,
             PJ_PROP_CONTAINERTYPE = 15,
+            Enum_ProjProp_DefaultWSId = 16,
+            lCDBId = 17,
         }
 
         private static readonly string[] s_projectColumns =
         {
             null, "o_projectno", "o_parentno", "o_projectname", "o_projectdesc", "o_defaultstor", "o_envno", "o_workflowno",
-            "o_code", "o_type", "o_classid", "o_instanceid", "o_namepath", "o_projguid", "o_haschild", "o_containertype"
+            "o_code", "o_type", "o_classid", "o_instanceid", "o_namepath", "o_projguid", "o_haschild", "o_containertype", "o_defaultwsid", "o_cdbid"
         };
 
         /// <summary>A folder is a rich project when its type is this.</summary>
@@ -181,6 +183,15 @@ namespace PWWrapper
             if (id == 0)
                 SetError(ERR_NOT_FOUND, path);
             return id;
+        }
+
+        /// <summary>The folder's path with the given separator.</summary>
+        public static bool aaApi_GetProjectNamePath(int projectId, bool withDatasource, char separator, System.Text.StringBuilder path, int length)
+        {
+            if (Db == null || !ProjectExists(projectId))
+                return false;
+            path.Clear().Append((withDatasource ? s_current.Datasource + separator : "") + GetProjectNamePath2(projectId).Replace('\\', separator));
+            return Ok();
         }
 
         public static int ProjectNoFromPath(string path)
@@ -335,9 +346,5 @@ namespace PWWrapper
             return 0;
         }
 
-        public static int GetPWNumericSetting(int settingId)
-        {
-            return ScalarInt("select o_numval from dms_setting where o_settingno = @p0", settingId);
-        }
     }
 }

@@ -14,7 +14,7 @@ namespace PWWrapper
         {
             Name = 1, DBStorageName = 1, STOP_STORAGE_NAME = 1, STORAGE_PROP_NAME = 1, STR_NAME = 1, StorageArea = 1, aaAPI_STORAGE_NAME = 1, nName = 1,
             Description = 2, STOP_STORAGE_DESCRIPTION = 2, STORAGE_PROP_DESCRIPTION = 2,
-            Host = 3, STOP_STORAGE_NODENAME = 3, STORAGE_PROP_HOST = 3, ServerName = 3, Storage_ServerId = 3,
+            Host = 3, StorageBridge = 3, STOP_STORAGE_NODENAME = 3, STORAGE_PROP_HOST = 3, ServerName = 3, Storage_ServerId = 3,
             Path = 4, NETPATH = 4, PATH = 4, STOP_STORAGE_DIRECTORY = 4, STORAGE_PROP_BASEPATH = 4, StoragePath = 4, Storage_NetworkPath = 4,
             STOP_STORAGE_PROTOCOL = 5, STORAGE_PROP_PROTOCOL = 5,
         }

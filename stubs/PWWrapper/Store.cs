@@ -14,7 +14,8 @@ namespace PWWrapper
 {
     public partial class PWWrapper
     {
-        public enum DatasourceType { DST_Oracle = 2, DST_Oracle_12 = 3, DST_MSSql = 5 }
+        /// <summary>Native datasource types; the module takes its to_date (Oracle) SQL for 1, 5 and 20.</summary>
+        public enum DatasourceType { DST_MSSql = 1, DST_Oracle = 5, DST_Oracle_12 = 20 }
         public enum EAADataSourceTypes { JET = 1, SQLSERVER = 5, SQL_ANYWHERE = 20 }
 
         public const int ERR_NOT_FOUND = 50009, ERR_NOT_EMPTY = 50010, ERR_EXISTS = 50011, ERR_NOT_ADMIN = 50012, ERR_INVALID = 50013;
@@ -131,7 +132,8 @@ namespace PWWrapper
                 return null;
             foreach (KeyValuePair<string, string> alias in s_viewAliases)
                 sql = Regex.Replace(sql, @"\b" + alias.Key + @"\b", alias.Value, RegexOptions.IgnoreCase);
-            return sql;
+            // SQLite keeps no column widths: "alter table t modify (c type(n))" only checks that t has c.
+            return Regex.Replace(sql, @"^\s*alter\s+table\s+(\w+)\s+modify\s*\(\s*(\w+)\s[^)]*\)\s*\)\s*$", "select $2 from $1 where 0", RegexOptions.IgnoreCase);
         }
 
         public static int aaApi_GetActiveDatasourceNativeType()

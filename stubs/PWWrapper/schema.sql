@@ -36,6 +36,8 @@ create table dms_proj (
     o_containertype integer not null default 0,
     o_classid integer not null default 0,
     o_instanceid integer not null default 0,
+    o_defaultwsid integer not null default 0,
+    o_cdbid integer not null default 0,
     o_subprojects text,
     o_creatorno integer,
     o_credatetime text,
@@ -66,7 +68,13 @@ create table dms_doc (
     o_stateno integer not null default 0,
     o_storno integer not null default 0,
     o_status text not null default 'I',
+    o_lockedby integer,
+    o_lockdate text,
     o_final integer not null default 0,
+    o_settype integer not null default 0,
+    o_deleted integer not null default 0,
+    o_wsid integer not null default 0,
+    o_wsrev integer not null default 0,
     o_creatorno integer,
     o_updaterno integer,
     o_fupdaterno integer,
@@ -100,7 +108,12 @@ create table dms_eatd (
     o_colno integer not null,
     o_fldlength integer,
     o_defval text,
-    o_defvaltype integer not null default 0
+    o_defvaltype integer not null default 0,
+    o_fldflags integer not null default 0,
+    o_fldaccess integer not null default 0,
+    o_fldformat text,
+    o_vallisttype integer not null default 0,
+    o_vallistsource text
 );
 create table dms_workflow (
     o_workflowno integer primary key autoincrement,
@@ -119,4 +132,76 @@ create table ods_class (
     o_tablename text not null,
     o_catname text,
     o_modtime text
+);
+create table dms_query (
+    o_queryno integer primary key autoincrement,
+    o_name text not null,
+    o_projectno integer not null default 0,
+    o_subfolders integer not null default 1,
+    o_searchtext text,
+    o_docname text,
+    o_filename text
+);
+-- Workflows, states and environments (stubs/PWWrapper/Catalog.cs, Workflows.cs): the ordered
+-- states of each workflow, the interfaces (GUIs) and the attribute labels, value lists, triggers
+-- and document-code parts of the environments, applications, views and the folders' default views.
+create table dms_wfstate (
+    o_workflowno integer not null,
+    o_stateno integer not null,
+    o_seq integer not null
+);
+create table dms_gui (
+    o_guino integer primary key autoincrement,
+    o_guiname text not null
+);
+create table dms_eatg (
+    o_envno integer not null,
+    o_tabno integer not null,
+    o_colno integer not null,
+    o_guino integer not null,
+    o_label text
+);
+create table dms_eatv (
+    o_envno integer not null,
+    o_tabno integer not null,
+    o_colno integer not null,
+    o_title text
+);
+create table dms_eatt (
+    o_envno integer not null,
+    o_tabno integer not null,
+    o_srccolno integer not null,
+    o_colno integer not null,
+    o_value text
+);
+create table dms_ecdf (
+    o_envno integer not null,
+    o_tabno integer not null,
+    o_colno integer not null,
+    o_type integer not null,
+    o_index integer not null default 0,
+    o_flags integer not null default 0,
+    o_serial integer not null default 0
+);
+create table dms_appl (
+    o_applno integer primary key autoincrement,
+    o_applname text not null
+);
+create table dms_view (
+    o_viewno int primary key,
+    o_viewtype text not null,
+    o_userno int not null default 0,
+    o_name text not null
+);
+create table dms_dview (
+    o_userno integer not null,
+    o_projectno integer not null,
+    o_viewtype text not null,
+    o_viewno integer not null
+);
+create table dms_ftypeassoc (
+    o_compguid text,
+    o_applno integer not null,
+    o_extensionfrom text not null,
+    o_extensionto text
 );

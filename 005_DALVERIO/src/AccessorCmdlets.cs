@@ -6,7 +6,7 @@ using System.Linq;
 using System.Management.Automation;
 using System.Security.Principal;
 using System.Text;
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 
 namespace DALVERIO
 {

@@ -3,7 +3,6 @@ using System.Management.Automation;
 
 using System.Data.SQLite;
 using System.Xml.Serialization;
-using SELDARA;
 
 namespace DALVERIO
 {

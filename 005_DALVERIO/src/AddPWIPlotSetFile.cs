@@ -109,10 +109,10 @@ namespace DALVERIO
                 int iNumUsers = PWWrapper.aaApi_SelectAllUsers();
                 for (int i = 0; i < iNumUsers; i++)
                 {
-                    string strUserName = PWWrapper.aaApi_GetUserStringProperty(PWWrapper.UserProperty.USER_NAME, i);
+                    string strListUserName = PWWrapper.aaApi_GetUserStringProperty(PWWrapper.UserProperty.USER_NAME, i);
                     // User names are compared case-insensitively, and the first match in selection
                     // order wins.
-                    if (UserName.ToLower().Equals(strUserName.ToLower()))
+                    if (UserName.ToLower().Equals(strListUserName.ToLower()))
                     {
                         // found matching user
                         iUser = PWWrapper.aaApi_GetUserId(i);

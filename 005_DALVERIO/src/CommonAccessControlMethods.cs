@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using PWWCF;
 using PWWrapper;
 using System.Collections;
 using System.Collections.Generic;

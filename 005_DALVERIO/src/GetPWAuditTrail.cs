@@ -1,5 +1,4 @@
 using System;
-using PWWCF;
 using PWWrapper;
 
 
@@ -473,7 +472,7 @@ namespace DALVERIO
     /// Get-PWAuditTrailRecords reads rows from the dms_audt table into AuditTrailInfo entries.
     /// </summary>
     [Cmdlet(VerbsCommon.Get, "PWAuditTrailRecords")]
-    class GetPWAuditTrailRecords : Cmdlet
+    public class GetPWAuditTrailRecords : Cmdlet // mended: not public, so it was never exported
     {
         [Parameter(Position = 0, HelpMessage = "Specifies the AuditTrail Type to get records for. Valid entries: project, document, set, user, group, userlist.", Mandatory = false)]
         [ValidateSet("project", "document", "set", "user", "group", "userlist")]
@@ -492,8 +491,10 @@ namespace DALVERIO
         {
             AuditTrailInfo[] arrayAuditTrailInfo = new AuditTrailInfo[0];
 
-            string sWhereField = String.Empty;
-            string sWhereValue = string.Empty;
+            // Mended: both stayed empty, so the statement ended in "WHERE  LIKE " and always failed;
+            // the record type selects o_objtype (as in the settings: project 1 ... userlist 8), the value o_itemname.
+            string sWhereField = AuditTrailTypeValue != null ? "o_itemname" : AuditTrailType != null ? "o_objtype" : "1";
+            string sWhereValue = AuditTrailTypeValue != null ? "'" + AuditTrailTypeValue.Replace("'", "''").Replace('*', '%') + "'" : AuditTrailType != null ? (Array.IndexOf(new[] { "project", "document", "set", "", "", "user", "group", "userlist" }, AuditTrailType.ToLower()) + 1).ToString() : "1";
 
             int rowCount = 0;
             // Every column value below is written to this index, which is never incremented, so
@@ -556,8 +557,9 @@ namespace DALVERIO
                     // loop through each row we have returned
                     int iRowNumber = 0;
                     int iColumnNumber = 0;
-                    for (iRowNumber = 0; iRowNumber < iRowCount; iRowNumber++)
+                    for (iRowNumber = 0; iRowNumber < iRowCount; iRowNumber++, realCount++) // mended: realCount never grew, so every row overwrote entry 0
                     {
+                        arrayAuditTrailInfo[realCount] = new AuditTrailInfo(); // mended: the entries of the array were null
 
                         // loop through the columns
                         for (iColumnNumber = 0; iColumnNumber < iColumnCount; iColumnNumber++)
@@ -657,6 +659,7 @@ namespace DALVERIO
                 // The data buffer is freed only on this path. If a conversion above throws, this
                 // line is never reached and the buffer is not freed.
                 PWWrapper.aaApi_DmsDataBufferFree(buffhandle);
+                WriteObject(arrayAuditTrailInfo, true); // mended: the records were read but never written
 
             }
         }

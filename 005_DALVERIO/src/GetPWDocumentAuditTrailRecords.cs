@@ -4,8 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Management.Automation;
 
-using CommonTypes;
-using BPSCommonDefinitions;
+using static DALVERIO.CommonTypes;
 
 namespace DALVERIO {
     [Cmdlet(VerbsCommon.Get, "PWDocumentAuditTrailRecords")]

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Data.SQLite;
 using System.Xml.Serialization;
 using System.Data;
-using SELDARA;
 
 namespace DALVERIO
 {

@@ -5,7 +5,6 @@ using System.Text;
 using System.Data.SQLite;
 using System.Xml.Serialization;
 using System.Data;
-using SELDARA;
 
 namespace DALVERIO
 {

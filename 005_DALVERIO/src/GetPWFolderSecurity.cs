@@ -76,11 +76,10 @@ namespace DALVERIO
                     return;
                 }
 
-                // This uses the ProjectID already held by the first input folder, not the iPID
-                // just resolved, and it runs once for each input folder.
-                if (inputFolders[0].ProjectID > 0)
+                // Mended: this used the ProjectID of the first input folder for every input folder.
+                if (inputFolders[i].ProjectID > 0)
                 {
-                    getProjectInfo(inputFolders[0].ProjectID);
+                    getProjectInfo(inputFolders[i].ProjectID);
                 }
             }     
         }

@@ -1,4 +1,4 @@
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 using System.Data;
 using System.Management.Automation;
 

@@ -59,7 +59,7 @@ namespace DALVERIO
 
             string sSQL = string.Empty;
             System.Text.StringBuilder dsName = new System.Text.StringBuilder(1024);
-            int result = PWWrapper.aaApi_GetActiveDatasourceName(dsName, dsName.Capacity);
+            bool result = PWWrapper.aaApi_GetActiveDatasourceName(dsName, dsName.Capacity);
             // The datasource name is inlined as an SQL literal, so single quotes are doubled.
             string sDatasourceName = dsName.ToString().Replace("'", "''");
 

@@ -4,7 +4,7 @@ namespace DALVERIO
     using System.Diagnostics;
     using System.IO;
     using System.Management.Automation;
-    using CommonTypes;
+    using static CommonTypes;
 
     #region Cmdlets
 

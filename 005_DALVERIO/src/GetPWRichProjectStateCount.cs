@@ -8,9 +8,9 @@ namespace DALVERIO
     using System.IO;
     using System.Linq;
     using System.Management.Automation;
-    using CommonTypes;
+    using static CommonTypes;
     using Newtonsoft.Json;
-    using PWWrapper;
+    using static global::PWWrapper.PWWrapper;
 
     #region Cmdlets
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Security.Principal;
 using System.Management.Automation;
 using Bentley.ProjectWise.PowerShell.Common;
-using PWWrapper;
+using static PWWrapper.PWWrapper;
 
 namespace DALVERIO {
 	/// <summary>

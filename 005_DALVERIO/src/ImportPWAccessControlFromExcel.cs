@@ -3,7 +3,6 @@ using System.Management.Automation;
 using System.Runtime.InteropServices;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
-using BRIRIBEX.Model.Enum;
 
 namespace DALVERIO
 {

@@ -1,7 +1,5 @@
-using BPS.PWAPIAccess;
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 using ECComponentAssembly;
-using PWDataManagement;
 using System;
 using System.Collections;
 using System.Collections.Generic;

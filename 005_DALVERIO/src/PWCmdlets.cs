@@ -88,6 +88,8 @@ namespace DALVERIO
     public class GeoSpatial
     {
         private const string MAPS_KEY = "YOUR_GOOGLE_MAPS_API_KEY";
+        // The geocoding service: the setting DALVERIO_GEOCODE_URL, else the address the code was written for.
+        private static string GeocodeUrl => System.Environment.GetEnvironmentVariable("DALVERIO_GEOCODE_URL") ?? "https://maps.googleapis.com/maps/api/geocode/xml";
 
         /// <summary>
         /// CharSet.Unicode marshals string and StringBuilder arguments as UTF-16. Every
@@ -154,7 +156,7 @@ namespace DALVERIO
                     // The address is escaped with EscapeDataString, so spaces, '&' and '#' cannot
                     // break the query string. The request goes to the xml endpoint, so the body is
                     // parsed as XML below whatever the Accept header says.
-                    var uri = string.Format("https://maps.googleapis.com/maps/api/geocode/xml?address={0}&key={1}", Uri.EscapeDataString(sAddress), MAPS_KEY);
+                    var uri = string.Format("{2}?address={0}&key={1}", Uri.EscapeDataString(sAddress), MAPS_KEY, GeocodeUrl);
 
                     string jsonResult = wc.DownloadString(uri);
                     System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
@@ -217,7 +219,7 @@ namespace DALVERIO
                     // The invariant-culture format keeps the decimal point, so 51.5 and -0.12
                     // become "latlng=51.5,-0.12". A comma decimal separator would add extra commas
                     // and corrupt the pair.
-                    var uri = string.Format(System.Globalization.CultureInfo.InvariantCulture, "https://maps.googleapis.com/maps/api/geocode/xml?latlng={0},{1}&key={2}", dLat, dLon, MAPS_KEY);
+                    var uri = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{3}?latlng={0},{1}&key={2}", dLat, dLon, MAPS_KEY, GeocodeUrl);
 
                     string jsonResult = wc.DownloadString(uri);
                     System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();

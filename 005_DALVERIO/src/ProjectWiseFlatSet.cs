@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 
-using PWWrapper;
+using static PWWrapper.PWWrapper;
 
 namespace DALVERIO
 {
@@ -106,8 +106,8 @@ namespace DALVERIO
 
                     // Each member's file name comes from its own document buffer. That buffer is
                     // freed before comparing, so an early return or break never leaves it
-                    // allocated.
-                    pBuffer = PWWrapper.aaApi_SelectDocumentDataBuffer(nSetDocumentId, nSetDocumentProjectId);
+                    // allocated. (Mended: the folder id comes first; the ids were passed the other way round.)
+                    pBuffer = PWWrapper.aaApi_SelectDocumentDataBuffer(nSetDocumentProjectId, nSetDocumentId);
 
                     if (pBuffer == IntPtr.Zero)
                     {

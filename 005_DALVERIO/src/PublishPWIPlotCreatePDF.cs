@@ -86,9 +86,9 @@ namespace DALVERIO
                 int iNumUsers = PWWrapper.aaApi_SelectAllUsers();
                 for (int i = 0; i < iNumUsers; i++)
                 {
-                    string strUserName = PWWrapper.aaApi_GetUserStringProperty(PWWrapper.UserProperty.USER_NAME, i);
+                    string strListUserName = PWWrapper.aaApi_GetUserStringProperty(PWWrapper.UserProperty.USER_NAME, i);
                     // Case-insensitive match; the first matching user in selection order is used.
-                    if (UserName.ToLower().Equals(strUserName.ToLower()))
+                    if (UserName.ToLower().Equals(strListUserName.ToLower()))
                     {
                         // found matching user
                         iUser = PWWrapper.aaApi_GetUserId(i);

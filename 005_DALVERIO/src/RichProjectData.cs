@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using PWWrapper;
 using System.Data;
-using PelveNor;
 
 namespace DALVERIO
 {

@@ -2,7 +2,6 @@ using System;
 using System.Management.Automation;
 using Bentley.ProjectWise.PowerShell.Common;
 using PWWrapper;
-using BPS;
 
 namespace DALVERIO {
 	/// <summary>

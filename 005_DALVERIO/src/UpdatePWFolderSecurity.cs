@@ -1,11 +1,11 @@
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
 using System.Management.Automation;
-using static PWWrapper;
+using static PWWrapper.PWWrapper;
 
 namespace DALVERIO
 {

@@ -1,5 +1,5 @@
 using System.Management.Automation;
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 
 namespace DALVERIO
 {

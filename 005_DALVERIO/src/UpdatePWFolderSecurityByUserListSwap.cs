@@ -3,11 +3,9 @@ using System.Linq;
 using System.Text;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using static PWWrapper;
-using CommonTypes;
-using Common.Interfaces;
+using static PWWrapper.PWWrapper;
+using static DALVERIO.CommonTypes;
 using System.Collections.Generic;
-using Common.BusinessLogicServices;
 
 namespace DALVERIO
 {

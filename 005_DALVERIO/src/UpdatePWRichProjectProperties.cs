@@ -1,5 +1,4 @@
-using BPS.PWAPIAccess;
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-using BPS.PWAPIAccess;
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 using ECComponentAssembly;
 using System;
 using System.Collections.Generic;

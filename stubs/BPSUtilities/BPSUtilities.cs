@@ -35,6 +35,13 @@ public static class BPSUtilities
         return items;
     }
 
+    /// <summary>A yes/no setting: the environment variable DALVERIO_<name> is true, 1 or yes.</summary>
+    public static bool GetBooleanSetting(string name)
+    {
+        string value = (Environment.GetEnvironmentVariable("DALVERIO_" + name) ?? "").Trim().ToLowerInvariant();
+        return value == "true" || value == "1" || value == "yes";
+    }
+
     public static void WriteLog(string format, params object[] args)
     {
         WriteLog(args == null || args.Length == 0 ? format : string.Format(format, args));

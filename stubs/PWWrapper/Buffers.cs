@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
+using System.Linq;
 
 namespace PWWrapper
 {
@@ -44,6 +45,11 @@ namespace PWWrapper
             return NewBuffer(aaApi_SelectDocumentsByNameProp(projectId, fileName, name, description, version), "document", s_documentColumns);
         }
 
+        public static IntPtr aaApi_SelectUserDataBufferById(int userId)
+        {
+            return NewBuffer(aaApi_SelectUser(userId), "user", s_userColumns);
+        }
+
         private static object BufferValue(IntPtr buffer, int property, int index)
         {
             Buffer rows;
@@ -77,6 +83,34 @@ namespace PWWrapper
         public static void aaApi_DmsDataBufferFree(IntPtr buffer)
         {
             s_buffers.Remove(buffer);
+        }
+
+        public static IntPtr aaApi_SelectProjectDataBufferFromBranch(int projectId, string code, string name, string description, string version)
+        {
+            return NewBuffer(aaApi_SelectProjectsFromBranch(projectId, code, name, description, version), "project", s_projectColumns);
+        }
+
+        /// <summary>Runs a select into a buffer whose properties are its columns by position; a zero handle when it fails.</summary>
+        public static IntPtr aaApi_SqlSelectDataBuffer(string sql, IntPtr bindings)
+        {
+            DataTable rows = CreateDataTableFromSQLSelect(sql, "sql");
+            if (aaApi_GetLastErrorId() != 0)
+                return IntPtr.Zero;
+            IntPtr handle = new IntPtr(++s_nextBuffer);
+            s_buffers[handle] = new Buffer { Rows = rows, Columns = rows.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray() };
+            return handle;
+        }
+
+        public static int aaApi_SqlSelectDataBufGetColumnCount(IntPtr buffer)
+        {
+            Buffer rows;
+            return s_buffers.TryGetValue(buffer, out rows) ? rows.Columns.Length : -1;
+        }
+
+        /// <summary>A value as text; empty for null.</summary>
+        public static string aaApi_SqlSelectDataBufGetValue(IntPtr buffer, int row, int column)
+        {
+            return aaApi_DmsDataBufferGetStringProperty(buffer, column, row) ?? string.Empty;
         }
     }
 }

@@ -374,6 +374,52 @@ namespace PWWrapper
             return SelectInto("application", "select * from dms_appl order by o_applname");
         }
 
+        /// <summary>Where an environment's column shows in an interface, and its label there.</summary>
+        public struct AADMSEATRGUIDEF
+        {
+            public int lEnvironmentId, lTableId, lColumnId, lGuiId, lPageNo, lTabOrder, lGuiFlags;
+            public int lEditX, lEditY, lEditWidth, lEditHeight, lLabelX, lLabelY, lLabelWidth, lLabelHeight, lLabelFontH;
+            public string lpctstrLabel;
+            public uint ulFlags;
+        }
+
+        /// <summary>Creates an interface (GUI) of a name not yet taken; its id comes back in guiId.</summary>
+        public static bool aaApi_CreateGui(ref int guiId, string name, string description)
+        {
+            if (Db == null)
+                return false;
+            if (ScalarInt("select count(*) from dms_gui where lower(o_guiname) = lower(@p0)", name) > 0)
+                return SetError(ERR_EXISTS, name);
+            Execute(Db, "insert into dms_gui (o_guiname) values (@p0)", name);
+            guiId = ScalarInt("select last_insert_rowid()");
+            return Ok();
+        }
+
+        /// <summary>Shows an environment's column in an interface under a label.</summary>
+        public static bool aaApi_CreateEnvAttrGuiDef(ref AADMSEATRGUIDEF definition)
+        {
+            if (Db == null)
+                return false;
+            if (ScalarInt("select count(*) from dms_cols where o_tabno = @p0 and o_colno = @p1", definition.lTableId, definition.lColumnId) == 0)
+                return SetError(ERR_NOT_FOUND);
+            Execute(Db, "insert into dms_eatg (o_envno, o_tabno, o_colno, o_guino, o_label) values (@p0, @p1, @p2, @p3, @p4)",
+                definition.lEnvironmentId, definition.lTableId, definition.lColumnId, definition.lGuiId, definition.lpctstrLabel);
+            return Ok();
+        }
+
+        public static int aaApi_GetApplicationId(int index)
+        {
+            return SelectedInt("application", "o_applno", index);
+        }
+
+        private static readonly string[] s_viewColumns = { null, "o_viewno", "o_viewtype", "o_userno", "o_name" };
+
+        /// <summary>A buffer with the views of a type (1: id, 4: name).</summary>
+        public static IntPtr aaApi_SelectAllViews(ref Guid viewType)
+        {
+            return NewBuffer(SelectInto("view", "select * from dms_view where lower(o_viewtype) = @p0 order by o_name", viewType.ToString()), "view", s_viewColumns);
+        }
+
         public static int aaApi_GetApplicationNumericProperty(ApplicationProperty property, int index)
         {
             return SelectedInt("application", s_applicationColumns[(int)property], index);

@@ -243,6 +243,7 @@ namespace PWWrapper
             };
             s_sessions[session.Handle] = session;
             s_current = session;
+            AddAuditRecord(AuditObjectType.User, session.UserId, null, (int)AuditTrailActionType.PW_LOGIN, null);
             return Ok();
         }
 

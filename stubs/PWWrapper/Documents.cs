@@ -45,6 +45,7 @@ namespace PWWrapper
             Enum_DocProp_IsDeleted = 25,
             Enum_DocProp_WSId = 26,
             Enum_DocProp_WSRev = 27,
+            SetID = 1, SetNumber = 24, WSdSavedSet = 14,
         }
 
         private static readonly string[] s_documentColumns =
@@ -281,6 +282,7 @@ namespace PWWrapper
                 projectId, name, description ?? "", version ?? "", fileName, applicationId, (int)itemType, project["o_workflowno"], project["o_stateno"],
                 storageId > 0 ? storageId : project["o_defaultstor"], aaApi_GetCurrentUserId(), Now(), Guid.NewGuid().ToString());
             documentId = ScalarInt("select last_insert_rowid()");
+            AddAuditRecord(AuditObjectType.Document, documentId, null, (int)AuditTrailActionType.CREATE, null);
             if (itemType != DocumentType.Abstract)
                 StoreFile(documentId, sourceFile);
             return Ok();
@@ -302,6 +304,7 @@ namespace PWWrapper
             if (string.IsNullOrEmpty(version))
                 version = sequence.ToString(CultureInfo.InvariantCulture);
             Execute(Db, "update dms_doc set o_versionseq = @p0, o_version = @p1, o_updaterno = @p2, o_updatetime = @p3 where o_itemno = @p4", sequence, version, aaApi_GetCurrentUserId(), Now(), active);
+            AddAuditRecord(AuditObjectType.Document, active, null, (int)AuditTrailActionType.VERSION, comment);
             return Ok();
         }
 
@@ -360,6 +363,7 @@ namespace PWWrapper
             newDocumentId = CopyDocumentRow(document, targetProjectId, ScalarInt("select o_defaultstor from dms_proj where o_projectno = @p0", targetProjectId), fileName, name, description, null);
             if ((flags & DocumentCopyFlags.aaCopy_KeepVersion) == 0)
                 Execute(Db, "update dms_doc set o_version = '', o_versionseq = 0 where o_itemno = @p0", newDocumentId);
+            AddAuditRecord(AuditObjectType.Document, newDocumentId, null, (int)AuditTrailActionType.COPY, null);
             return Ok();
         }
 
@@ -407,6 +411,7 @@ namespace PWWrapper
                 }
             }
             newDocumentId = documentId;
+            AddAuditRecord(AuditObjectType.Document, documentId, null, (int)AuditTrailActionType.MOVED, null);
             return Ok();
         }
 
@@ -418,6 +423,7 @@ namespace PWWrapper
             Execute(Db, "update dms_doc set o_filename = coalesce(@p0, o_filename), o_itemname = coalesce(@p1, o_itemname), o_itemdesc = coalesce(@p2, o_itemdesc), " +
                 "o_version = coalesce(@p3, o_version), o_updaterno = @p4, o_updatetime = @p5 where o_itemno = @p6",
                 string.IsNullOrEmpty(fileName) ? null : fileName, string.IsNullOrEmpty(name) ? null : name, description, version, aaApi_GetCurrentUserId(), Now(), document["o_itemno"]);
+            AddAuditRecord(AuditObjectType.Document, Convert.ToInt32(document["o_itemno"]), null, (int)AuditTrailActionType.MODIFY, null);
             if (!string.IsNullOrEmpty(fileName) && from != null && File.Exists(from))
             {
                 StoreFile(Convert.ToInt32(document["o_itemno"]), from);
@@ -522,6 +528,7 @@ namespace PWWrapper
             if (copy == null)
                 return false;
             Execute(Db, "update dms_doc set o_status = 'O', o_lockedby = @p0, o_lockdate = @p1 where o_itemno = @p2", aaApi_GetCurrentUserId(), Now(), documentId);
+            AddAuditRecord(AuditObjectType.Document, documentId, null, (int)AuditTrailActionType.CHECK_OUT, null);
             path?.Clear().Append(copy);
             return Ok();
         }
@@ -578,6 +585,7 @@ namespace PWWrapper
                 File.Delete(copy);
             }
             Execute(Db, "update dms_doc set o_status = 'I', o_lockedby = null, o_updaterno = @p0, o_updatetime = @p1 where o_itemno = @p2", aaApi_GetCurrentUserId(), Now(), documentId);
+            AddAuditRecord(AuditObjectType.Document, documentId, null, (int)AuditTrailActionType.CHECK_IN, null);
             return Ok();
         }
 
@@ -618,6 +626,7 @@ namespace PWWrapper
                     Directory.Delete(Path.GetDirectoryName(file), true);
                 if (table != null)
                     Execute(Db, string.Format("delete from \"{0}\" where o_projectno = @p0 and o_itemno = @p1", table), projectId, document["o_itemno"]);
+                AddAuditRecord(AuditObjectType.Document, Convert.ToInt32(document["o_itemno"]), null, (int)AuditTrailActionType.DELETE, null);
                 Execute(Db, "delete from dms_doc where o_itemno = @p0", document["o_itemno"]);
             }
             return Ok();

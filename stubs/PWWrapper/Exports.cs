@@ -19,7 +19,27 @@ namespace PWWrapper
         {
             foreach (MethodInfo method in typeof(Dmscli).GetMethods(BindingFlags.Static | BindingFlags.Public))
                 RegisterDmscli(method.Name, method.MethodHandle.GetFunctionPointer());
+            foreach (MethodInfo method in typeof(Dmawin).GetMethods(BindingFlags.Static | BindingFlags.Public))
+                RegisterDmawin(method.Name, method.MethodHandle.GetFunctionPointer());
+            foreach (MethodInfo method in typeof(Dmsgen).GetMethods(BindingFlags.Static | BindingFlags.Public))
+                RegisterDmsgen(method.Name, method.MethodHandle.GetFunctionPointer());
+            foreach (MethodInfo method in typeof(Rendsvcapi).GetMethods(BindingFlags.Static | BindingFlags.Public))
+                RegisterRendsvcapi(method.Name, method.MethodHandle.GetFunctionPointer());
+            foreach (MethodInfo method in typeof(PWSpatialWrapper).GetMethods(BindingFlags.Static | BindingFlags.Public))
+                RegisterPWSpatialWrapper(method.Name, method.MethodHandle.GetFunctionPointer());
         }
+
+        [DllImport("dmawin.dll", EntryPoint = "shim_register")]
+        private static extern int RegisterDmawin(string name, IntPtr function);
+
+        [DllImport("dmsgen.dll", EntryPoint = "shim_register")]
+        private static extern int RegisterDmsgen(string name, IntPtr function);
+
+        [DllImport("rendsvcapi.dll", EntryPoint = "shim_register")]
+        private static extern int RegisterRendsvcapi(string name, IntPtr function);
+
+        [DllImport("PWSpatialWrapper.dll", EntryPoint = "shim_register")]
+        private static extern int RegisterPWSpatialWrapper(string name, IntPtr function);
 
         [ModuleInitializer]
         internal static void OnLoad()
@@ -144,6 +164,54 @@ namespace PWWrapper
         }
 
         [UnmanagedCallersOnly]
+        public static int aaApi_SelectAllSets()
+        {
+            return PWWrapper.SelectAllSets();
+        }
+
+        [UnmanagedCallersOnly]
+        public static int aaApi_GetSetId(int index)
+        {
+            return PWWrapper.GetSetId(index);
+        }
+
+        [UnmanagedCallersOnly]
+        public static IntPtr aaApi_SelectSetDataBuffer(int setId)
+        {
+            return PWWrapper.SelectSetDataBuffer(setId);
+        }
+
+        [UnmanagedCallersOnly]
+        public static IntPtr aaApi_SelectSetMastersDataBuffer(int projectId, int documentId)
+        {
+            return PWWrapper.SelectSetMastersDataBuffer(projectId, documentId);
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaOApi_SetAttributeLabel(IntPtr attribute, int interfaceId, char* label)
+        {
+            return Exports.Bool(PWWrapper.SetAttributeLabel(attribute, interfaceId, Exports.Text(label)));
+        }
+
+        [UnmanagedCallersOnly]
+        public static int aaApi_CreateProjectResources(int projectId, int resourceType, int resourceId, int flags)
+        {
+            return Exports.Bool(PWWrapper.CreateProjectResource(projectId, resourceType, resourceId, flags));
+        }
+
+        [UnmanagedCallersOnly]
+        public static int aaApi_DeleteProjectResources(int projectId, int resourceType, int resourceId)
+        {
+            return Exports.Bool(PWWrapper.DeleteProjectResources(projectId, resourceType, resourceId));
+        }
+
+        [UnmanagedCallersOnly]
+        public static int aaApi_GetAuditLoggingSetting(int recordType, int action)
+        {
+            return PWWrapper.GetAuditLoggingSetting(recordType, action);
+        }
+
+        [UnmanagedCallersOnly]
         public static int aaApi_CodeSerialGenerateInit()
         {
             return Exports.Bool(PWWrapper.CodeSerialInit());
@@ -235,6 +303,196 @@ namespace PWWrapper
             return Exports.Bool(PWWrapper.CreateEnvAttrDef(definition->EnvironmentId, definition->TableId, definition->ColumnId, definition->FieldFlags,
                 definition->DefaultType, Exports.Text(definition->DefaultValue), definition->FieldLength, Exports.Text(definition->FieldFormat),
                 definition->FieldAccess, definition->ValueListType, Exports.Text(definition->ValueListSource)));
+        }
+    }
+
+    /// <summary>rendsvcapi.dll: the rendition service client (Renditions.cs).</summary>
+    public static class Rendsvcapi
+    {
+        [UnmanagedCallersOnly]
+        public static int aaRendsvc_IsAtLeastOneProfileDefined()
+        {
+            return Exports.Bool(PWWrapper.RenditionProfileDefined());
+        }
+
+        [UnmanagedCallersOnly]
+        public static IntPtr aaRendsvc_EnumerateProfiles(uint flags, int projectId)
+        {
+            return PWWrapper.RenditionProfiles(flags, projectId);
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe IntPtr aaRendsvc_FindProfileByName(char* name)
+        {
+            return PWWrapper.RenditionProfileByName(Exports.Text(name));
+        }
+
+        [UnmanagedCallersOnly]
+        public static IntPtr aaRendsvc_FindProfileByID(int profileId)
+        {
+            return PWWrapper.RenditionProfileById(profileId);
+        }
+
+        [UnmanagedCallersOnly]
+        public static IntPtr aaRendsvc_GetProfileDefaultPresentationOption(IntPtr profile)
+        {
+            return PWWrapper.RenditionProfileOption(profile, "o_presentation");
+        }
+
+        [UnmanagedCallersOnly]
+        public static IntPtr aaRendsvc_GetProfileDefaultRenditionOption(IntPtr profile)
+        {
+            return PWWrapper.RenditionProfileOption(profile, "o_rendition");
+        }
+
+        [UnmanagedCallersOnly]
+        public static IntPtr aaRendsvc_GetProfileDefaultFilenameOption(IntPtr profile)
+        {
+            return PWWrapper.RenditionProfileOption(profile, "o_filename");
+        }
+
+        [UnmanagedCallersOnly]
+        public static IntPtr aaRendsvc_GetProfileDefaultDestinationOption(IntPtr profile)
+        {
+            return PWWrapper.RenditionProfileOption(profile, "o_destination");
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaRendsvc_GetAtomName(IntPtr atom, char* value, int length)
+        {
+            return Exports.Bool(PWSpatialWrapper.Copy(PWWrapper.RenditionAtomName(atom), value, length));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaRendsvc_GetDefaultProfileForProject(int projectId, int* profileId)
+        {
+            return Exports.Bool(PWWrapper.GetDefaultRenditionProfile(projectId, out *profileId));
+        }
+
+        [UnmanagedCallersOnly]
+        public static int aaRendsvc_SetDefaultProfileForProject(int projectId, int profileId)
+        {
+            return Exports.Bool(PWWrapper.SetDefaultRenditionProfile(projectId, profileId));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaRendsvc_Submit(int count, Guid* documents, short flags, IntPtr presentation, IntPtr rendition, IntPtr fileName, IntPtr destination, char* pattern)
+        {
+            return Exports.Bool(PWWrapper.SubmitRendition(new Span<Guid>(documents, count).ToArray(), flags, presentation, rendition, fileName, destination, Exports.Text(pattern)));
+        }
+    }
+
+    /// <summary>PWSpatialWrapper.dll: locations of folders and documents (Geo.cs).</summary>
+    public static class PWSpatialWrapper
+    {
+        /// <summary>Copies text and its terminating zero into a caller's buffer of length characters; false when it is null or does not fit.</summary>
+        internal static unsafe bool Copy(string text, char* buffer, int length)
+        {
+            if (text == null || text.Length >= length)
+                return false;
+            text.AsSpan().CopyTo(new Span<char>(buffer, length));
+            buffer[text.Length] = '\0';
+            return true;
+        }
+
+        [UnmanagedCallersOnly]
+        public static int AssignLocationToFolder(int projectId, double latitude, double longitude, double size)
+        {
+            return Exports.Bool(PWWrapper.AssignLocation(projectId, 0, PWWrapper.BoxWkt(latitude, longitude, size)));
+        }
+
+        [UnmanagedCallersOnly]
+        public static int AssignPointToFolder(int projectId, double latitude, double longitude)
+        {
+            return Exports.Bool(PWWrapper.AssignLocation(projectId, 0, PWWrapper.PointWkt(latitude, longitude)));
+        }
+
+        [UnmanagedCallersOnly]
+        public static int AssignLocationToDocument(int projectId, int documentId, double latitude, double longitude, double size)
+        {
+            return Exports.Bool(PWWrapper.AssignLocation(projectId, documentId, PWWrapper.BoxWkt(latitude, longitude, size)));
+        }
+
+        [UnmanagedCallersOnly]
+        public static int AssignPointToDocument(int projectId, int documentId, double latitude, double longitude)
+        {
+            return Exports.Bool(PWWrapper.AssignLocation(projectId, documentId, PWWrapper.PointWkt(latitude, longitude)));
+        }
+
+        /// <summary>The number of points is not needed: the text holds them.</summary>
+        [UnmanagedCallersOnly]
+        public static unsafe int CreateGeoLocationShapeFromWKT(char* wkt, int points, int projectId, int documentId)
+        {
+            return Exports.Bool(PWWrapper.AssignLocation(projectId, documentId, Exports.Text(wkt)));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int GetProjectWKT(int projectId, char* text, int length)
+        {
+            return Exports.Bool(Copy(PWWrapper.Location(projectId, 0, "WKT"), text, length));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int GetProjectKML(int projectId, char* text, int length)
+        {
+            return Exports.Bool(Copy(PWWrapper.Location(projectId, 0, "KML"), text, length));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int GetProjectGeoJSON(int projectId, char* text, int length)
+        {
+            return Exports.Bool(Copy(PWWrapper.Location(projectId, 0, "GeoJSON"), text, length));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int GetDocumentWKT(Guid* documentGuid, char* text, int length)
+        {
+            return Exports.Bool(Copy(PWWrapper.DocumentLocation(*documentGuid, "WKT"), text, length));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int GetDocumentKML(Guid* documentGuid, char* text, int length)
+        {
+            return Exports.Bool(Copy(PWWrapper.DocumentLocation(*documentGuid, "KML"), text, length));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int GetDocumentGeoJSON(Guid* documentGuid, char* text, int length)
+        {
+            return Exports.Bool(Copy(PWWrapper.DocumentLocation(*documentGuid, "GeoJSON"), text, length));
+        }
+    }
+
+    /// <summary>dmawin.dll: access control to and from a file.</summary>
+    public static class Dmawin
+    {
+        /// <summary>No spreadsheet program is installed here: the module takes its CSV path.</summary>
+        [UnmanagedCallersOnly]
+        public static int aaApi_IsExcelInstalled(int minimumVersion)
+        {
+            return Exports.Bool(false);
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_ExportAccessControl(Guid* root, char* file, int format, int levels, int flags)
+        {
+            return Exports.Bool(PWWrapper.ExportAccessControl(*root, PWWrapper.LocalPath(Exports.Text(file)), format, levels));
+        }
+
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_ImportAccessControl(Guid* root, char* file, int format, int levels, int flags)
+        {
+            return PWWrapper.ImportAccessControl(*root, PWWrapper.LocalPath(Exports.Text(file)), format, levels);
+        }
+    }
+
+    /// <summary>dmsgen.dll</summary>
+    public static class Dmsgen
+    {
+        [UnmanagedCallersOnly]
+        public static unsafe int aaApi_CopyFile(char* source, char* target, int overwrite)
+        {
+            return Exports.Bool(PWWrapper.CopyLocalFile(PWWrapper.LocalPath(Exports.Text(source)), PWWrapper.LocalPath(Exports.Text(target)), overwrite != 0));
         }
     }
 }

@@ -10,10 +10,10 @@ namespace PWSearchAssembly
     public static class PWSearch
     {
         /// <summary>
-        /// The folder and all folders below it (every folder for 0), one row each; with
-        /// includePaths also the folder's path in PWPath.
+        /// The folder and all folders below it (every folder for 0), one row each with its path in
+        /// PWPath; the search library's flag changes nothing here.
         /// </summary>
-        public static DataTable GetAllProjectsInBranch(int projectId, bool includePaths)
+        public static DataTable GetAllProjectsInBranch(int projectId, bool flag)
         {
             string ids = string.Join(",", PWWrapper.PWWrapper.GetBranchProjectNos(projectId, true).Cast<int>());
             DataTable table = PWWrapper.PWWrapper.Query(string.Format(
@@ -22,19 +22,16 @@ namespace PWSearchAssembly
                 "p.o_defaultstor as StorageID, (select count(*) from dms_proj c where c.o_parentno = p.o_projectno) as IsParent, " +
                 "(select count(*) from dms_doc d where d.o_projectno = p.o_projectno) as DocumentCount from dms_proj p where p.o_projectno in ({0})", ids.Length == 0 ? "0" : ids));
             table = Typed(table, "ProjectID", "ClassID", "InstanceID", "EnvironmentID", "WorkflowID", "ParentID", "StorageID", "IsParent", "DocumentCount");
-            if (includePaths)
-            {
-                table.Columns.Add("PWPath", typeof(string));
-                foreach (DataRow row in table.Rows)
-                    row["PWPath"] = PWWrapper.PWWrapper.GetProjectNamePath2((int)row["ProjectID"]);
-            }
+            table.Columns.Add("PWPath", typeof(string));
+            foreach (DataRow row in table.Rows)
+                row["PWPath"] = PWWrapper.PWWrapper.GetProjectNamePath2((int)row["ProjectID"]);
             return table;
         }
 
         /// <summary>The folders of a branch that hold no documents.</summary>
-        public static DataTable GetAllEmptyProjectsInBranch(int projectId, bool includePaths)
+        public static DataTable GetAllEmptyProjectsInBranch(int projectId, bool flag)
         {
-            DataTable table = GetAllProjectsInBranch(projectId, includePaths);
+            DataTable table = GetAllProjectsInBranch(projectId, flag);
             foreach (DataRow row in table.Select("DocumentCount > 0"))
                 table.Rows.Remove(row);
             return table;
@@ -102,7 +99,52 @@ namespace PWSearchAssembly
 
         public static DataTable SearchForDocumentsByQueryNameReturningWorkflowsStatesFileSizes(string queryName, bool slow)
         {
-            return SearchForDocumentsByQueryName(queryName, slow);
+            return WithWorkflowsStatesFileSizes(SearchForDocumentsByQueryName(queryName, slow));
+        }
+
+        /// <summary>The search, with each document's workflow, state and file size.</summary>
+        public static DataTable SearchForDocumentsReturningWorkflowsStatesFileSizes(int projectId, bool subFolders, string searchText, bool inName, bool inDescription, bool inFileName,
+            string documentName, string fileName, string savedQuery, bool latestOnly, int environmentId, SortedList<string, string> attributes, bool slow)
+        {
+            return WithWorkflowsStatesFileSizes(SearchForDocuments(projectId, subFolders, searchText, inName, inDescription, inFileName, documentName, fileName, savedQuery, latestOnly, environmentId, attributes, slow));
+        }
+
+        private static DataTable WithWorkflowsStatesFileSizes(DataTable table)
+        {
+            table.Columns.Add("DocumentWorkflowId", typeof(int));
+            table.Columns.Add("DocumentStateId", typeof(int));
+            table.Columns.Add("DocumentFileSize", typeof(ulong));
+            foreach (DataRow row in table.Rows)
+            {
+                row["DocumentWorkflowId"] = row["WorkflowID"];
+                row["DocumentStateId"] = row["StateID"];
+                row["DocumentFileSize"] = Convert.ToUInt64(row["FileSize"]);
+            }
+            return table;
+        }
+
+        /// <summary>
+        /// The search, narrowed to the given states (any when none is given), with each document's
+        /// values of the named attributes as columns.
+        /// </summary>
+        public static DataTable SearchForDocumentsWithStatesAndDatesAndReturnColumns(int projectId, bool subFolders, string searchText, bool inName, bool inDescription, bool inFileName,
+            string documentName, string fileName, string savedQuery, bool latestOnly, int environmentId, SortedList<string, string> attributes, List<int> states,
+            string fromDate, string toDate, bool slow, List<string> columns)
+        {
+            DataTable table = SearchForDocuments(projectId, subFolders, searchText, inName, inDescription, inFileName, documentName, fileName, savedQuery, latestOnly, environmentId, attributes, slow);
+            foreach (DataRow row in table.Rows.Cast<DataRow>().Where(r => states != null && states.Count > 0 && !states.Contains((int)r["StateID"])).ToList())
+                table.Rows.Remove(row);
+            foreach (string column in columns ?? new List<string>())
+                if (!table.Columns.Contains(column))
+                    table.Columns.Add(column, typeof(string));
+            foreach (DataRow row in table.Rows)
+            {
+                List<SortedList<string, string>> values = PWWrapper.PWWrapper.GetAllAttributesAndAllColumnValuesInList((int)row["ProjectID"], (int)row["DocumentID"]);
+                foreach (string column in columns ?? new List<string>())
+                    if (values.Count > 0 && values[0].ContainsKey(column))
+                        row[column] = values[0][column];
+            }
+            return table;
         }
 
         /// <summary>The same table with the named columns as Int32, which is how callers read them.</summary>

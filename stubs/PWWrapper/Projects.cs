@@ -16,27 +16,28 @@ namespace PWWrapper
         {
             ProjectID = 1, ProjectId = 1, aaAPI_PJ_PROJECTID = 1,
             PJ_PROP_PARENTID = 2, aaAPI_PJ_PARENTID = 2,
-            NAME = 3, Name = 3, ProjectName = 3, aaAPI_PJ_NAME = 3,
+            NAME = 3, Name = 3, ProjectName = 3, aaAPI_PJ_NAME = 3, PJ_PROP_PERMISSION = 3,
             Description = 4, PROJECT_DESC = 4, ProjDesc = 4, aaAPI_PJ_DESCRIPTION = 4,
             STORAGEKEY = 5, Storage = 5, StorageAreaId = 5, StorageID = 5, Storage_Area = 5, Project_storageno = 5, aaAPI_PJ_STORAGEID = 5, lStorageId = 5,
-            Environment = 6, EnvironmentId = 6, MAINENVIRONMENTKEY = 6,
+            Environment = 6, EnvironmentId = 6, MAINENVIRONMENTKEY = 6, Doc_Environment = 6,
             WorkflowId = 7, aaAPI_PJ_WORKFLOW = 7,
             CodeName = 8, aaAPI_PJ_CODE = 8, Project_foldername = 8, PW_PRJ_PROP_FILE_SYSTEM_DIR = 8,
-            PROJECT_TYPE = 9, PROJECTTYPEKEY = 9, aaAPI_PJ_PROJECTTYPE = 9,
+            PROJECT_TYPE = 9, PROJECTTYPEKEY = 9, aaAPI_PJ_PROJECTTYPE = 9, SubType = 9, iProjectType = 9,
             ClassId = 10, PJCLASS_ID = 10, PJ_PROP_RICH_CLASSID = 10, ProjClassId = 10, aaAPI_PJ_RP_CLASSID = 10,
             PJ_PROP_RICH_INSTANCEID = 11, aaAPI_PJ_RP_OBJECTID = 11,
-            PATH = 12, ProjectNamePath = 12, LongName = 12,
+            PATH = 12, ProjectNamePath = 12, LongName = 12, ProjLongName = 12,
             Guid = 13,
             aaAPI_PJ_HAS_CHILD = 14,
             PJ_PROP_CONTAINERTYPE = 15,
             Enum_ProjProp_DefaultWSId = 16,
             lCDBId = 17,
+            Doc_Category = 18,
         }
 
         private static readonly string[] s_projectColumns =
         {
             null, "o_projectno", "o_parentno", "o_projectname", "o_projectdesc", "o_defaultstor", "o_envno", "o_workflowno",
-            "o_code", "o_type", "o_classid", "o_instanceid", "o_namepath", "o_projguid", "o_haschild", "o_containertype", "o_defaultwsid", "o_cdbid"
+            "o_code", "o_type", "o_classid", "o_instanceid", "o_namepath", "o_projguid", "o_haschild", "o_containertype", "o_defaultwsid", "o_cdbid", "o_category"
         };
 
         /// <summary>A folder is a rich project when its type is this.</summary>
@@ -68,7 +69,9 @@ namespace PWWrapper
         public enum ProjectCopyDeleteAndExportFlags : uint
         {
             None = 0, NoDBAttributeCopy = 1, DoNotDefineVaultAttributes = 2, IncludeWorkflow = 4,
-            DontProcessSubFolders = 8, DontProcessDocuments = 16
+            DontProcessSubFolders = 8, DontProcessDocuments = 16, CopyNoDocs = 16,
+            RecurseHard = 32, CopyAllFilesAndRelogicals = 64, Relinks = 128, CopyAttrRefDocs = 256, CopyAttrStateLogs = 512, CopyAttrCloaking = 1024,
+            CopyAttrWorkingFolders = 2048, CopyUserRights = 4096, CreateChangePropaFile = 8192, CheckFilesForIntegrity = 16384
         }
 
         private const string ProjectSelect = "select p.*, (select count(*) from dms_proj c where c.o_parentno = p.o_projectno) as o_haschild, '' as o_namepath from dms_proj p";
@@ -194,6 +197,22 @@ namespace PWWrapper
             return Ok();
         }
 
+        public static bool aaApi_GetProjectNamePath2(int projectId, bool withDatasource, char separator, System.Text.StringBuilder path, int length)
+        {
+            return aaApi_GetProjectNamePath(projectId, withDatasource, separator, path, length);
+        }
+
+        /// <summary>The active session's handle, to be made active again with SetCurrentSession2.</summary>
+        public static void GetCurrentSession2(out long session)
+        {
+            session = aaApi_GetActiveDatasource().ToInt64();
+        }
+
+        public static bool SetCurrentSession2(long session)
+        {
+            return aaApi_SetCurrentSession(new IntPtr(session));
+        }
+
         public static int ProjectNoFromPath(string path)
         {
             return GetProjectNoFromPath(path);
@@ -216,6 +235,7 @@ namespace PWWrapper
                 parentId, name, description ?? "", Guid.NewGuid().ToString(), storageId, envId, workflowId, aaApi_GetCurrentUserId(), Now());
             int id = ScalarInt("select last_insert_rowid()");
             Execute(Db, "update dms_proj set o_code = @p0 where o_projectno = @p1", string.Format("dms{0:00000}", id), id);
+            AddAuditRecord(AuditObjectType.Project, id, null, (int)ProjectAuditAction.Create, null);
             Ok();
             return id;
         }
@@ -256,6 +276,7 @@ namespace PWWrapper
             Execute(Db, "update dms_proj set o_defaultstor = case when @p1 > 0 then @p1 else o_defaultstor end, o_projectname = coalesce(@p2, o_projectname), " +
                 "o_projectdesc = coalesce(@p3, o_projectdesc), o_updaterno = @p4, o_updatetime = @p5 where o_projectno = @p0",
                 projectId, storageId, name, description, aaApi_GetCurrentUserId(), Now());
+            AddAuditRecord(AuditObjectType.Project, projectId, null, (int)ProjectAuditAction.Modify, null);
             return Ok();
         }
 
@@ -288,13 +309,15 @@ namespace PWWrapper
                 return false;
             if (ScalarInt("select (select count(*) from dms_proj where o_parentno = @p0) + (select count(*) from dms_doc where o_projectno = @p0)", projectId) > 0)
                 return SetError(ERR_NOT_EMPTY);
+            AddAuditRecord(AuditObjectType.Project, projectId, null, (int)ProjectAuditAction.Delete, null);
             Execute(Db, "delete from dms_proj where o_projectno = @p0", projectId);
             return Ok();
         }
 
         /// <summary>
         /// Copies a folder under another, with its subfolders and documents unless the flags say
-        /// otherwise; the new folder's id comes back in newProjectId.
+        /// otherwise; the new folder's id comes back in newProjectId. A rich project's copy is a
+        /// rich project of the same class with a copy of its properties.
         /// </summary>
         public static bool aaApi_CopyProjectWithHierarchy(int projectId, int parentId, ProjectCopyDeleteAndExportFlags flags, ProjectCopyDeleteAndExportFlags flags2,
             IntPtr sourceContext, IntPtr targetContext, ref int newProjectId)
@@ -312,12 +335,31 @@ namespace PWWrapper
                 Convert.ToInt32(source["o_defaultstor"]), (flags & ProjectCopyDeleteAndExportFlags.IncludeWorkflow) != 0 ? Convert.ToInt32(source["o_workflowno"]) : 0);
             if (copy == 0)
                 return 0;
+            DataRow rich = RichProjectRow(projectId);
+            if (rich != null)
+            {
+                string columns = string.Join(", ", Select(Db, string.Format("select name from pragma_table_info('{0}') where name <> 'o_instanceid'", rich[0])).Rows.Cast<DataRow>().Select(r => "\"" + r[0] + "\""));
+                Execute(Db, columns.Length == 0 ? string.Format("insert into \"{0}\" default values", rich[0])
+                    : string.Format("insert into \"{0}\" ({1}) select {1} from \"{0}\" where o_instanceid = @p0", rich[0], columns), rich[1]);
+                Execute(Db, "update dms_proj set o_type = @p0, o_classid = @p1, o_instanceid = last_insert_rowid() where o_projectno = @p2", (int)ProjectType.FL_RICH_PROJECT, rich[2], copy);
+            }
             if ((flags & ProjectCopyDeleteAndExportFlags.DontProcessDocuments) == 0)
                 CopyDocuments(projectId, copy);
             if ((flags & ProjectCopyDeleteAndExportFlags.DontProcessSubFolders) == 0)
                 foreach (DataRow child in Select(Db, "select o_projectno from dms_proj where o_parentno = @p0", projectId).Rows)
                     CopyProject(Convert.ToInt32(child[0]), copy, flags);
             return copy;
+        }
+
+        /// <summary>
+        /// Copies a folder with its whole branch under another folder, with documents unless
+        /// CopyNoDocs is given; the copy keeps the folder's workflow.
+        /// </summary>
+        public static bool aaApi_CopyProject(int projectId, int parentId, ProjectCopyDeleteAndExportFlags flags, IntPtr sourceContext, IntPtr targetContext, ref int messageId)
+        {
+            int copy = 0;
+            return aaApi_CopyProjectWithHierarchy(projectId, parentId, (flags & ProjectCopyDeleteAndExportFlags.CopyNoDocs) | ProjectCopyDeleteAndExportFlags.IncludeWorkflow,
+                ProjectCopyDeleteAndExportFlags.None, sourceContext, targetContext, ref copy);
         }
 
         public static string GetProjectGuidStringFromId(int projectId)

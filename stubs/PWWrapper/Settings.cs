@@ -10,7 +10,7 @@ namespace PWWrapper
     public partial class PWWrapper
     {
         /// <summary>Generic datasource settings: the audit trail's second table is where older audit records go.</summary>
-        public enum DatasourceGenericSettings { PW_DSGENERICSET_AUDTTRL_LOC = 1, AuditTrailSecondaryTableName = 1, DSGSI_AUDIT_TABLE_2 = 1 }
+        public enum DatasourceGenericSettings { PW_DSGENERICSET_AUDTTRL_LOC = 1, AuditTrailSecondaryTableName = 1, DSGSI_AUDIT_TABLE_2 = 1, eDatasourceGenericSetting_ArchiveDSN = 1, DGS_PROJECTWISE_SERVER = 1, DBObjNamePrefix = 2 }
 
         public static int GetPWNumericSetting(int settingId)
         {
@@ -39,13 +39,13 @@ namespace PWWrapper
             SetSetting(settingId, null, value);
         }
 
-        /// <summary>The value of a generic setting; the audit trail's second table is dms_aud2 unless set.</summary>
+        /// <summary>The value of a generic setting: unless set, the audit trail's second table is dms_aud2 and the database objects have no prefix.</summary>
         public static bool aaApi_GetStringSetting(DatasourceGenericSettings setting, StringBuilder value, ref int capacity)
         {
             if (Db == null)
                 return false;
             string text = GetPWStringSetting(-(int)setting);
-            value.Clear().Append(string.IsNullOrEmpty(text) ? "dms_aud2" : text);
+            value.Clear().Append(!string.IsNullOrEmpty(text) ? text : setting == DatasourceGenericSettings.PW_DSGENERICSET_AUDTTRL_LOC ? "dms_aud2" : "");
             capacity = value.Length + 1;
             return Ok();
         }

@@ -104,5 +104,16 @@ namespace PWWrapper
             object value = Scalar(statistic[0]);
             return value == null ? 0 : (ulong)Math.Round(Convert.ToDouble(value));
         }
+
+        /// <summary>The statistics are counted from the store when read, so they are always fresh while logged in.</summary>
+        public static bool aaApi_RefreshDatasourceStatistics()
+        {
+            return Db != null && Ok();
+        }
+
+        public static bool aaApi_SelectDatasourceStatistics()
+        {
+            return Db != null && Ok();
+        }
     }
 }

@@ -63,7 +63,9 @@ namespace PWWrapper
         private static int SelectedInt(string kind, string column, int index)
         {
             object value = Selected(kind, column, index);
-            return value == null ? 0 : Convert.ToInt32(value, CultureInfo.InvariantCulture);
+            int number;
+            // A text property read as a number (a version such as "" or "B") gives 0 unless it is a number.
+            return value == null || (value is string && !int.TryParse((string)value, out number)) ? 0 : Convert.ToInt32(value, CultureInfo.InvariantCulture);
         }
 
         private static string SelectedString(string kind, string column, int index)
@@ -104,7 +106,7 @@ namespace PWWrapper
 
         private static string Now()
         {
-            return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
         }
 
         /// <summary>Oracle's to_date for the formats the module writes; the store keeps dates as ISO text.</summary>
@@ -114,7 +116,7 @@ namespace PWWrapper
             public override object Invoke(object[] args)
             {
                 string format = Convert.ToString(args[1]).Replace("YYYY", "yyyy").Replace("DD", "dd").Replace("HH24", "HH").Replace("MI", "mm").Replace("SS", "ss");
-                return DateTime.ParseExact(Convert.ToString(args[0]), format, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                return DateTime.ParseExact(Convert.ToString(args[0]), format, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             }
         }
 
@@ -132,6 +134,9 @@ namespace PWWrapper
                 return null;
             foreach (KeyValuePair<string, string> alias in s_viewAliases)
                 sql = Regex.Replace(sql, @"\b" + alias.Key + @"\b", alias.Value, RegexOptions.IgnoreCase);
+            // A select list's "name = literal" (an alias written the SQL Server way) is "literal as name".
+            if (Regex.IsMatch(sql, @"^\s*select\b", RegexOptions.IgnoreCase))
+                sql = Regex.Replace(sql, @",\s*(\w+)\s*=\s*('(?:[^']|'')*'|-?\d+)(?=\s*(?:,|from\b))", ", $2 as $1", RegexOptions.IgnoreCase);
             // SQLite keeps no column widths: "alter table t modify (c type(n))" only checks that t has c.
             return Regex.Replace(sql, @"^\s*alter\s+table\s+(\w+)\s+modify\s*\(\s*(\w+)\s[^)]*\)\s*\)\s*$", "select $2 from $1 where 0", RegexOptions.IgnoreCase);
         }

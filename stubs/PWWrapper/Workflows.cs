@@ -17,14 +17,14 @@ namespace PWWrapper
         public enum StateProperty { Name = 2, STATE_Name = 2, StateName = 2, State_Name = 2, aaAPI_ST_NAME = 2, Description = 3 }
         private static readonly string[] s_stateColumns = { "o_stateno", "o_stateno", "o_statename", "o_statedesc" };
 
+        /// <summary>Properties of a workflow's state link; the caller reads each link's state as its DefaultStateID, the first link's being the default.</summary>
         public enum WorkflowStateProperty
         {
-            StateId = 1, CurrentState = 1, State = 1,
+            StateId = 1, CurrentState = 1, State = 1, DefaultStateID = 1,
             PreviousStateID = 2, PreviousStateId = 2, PreviousState = 2,
             NextStateID = 3, NextStateId = 3, NextState = 3,
-            DefaultStateID = 4
         }
-        private static readonly string[] s_workflowStateColumns = { null, "o_stateno", "o_prevstateno", "o_nextstateno", "o_defstateno" };
+        private static readonly string[] s_workflowStateColumns = { null, "o_stateno", "o_prevstateno", "o_nextstateno" };
 
         public static int aaApi_SelectWorkflow(int workflowId)
         {
@@ -146,7 +146,7 @@ namespace PWWrapper
         public static int aaApi_SelectWorkflowStateLinks(int workflowId, int stateId)
         {
             return SelectInto("link", "select * from (select o_workflowno, o_stateno, o_seq, lag(o_stateno, 1, 0) over w as o_prevstateno, " +
-                "lead(o_stateno, 1, 0) over w as o_nextstateno, first_value(o_stateno) over w as o_defstateno from dms_wfstate where o_workflowno = @p0 " +
+                "lead(o_stateno, 1, 0) over w as o_nextstateno from dms_wfstate where o_workflowno = @p0 " +
                 "window w as (order by o_seq)) where @p1 = -1 or o_stateno = @p1 order by o_seq", workflowId, stateId);
         }
 

@@ -9,7 +9,8 @@ create table dms_user (
     o_type text,
     o_secprovider text,
     o_admin integer not null default 0,
-    o_disable integer not null default 0
+    o_disable integer not null default 0,
+    o_credatetime text default (datetime('now', 'localtime'))
 );
 create table dms_gcfg (
     o_paramno integer primary key,
@@ -38,6 +39,7 @@ create table dms_proj (
     o_instanceid integer not null default 0,
     o_defaultwsid integer not null default 0,
     o_cdbid integer not null default 0,
+    o_category integer not null default 0,
     o_subprojects text,
     o_creatorno integer,
     o_credatetime text,
@@ -72,6 +74,7 @@ create table dms_doc (
     o_lockdate text,
     o_final integer not null default 0,
     o_settype integer not null default 0,
+    o_deptno integer not null default 0,
     o_deleted integer not null default 0,
     o_wsid integer not null default 0,
     o_wsrev integer not null default 0,
@@ -129,10 +132,59 @@ create table ods_class (
     o_classid integer primary key autoincrement,
     o_classname text not null,
     o_classdesc text,
-    o_tablename text not null,
+    o_tablename text,
+    o_seqname text,
     o_catname text,
-    o_modtime text
+    o_modtime text,
+    o_parentid integer not null default 0,
+    o_keyattrid integer not null default 0,
+    o_label text
 );
+create table ods_attr (
+    o_attrid integer primary key autoincrement,
+    o_attrname text not null,
+    o_attrdesc text,
+    o_type integer not null default 0,
+    o_datatype integer not null default 0,
+    o_datalen integer not null default 0,
+    o_visibility integer not null default 0,
+    o_label text
+);
+create table ods_attrdb (
+    attrid integer primary key,
+    attrcontrol integer not null default 0,
+    colname text
+);
+create table ods_classattr (
+    o_classid integer not null,
+    o_attrid integer not null,
+    o_order integer not null default 0
+);
+create table ods_qualifier (
+    o_qualid integer primary key autoincrement,
+    o_qualname text not null
+);
+create table ods_classqual (
+    o_classid integer not null,
+    o_qualid integer not null,
+    o_flags integer not null default 0
+);
+create table ods_attrqualifier (
+    attrid integer not null,
+    qualid integer not null,
+    qualtype integer not null default 0,
+    value1 integer not null default 0,
+    value2 integer not null default 0
+);
+create table dms_projres (
+    o_projectno integer not null,
+    o_restype integer not null,
+    o_resid integer not null,
+    o_flags integer not null default 0
+);
+-- The class that rich-project classes are made below, and the qualifiers the module names.
+insert into ods_class (o_classname, o_classdesc) values ('PWProject', 'Project');
+insert into ods_qualifier (o_qualname) values ('AAQUAL_PROJECTTYPE'), ('ForceToList');
 create table dms_query (
     o_queryno integer primary key autoincrement,
     o_name text not null,
@@ -204,4 +256,151 @@ create table dms_ftypeassoc (
     o_applno integer not null,
     o_extensionfrom text not null,
     o_extensionto text
+);
+-- Managed workspaces, renditions and locations (stubs/PWWrapper/Workspaces.cs, Renditions.cs,
+-- Geo.cs): configuration blocks attached to folders and their variables; rendition profiles with
+-- their default options, the folders' default profiles and the submitted requests; the shapes of
+-- folders (o_itemno 0) and documents as well-known text.
+create table dms_cfgblock (
+    o_blockno integer primary key autoincrement,
+    o_assoctype integer not null default 1,
+    o_objectno integer not null,
+    o_level integer not null default 0,
+    o_name text not null,
+    o_desc text
+);
+create table dms_cfgvar (
+    o_varno integer primary key autoincrement,
+    o_blockno integer not null,
+    o_name text not null,
+    o_values text
+);
+create table dms_rendprof (
+    o_profileno integer primary key autoincrement,
+    o_name text not null,
+    o_desc text,
+    o_presentation text,
+    o_rendition text,
+    o_filename text,
+    o_destination text
+);
+create table dms_rendproj (
+    o_projectno integer primary key,
+    o_profileno integer not null
+);
+create table dms_rendreq (
+    o_requestno integer primary key autoincrement,
+    o_docguid text not null,
+    o_flags integer not null default 0,
+    o_presentation text,
+    o_rendition text not null,
+    o_filename text,
+    o_destination text,
+    o_outpattern text,
+    o_userno integer,
+    o_credatetime text
+);
+create table dms_geoloc (
+    o_projectno integer not null,
+    o_itemno integer not null default 0,
+    o_wkt text not null
+);
+-- Users, groups, user lists, access control and the audit trail (stubs/PWWrapper/Users.cs,
+-- Security.cs, Audit.cs). Columns declared int read back as Int32, as the module's casts need.
+create table dms_usetting (
+    o_userno integer not null,
+    o_settingno integer not null,
+    o_numval integer,
+    primary key (o_userno, o_settingno)
+);
+create table dms_identity (
+    o_userno int primary key,
+    o_idpno int not null default 0,
+    o_idname text not null
+);
+create table dms_idprovider (
+    o_idpno int primary key,
+    o_idprovider text not null
+);
+create table dms_group (
+    o_groupno integer primary key autoincrement,
+    o_groupname text not null,
+    o_groupdesc text
+);
+create table dms_grpmem (
+    o_groupno integer not null,
+    o_userno integer not null,
+    primary key (o_groupno, o_userno)
+);
+create table dms_ulist (
+    o_listno integer primary key autoincrement,
+    o_listname text not null,
+    o_listdesc text,
+    o_listtype integer not null default 1
+);
+create table dms_ulmem (
+    o_listno integer not null,
+    o_memtype integer not null,
+    o_memberno integer not null,
+    primary key (o_listno, o_memtype, o_memberno)
+);
+create table dms_acl (
+    o_aclno integer primary key autoincrement,
+    o_objtype integer not null,
+    o_objno integer not null,
+    o_objno2 integer not null default 0,
+    o_workflowno integer not null default 0,
+    o_stateno integer not null default 0
+);
+create table dms_acce (
+    o_aclno integer not null,
+    o_objtype integer not null,
+    o_memtype integer not null,
+    o_memberno integer not null,
+    o_mask integer not null,
+    primary key (o_aclno, o_memtype, o_memberno)
+);
+create table dms_audt (
+    o_audtno integer primary key autoincrement,
+    o_objtype int not null,
+    o_objguid text,
+    o_objno int,
+    o_action int not null,
+    o_userno int,
+    o_acttime text,
+    o_comments text,
+    o_numparam1 int,
+    o_numparam2 int,
+    o_textparam text,
+    o_guidparam text,
+    o_username text,
+    o_userdesc text,
+    o_itemname text,
+    o_itemdesc text,
+    o_parentguid text
+);
+create table dms_auditcfg (
+    o_rectype integer not null,
+    o_action integer not null,
+    o_enabled integer not null,
+    primary key (o_rectype, o_action)
+);
+-- Sets and departments (stubs/PWWrapper/Sets.cs): one row for each member of a set; a set is
+-- named by its set document (parent), its type is 1 for a flat set, 2 for a reference set; o_flags
+-- 1: the member is checked out with the set.
+create table dms_setm (
+    o_memberno integer primary key autoincrement,
+    o_settype integer not null,
+    o_parentprojno integer not null,
+    o_parentno integer not null,
+    o_pdocguid text not null,
+    o_childprojno integer not null,
+    o_childno integer not null,
+    o_cdocguid text not null,
+    o_flags integer not null default 0
+);
+create table dms_dept (
+    o_deptno integer primary key autoincrement,
+    o_deptname text not null,
+    o_deptdesc text
 );

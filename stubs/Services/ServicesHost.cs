@@ -1,5 +1,6 @@
 // Stands in for the web services that the libraries call: the web-service gateway (WSG v2 routes
-// and its $btsbatch endpoint, served from InstanceStore) and its token service
+// and its $btsbatch endpoint, served from InstanceStore, with the transmittal service's
+// operations and blob store in TransmittalService) and its token service
 // (rest/ActiveSTSService/json/IssueEx, which hands out a SAML assertion). A loopback HTTP server
 // on 127.0.0.1.
 using System;
@@ -21,6 +22,7 @@ namespace Services
     {
         private readonly HttpListener m_listener = new HttpListener();
         private readonly InstanceStore m_store = new InstanceStore();
+        private readonly TransmittalService m_transmittal;
 
         /// <summary>
         /// Listens on 127.0.0.1:port; port 0 takes a free one.
@@ -35,6 +37,7 @@ namespace Services
                 probe.Stop();
             }
             BaseUrl = string.Format("http://127.0.0.1:{0}/", port);
+            m_transmittal = new TransmittalService(m_store, BaseUrl);
             m_listener.Prefixes.Add(BaseUrl);
             m_listener.Start();
             Task.Run(Listen);
@@ -68,10 +71,12 @@ namespace Services
                 {
                     return;
                 }
-                _ = Task.Run(() => Serve(context));
+                _ = Task.Run(() => { Log("start " + context.Request.HttpMethod + " " + context.Request.RawUrl); try { Serve(context); Log("end"); } catch (Exception e) { Log(e.ToString()); } });
             }
         }
 
+        private static readonly object s_log = new object();
+        private static void Log(string s) { lock (s_log) System.IO.File.AppendAllText("/tmp/h4/serve.log", s + "\n"); }
         private void Serve(HttpListenerContext context)
         {
             var request = context.Request;
@@ -80,10 +85,20 @@ namespace Services
             int status = 200;
             try
             {
-                var body = new StreamReader(request.InputStream).ReadToEnd();
-                if (request.HttpMethod == "POST" && path == "/rest/ActiveSTSService/json/IssueEx")
+                var bytes = new MemoryStream();
+                request.InputStream.CopyTo(bytes);
+                var body = Encoding.UTF8.GetString(bytes.ToArray());
+                if (path.StartsWith(TransmittalService.BlobPath))
+                {
+                    answer = Blob(request, context.Response, bytes.ToArray(), out status);
+                }
+                else if (request.HttpMethod == "POST" && path == "/rest/ActiveSTSService/json/IssueEx")
                 {
                     answer = Json(IssueToken(request.Headers["Authorization"], body));
+                }
+                else if (request.HttpMethod == "GET" && path == Geocoding.Path)
+                {
+                    answer = Geocoding.Answer(request.QueryString);
                 }
                 else if (string.IsNullOrEmpty(request.Headers["Authorization"]))
                 {
@@ -91,11 +106,11 @@ namespace Services
                 }
                 else if (request.HttpMethod == "POST" && path == "/v2.0/$btsbatch")
                 {
-                    answer = Batch(request.ContentType, body);
+                    answer = Batch(request.ContentType, body, request.Headers["Authorization"]);
                 }
                 else
                 {
-                    answer = Json(Gateway(request.HttpMethod, request.RawUrl, body, out status));
+                    answer = Json(Gateway(request.HttpMethod, request.RawUrl, body, request.Headers["Authorization"], out status));
                 }
             }
             catch (GatewayError ex)
@@ -118,6 +133,22 @@ namespace Services
             }
         }
 
+        /// <summary>
+        /// A block blob PUT or GET at an upload URI, answered with the headers the storage client
+        /// reads.
+        /// </summary>
+        private HttpContent Blob(HttpListenerRequest request, HttpListenerResponse response, byte[] content, out int status)
+        {
+            var blob = m_transmittal.Blob(request.HttpMethod, request.Url.AbsolutePath.Substring(TransmittalService.BlobPath.Length), request.QueryString["sig"], request.Headers["x-ms-blob-type"], content);
+            status = request.HttpMethod == "PUT" ? 201 : 200;
+            response.AddHeader("ETag", "\"" + Convert.ToBase64String(System.Security.Cryptography.MD5.HashData(blob)) + "\"");
+            response.AddHeader("Last-Modified", DateTime.UtcNow.ToString("R"));
+            response.AddHeader("x-ms-blob-type", "BlockBlob");
+            var answer = new ByteArrayContent(request.HttpMethod == "PUT" ? new byte[0] : blob);
+            answer.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+            return answer;
+        }
+
         private static HttpContent Json(JObject json)
         {
             return new StringContent(json.ToString(Formatting.None), Encoding.UTF8, "application/json");
@@ -132,7 +163,7 @@ namespace Services
         /// One request to v2.0/Repositories/{repo}/{schema}/{class}[/{id}], from the raw path and
         /// query. A list may name its class with !poly.
         /// </summary>
-        private JObject Gateway(string method, string rawUrl, string body, out int status)
+        private JObject Gateway(string method, string rawUrl, string body, string authorization, out int status)
         {
             var query = rawUrl.Contains('?') ? rawUrl.Substring(rawUrl.IndexOf('?') + 1) : null;
             var segments = (query == null ? rawUrl : rawUrl.Substring(0, rawUrl.IndexOf('?')))
@@ -147,6 +178,11 @@ namespace Services
             }
             lock (m_store)
             {
+                if (method == "POST" && segments.Length == 5 && m_transmittal.IsOperation(segments[4]))
+                {
+                    status = 201;
+                    return m_transmittal.Run(segments[2], segments[3], segments[4], json, authorization);
+                }
                 return m_store.Handle(method, segments[2], segments[3], segments[4].Replace("!poly", ""), segments.Length == 6 ? segments[5] : null, query, json, out status);
             }
         }
@@ -155,7 +191,7 @@ namespace Services
         /// Each application/http part is answered as a request of its own, in order, with one
         /// application/http response part.
         /// </summary>
-        private HttpContent Batch(string contentType, string body)
+        private HttpContent Batch(string contentType, string body, string authorization)
         {
             var content = new StringContent(body);
             content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
@@ -168,7 +204,7 @@ namespace Services
                 JObject json;
                 try
                 {
-                    json = Gateway(request.Method.Method, request.RequestUri.PathAndQuery, requestBody, out status);
+                    json = Gateway(request.Method.Method, request.RequestUri.PathAndQuery, requestBody, authorization, out status);
                 }
                 catch (GatewayError ex)
                 {

@@ -23,7 +23,15 @@
     X(int, aaApi_CreateEnvAttrDef, (const void *definition), (definition)) \
     X(int, aaApi_CreateDatasourceConfigEntry, (const void *parameters), (parameters)) \
     X(int, aaApi_DeleteDocument, (unsigned flags, int project, int document), (flags, project, document)) \
+    X(int, aaApi_SelectAllSets, (void), ()) \
+    X(int, aaApi_GetSetId, (int i), (i)) \
+    X(intptr_t, aaApi_SelectSetDataBuffer, (int set), (set)) \
+    X(intptr_t, aaApi_SelectSetMastersDataBuffer, (int project, int document), (project, document)) \
     X(int, aaApi_CodeSerialGenerateInit, (void), ()) \
+    X(int, aaApi_GetAuditLoggingSetting, (int recordType, int action), (recordType, action)) \
+    X(int, aaApi_CreateProjectResources, (int project, int type, int resource, int flags), (project, type, resource, flags)) \
+    X(int, aaApi_DeleteProjectResources, (int project, int type, int resource), (project, type, resource)) \
+    X(int, aaOApi_SetAttributeLabel, (intptr_t attribute, int interfaceId, const void *label), (attribute, interfaceId, label)) \
     X(int, aaApi_CodeSerialGenerateFieldAdd, (int table, int column, const void *value), (table, column, value)) \
     X(int, aaApi_CodeSerialGenerate, (int environment, int table, int column, const void *parameters, const int *records, int count, int *serials), \
         (environment, table, column, parameters, records, count, serials))

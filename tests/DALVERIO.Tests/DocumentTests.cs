@@ -191,5 +191,28 @@ namespace DALVERIO.Tests
             Assert.Equal("imported", imported.Properties["Name"].Value);
             Assert.Equal("imported bytes", File.ReadAllText(Directory.GetFiles(Path.Combine(m_module.Folder, "J15S"), "imported.txt", SearchOption.AllDirectories).Single()));
         }
+    
+        [Fact]
+        public void ArchiveExportAndImport()
+        {
+            string files = Setup("J16", "A");
+            m_module.Run(@"New-PWDocument -FolderPath 'J16\A' -FilePath '{0}'", NewFile(files, "kept.txt", "version one"));
+            m_module.Run(@"New-PWDocument -FolderPath 'J16\A' -FilePath '{0}'", NewFile(files, "plain.txt", "plain bytes"));
+            m_module.Run(@"$d = Get-PWDocumentsBySearch -FolderPath 'J16\A' -DocumentName kept.txt; New-PWDocumentVersion $d -VersionString 2 | Out-Null; Update-PWDocumentFile $d -NewFile '{0}'",
+                NewFile(files, "kept2.txt", "version two"));
+            string archive = Directory.CreateDirectory(Path.Combine(files, "archive")).FullName;
+            m_module.Run(@"Export-PWDocumentsToArchive -OutputFolder '{0}' -ProjectWiseFolder 'J16\A' -OutputFileName j16.db", archive);
+            DataSet exported = (DataSet)m_module.Run(@"Export-PWDocumentsToDataSet -ProjectWiseFolder 'J16\A'").Single().BaseObject;
+            Assert.Equal(3, exported.Tables["General_Documents_Table"].Rows.Count);
+
+            m_module.Run(@"Import-PWDocumentsFromArchive -InputFile '{0}' -TargetProjectWiseFolder J16Copy -DefaultStorage J16S", Path.Combine(archive, "j16.db"));
+            PSObject[] versions = Documents(@"J16Copy", "-GetVersionsToo");
+            Assert.Equal(new[] { "kept.txt", "kept.txt", "plain.txt" }, Names(versions));
+            PSObject active = Documents(@"J16Copy", "-DocumentName kept.txt").Single();
+            Assert.Equal("2", active.Properties["Version"].Value);
+            string local = (string)m_module.Run(@"Get-PWDocumentsBySearch -FolderPath J16Copy -DocumentName kept.txt | CheckOut-PWDocuments").Single().Properties["CheckedOutLocalFileName"].Value;
+            Assert.Equal("version two", File.ReadAllText(local));
+            Assert.Equal("plain bytes", File.ReadAllText((string)m_module.Run(@"Get-PWDocumentsBySearch -FolderPath J16Copy -DocumentName plain.txt | CheckOut-PWDocuments").Single().Properties["CheckedOutLocalFileName"].Value));
+        }
     }
 }

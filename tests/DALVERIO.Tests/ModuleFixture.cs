@@ -51,6 +51,12 @@ namespace DALVERIO.Tests
 
         public ErrorRecord[] Errors { get; private set; }
 
+        /// <summary>Hands an object the test made to the session, as $name.</summary>
+        public void SetVariable(string name, object value)
+        {
+            m_runspace.SessionStateProxy.SetVariable(name, value);
+        }
+
         public void Dispose()
         {
             Run("Undo-PWLogin");

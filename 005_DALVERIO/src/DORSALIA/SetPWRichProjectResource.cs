@@ -5,6 +5,8 @@ using System.Runtime.InteropServices; //Needed for the following DLLImport state
 
 namespace DORSALIA
 {
+    using PWWrapper = DALVERIO.PWWrapper;
+
     /// <summary>
     /// The cmdlet sets, inherits or clears the resources of a given type on a rich project.
     /// </summary>

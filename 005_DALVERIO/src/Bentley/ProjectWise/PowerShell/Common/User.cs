@@ -5,6 +5,7 @@ using System.Threading.Tasks;using System.Data;
 
 namespace Bentley.ProjectWise.PowerShell.Common
 {
+    using PWWrapper = DALVERIO.PWWrapper;
     #region User
     /// <summary>
     /// Represents a user object from older SELTETOR based API
@@ -124,7 +125,7 @@ namespace Bentley.ProjectWise.PowerShell.Common
             _isConnected = PWWrapper.aaApi_IsUserConnected(userID);
             // Disabled is true when the enabled property equals 1, so it holds the raw comparison
             // result.
-            Disabled = PWWrapper.aaApi_GetUserNumericProperty(PWWrapper.UserProperty.USER_PROP_ENABLED, 0) == 1;
+            Disabled = PWWrapper.aaApi_GetUserNumericProperty(PWWrapper.UserProperty.USER_PROP_ENABLED, 0) == 0; // mended: "== 1" made every enabled user Disabled
             string authmode = PWWrapper.aaApi_GetUserStringProperty(PWWrapper.UserProperty.USER_PROP_AUTHTYPE, 0);
             // Auth modes other than "W" or "D" leave Type at the enum default.
             if (authmode.ToUpper() == "W")

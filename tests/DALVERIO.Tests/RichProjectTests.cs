@@ -55,7 +55,14 @@ namespace DALVERIO.Tests
             File.WriteAllText(Path.Combine(files, "plan.txt"), "plan");
             m_module.Run("New-PWStorageArea J5S localhost '{0}'", Path.Combine(m_module.Folder, "J5S"));
             NewProjectType("Job", "Client", "Budget");
-            m_module.Run(@"New-PWFolder 'J5\Templates\JobTemplate\Drawings' J5S; New-PWDocument -FolderPath 'J5\Templates\JobTemplate\Drawings' -FilePath '{0}'", Path.Combine(files, "plan.txt"));
+            W.aaApi_ExecuteSqlStatement("create table j5attrs (o_projectno integer, o_itemno integer, a_attrno integer, client varchar(40))");
+            int environment = 0, table = 0, idColumn = 0;
+            Assert.True(W.CreateEnv(ref environment, "j5attrs", "J5Attrs", "project values on documents"));
+            m_module.Run(@"New-PWFolder 'J5\Templates\JobTemplate\Drawings' J5S -Environment J5Attrs; New-PWDocument -FolderPath 'J5\Templates\JobTemplate\Drawings' -FilePath '{0}'", Path.Combine(files, "plan.txt"));
+            int folder = (int)m_module.Run(@"(Get-PWFolders -FolderPath 'J5\Templates\JobTemplate\Drawings' -JustOne).ProjectID").Single().BaseObject;
+            Assert.True(W.aaApi_GetEnvTableInfoByProject(folder, ref environment, ref table, ref idColumn));
+            Assert.True(W.CreateEnvAttrDef(environment, table, W.GetAttributeColumnNamesFromEnvironment(environment)["client"] is int column ? column : 0, 0,
+                (int)W.AttributeDefaultValueTypes.Variable, "$PROJECT#Client$", 40, "", 0, 0, ""));
             m_module.Run(@"New-PWRichProject -InputFolder (Get-PWFolders -FolderPath 'J5\Templates\JobTemplate' -JustOne) -UpgradeIfExists -ProjectType Job -ProjectProperties @{{Client='template'}}");
             m_module.Run(@"Set-PWCustomNumericSetting 144 (Get-PWFolders -FolderPath 'J5\Templates' -JustOne).ProjectID");
 
@@ -83,6 +90,12 @@ namespace DALVERIO.Tests
             m_module.Run(@"New-PWRichProject -InputFolder (Get-PWFolders -FolderPath 'J5\Jobs\J-1\Drawings' -JustOne) -UpgradeIfExists -ProjectType Job");
             m_module.Run(@"Update-PWPropagateProjectPropertiesToSubProjects -InputFolders (Get-PWRichProjects -FolderPath 'J5\Jobs\J-1')");
             Assert.Equal("Acme", Properties(@"J5\Jobs\J-1\Drawings")["Client"]);
+
+            m_module.Run(@"Update-PWPropagateProjectProperties -FolderPath 'J5\Jobs\J-1'");
+            Assert.Equal("Acme", m_module.Run(@"Get-PWDocumentsBySearch -FolderPath 'J5\Jobs\J-1' -GetAttributes").Single().Properties["Attributes"].Value is List<SortedList<string, string>> rowsOfDocument ? rowsOfDocument.Single()["client"] : null);
+
+            m_module.Run(@"Convert-PWRichProjectToFolder 'J5\Jobs\J-2'");
+            Assert.DoesNotContain(@"J5\Jobs\J-2", m_module.Run(@"Get-PWRichProjects -FolderPath 'J5\Jobs'").Select(p => (string)p.Properties["FullPath"].Value));
 
             m_module.Run(@"Set-PWRichProjectResource -FolderPath 'J5\Jobs\J-1' -ResourceType storagearea -ResourceMemberName J5S");
             DataTable resources = W.CreateDataTableFromSQLSelect("select o_resid from dms_projres r join dms_stor s on s.o_storno = r.o_resid where s.o_storname = 'J5S'", "Resources");

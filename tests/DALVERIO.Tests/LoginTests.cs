@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Management.Automation;
 using Xunit;
 
 namespace DALVERIO.Tests
@@ -50,9 +51,15 @@ namespace DALVERIO.Tests
             Assert.Equal("localhost", entry.Properties["HostName"].Value);
             Assert.Equal("ODBC/Oracle", entry.Properties["Type"].Value);
             Assert.Equal("False", entry.Properties["SSO"].Value);
-            Assert.Single(m_module.Run("Get-PWDSConfigEntry -Server localhost"));
+            Assert.Contains("tests", m_module.Run("Get-PWDSConfigEntry -Server localhost").Select(e => (string)e.Properties["Name"].Value));
             Assert.Empty(m_module.Run("Get-PWDSConfigEntry -DatasourceName other"));
             Assert.Empty(m_module.Run("Get-PWDSConfigEntry -Server elsewhere"));
+
+            m_module.Run("New-PWDatasourceConfigurationEntry dbhost configured odbcname dbadmin dbsecret -IsSSO");
+            PSObject configured = m_module.Run("Get-PWDSConfigEntry -Server dbhost").Single();
+            Assert.Equal("configured", configured.Properties["Name"].Value);
+            Assert.Equal("SQL Server", configured.Properties["Type"].Value);
+            Assert.Equal("True", configured.Properties["SSO"].Value);
 
             string guid = (string)m_module.Run("Get-PWDatasourceGuid").Single().BaseObject;
             Assert.True(Guid.TryParse(guid, out _));

@@ -28,8 +28,8 @@ namespace WSGSharp
             { ExpressionType.LessThanOrEqual, "le" },
         };
 
-        private readonly Func<MemberInfo, string> m_getPrefix;
-        private readonly bool m_useLegacyWsgId;
+        protected readonly Func<MemberInfo, string> m_getPrefix;
+        protected readonly bool m_useLegacyWsgId;
 
         public FilterBuilder(Func<MemberInfo, string> getPrefix, bool useLegacyWsgId)
         {
@@ -44,7 +44,7 @@ namespace WSGSharp
             return text.ToString();
         }
 
-        public void Build(Expression expression, StringBuilder text)
+        public virtual void Build(Expression expression, StringBuilder text)
         {
             string op;
             if (expression.NodeType == ExpressionType.Convert || expression.NodeType == ExpressionType.ConvertChecked)

@@ -8,25 +8,14 @@ namespace WSGSharp
     /// <summary>
     /// Turns q => q.OrderBy(x => x.A).ThenByDescending(x => x.B) into $orderby text: A asc,B desc.
     /// </summary>
-    internal class Sorter
+    internal class Sorter : FilterBuilder
     {
-        private readonly Func<MemberInfo, string> m_getPrefix;
-        private readonly bool m_useLegacyWsgId;
-
         public Sorter(Func<MemberInfo, string> getPrefix, bool useLegacyWsgId)
+            : base(getPrefix, useLegacyWsgId)
         {
-            m_getPrefix = getPrefix;
-            m_useLegacyWsgId = useLegacyWsgId;
         }
 
-        public string Build(Expression expression)
-        {
-            var text = new StringBuilder();
-            Build(expression, text);
-            return text.ToString();
-        }
-
-        public void Build(Expression expression, StringBuilder text)
+        public override void Build(Expression expression, StringBuilder text)
         {
             var call = expression as MethodCallExpression;
             if (call == null || call.Arguments.Count != 2)

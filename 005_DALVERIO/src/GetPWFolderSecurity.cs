@@ -76,7 +76,9 @@ namespace DALVERIO
                     return;
                 }
 
-                // Mended: this used the ProjectID of the first input folder for every input folder.
+                // Mended: this used the ProjectID of the first input folder for every input folder,
+                // and each folder's table repeated its rows once for every folder before it.
+                slProjects.Clear();
                 if (inputFolders[i].ProjectID > 0)
                 {
                     getProjectInfo(inputFolders[i].ProjectID);

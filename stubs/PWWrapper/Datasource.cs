@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -341,6 +342,30 @@ namespace PWWrapper
             return table;
         }
 
+        /// <summary>
+        /// SQLite keeps times as text, and an aggregate such as max() of a time column has no declared type;
+        /// the server gives such a column as a date-time, so a text column that holds only date-times becomes one.
+        /// </summary>
+        private static DataTable TypeDateColumns(DataTable table)
+        {
+            DateTime time;
+            foreach (DataColumn column in table.Columns.Cast<DataColumn>().ToList())
+            {
+                List<object> values = table.Rows.Cast<DataRow>().Select(row => row[column]).ToList();
+                if (column.DataType != typeof(string) || !values.Any(v => v is string) || !values.All(v => v == DBNull.Value ||
+                    DateTime.TryParseExact((string)v, new[] { "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm:ss.FFFFFFF", "yyyy-MM-ddTHH:mm:ss.FFFFFFF" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out time)))
+                    continue;
+                DataColumn typed = table.Columns.Add(column.ColumnName + "\u0001", typeof(DateTime));
+                foreach (DataRow row in table.Rows)
+                    row[typed] = row[column] == DBNull.Value ? (object)DBNull.Value : DateTime.Parse((string)row[column], CultureInfo.InvariantCulture);
+                int ordinal = column.Ordinal;
+                table.Columns.Remove(column);
+                typed.ColumnName = column.ColumnName;
+                typed.SetOrdinal(ordinal);
+            }
+            return table;
+        }
+
         /// <summary>Runs a select on the active datasource; on failure the table is empty and the last error says why.</summary>
         public static DataTable CreateDataTableFromSQLSelect(string sql, string tableName)
         {
@@ -354,7 +379,7 @@ namespace PWWrapper
             {
                 string statement = Dialect(sql);
                 if (statement != null)
-                    table = Select(s_current.Connection, statement);
+                    table = TypeDateColumns(Select(s_current.Connection, statement));
                 table.TableName = tableName;
                 Ok();
             }

@@ -15,7 +15,7 @@ namespace PWWrapper
 {
     public partial class PWWrapper
     {
-        /// <summary>The value is the index of the column in s_documentColumns (1 and 20 are the ids that buffer reads use).</summary>
+        /// <summary>The value is the index of the column in s_documentColumns (1 and 20 are the ids that buffer reads use; the copy by project reads 21 as the file name).</summary>
         public enum DocumentProperty
         {
             aaAPI_DOC_ID = 1, DocumentID = 1, DocumentId = 1, lDocumentId = 1, Enum_DocProp_Id = 1, ITEMNO = 1, DOCUMENT_DOC_NO = 1,
@@ -38,13 +38,13 @@ namespace PWWrapper
             FileUpdater = 18,
             lDocType = 19,
             aaAPI_DOC_NAME = 20, Name = 20, NAME = 20, DocumentName = 20, PW_DOC_PROP_DOCUMENT_NAME = 20, PW_DOC_PROP_ITEMNAME = 20, WSdName = 20,
-            IsFinal = 21, FINAL_flag = 21,
             lDoccheckoutStatus = 22,
             PW_DOC_PROP_LOCK_DATE = 23,
             SDO = 24,
             Enum_DocProp_IsDeleted = 25,
             Enum_DocProp_WSId = 26,
             Enum_DocProp_WSRev = 27,
+            IsFinal = 28, FINAL_flag = 28,
             SetID = 1, SetNumber = 24, WSdSavedSet = 14,
         }
 
@@ -52,7 +52,7 @@ namespace PWWrapper
         {
             null, "o_itemno", "o_projectno", "o_filename", "o_itemdesc", "o_workflowno", "o_stateno", "o_version", "o_versionseq", "o_original", "o_status",
             "o_isold", "o_isactive", "o_credatetime", "o_updatetime", "o_fupdatetime", "o_creatorno", "o_updaterno", "o_fupdaterno", "o_itemtype", "o_itemname",
-            "o_final", "o_isout", "o_lockdate", "o_settype", "o_deleted", "o_wsid", "o_wsrev"
+            "o_filename", "o_isout", "o_lockdate", "o_settype", "o_deleted", "o_wsid", "o_wsrev", "o_final"
         };
 
         public enum DocumentType { PW_DOCTYPE_EMPTY = 0, Document = 1, DT_PROJECTWISE = 1, DT_PROJECTWISE_DOCUMENT = 1, PW_DOCTYPE_PRIME = 1, MicroStation = 1, Abstract = 15 }

@@ -37,7 +37,8 @@ namespace PWWrapper
         private static readonly string[] s_projectColumns =
         {
             null, "o_projectno", "o_parentno", "o_projectname", "o_projectdesc", "o_defaultstor", "o_envno", "o_workflowno",
-            "o_code", "o_type", "o_classid", "o_instanceid", "o_namepath", "o_projguid", "o_haschild", "o_containertype", "o_defaultwsid", "o_cdbid", "o_category"
+            "o_code", "o_type", "o_classid", "o_instanceid", "o_namepath", "o_projguid", "o_haschild", "o_containertype", "o_defaultwsid", "o_cdbid", "o_category",
+            null, null, "o_envno" // 21: the copy by project hands it on as the new folders' environment
         };
 
         /// <summary>A folder is a rich project when its type is this.</summary>

@@ -44,6 +44,8 @@ namespace DALVERIO.Tests
                 "$f | Update-PWFolderSecurity -MemberType group -MemberName j19Team -Role 'Project Leader'; $f | Update-PWFolderSecurity -MemberType ul -MemberName j19Old -MemberAccess r -DocumentSecurity");
             Assert.Equal(new[] { @"group|j19Team|document|382||J19", @"group|j19Team|folder|102||J19", @"user|j19ann|folder|6||J19", @"userlist|j19Old|document|4||J19" },
                 Security(@"J19\Sub"));
+            Assert.Equal(new[] { "J19", "J19", "J19", "J19", @"J19\Sub", @"J19\Sub", @"J19\Sub", @"J19\Sub" }, m_module.Run(
+                @"Get-PWFolderSecurity -InputFolder (Get-PWFolders -FolderPath J19 -JustOne), (Get-PWFolders -FolderPath 'J19\Sub' -JustOne)").Select(r => ((DataRow)r.BaseObject)["FullPath"]));
             Assert.Equal(new[] { "Doc |j19Old|userlist|4", "Doc |j19Team|group|382", "Proj|j19ann|user|6", "Proj|j19Team|group|102" },
                 m_module.Run("Get-PWFolders -FolderPath J19 -JustOne | Get-PWRichProjectRoles").Select(r => string.Join("|", r.Properties["ItemType"].Value,
                     r.Properties["Name"].Value, r.Properties["Type"].Value, r.Properties["Role"].Value)).OrderBy(s => s).ToArray());
@@ -90,6 +92,7 @@ namespace DALVERIO.Tests
             m_module.Run("Export-PWAccessControlToExcel J21Src '{0}' acl -AllLevels", export);
             Assert.Equal("Folder,ObjectType,MemberType,Member,Workflow,State,Mask", File.ReadLines(Path.Combine(export, "acl.csv")).First());
             Assert.True((bool)m_module.Run("Import-PWAccessControlFromExcel J21Dst '{0}'", Path.Combine(export, "acl.csv")).Single().BaseObject);
+            Assert.Contains("user|j21bob|document|30||", Security(@"J21Dst\A\B"));
             Assert.Equal(Security(@"J21Src\A\B").Select(r => r.Replace("J21Src", "")), Security(@"J21Dst\A\B").Select(r => r.Replace("J21Dst", "")));
             Assert.Equal(Security("J21Src"), Security("J21Dst"));
         }
@@ -119,6 +122,7 @@ namespace DALVERIO.Tests
             string[] notSince = Names("Get-PWUserByLastLogin -DaysAgo 1");
             Assert.Contains("j22ann", notSince);
             Assert.DoesNotContain(ModuleFixture.Admin, notSince);
+            Assert.Contains(ModuleFixture.Admin, Names("Get-PWUserByLastLogin -DaysAgo 1 -Since"));
 
             m_module.Run("Add-PWUserToGroup -UserName j22ann -GroupName j22Team; Add-PWMemberToGroup -GroupName j22Team -UserNames j22bob");
             Assert.Equal(2, global::PWWrapper.PWWrapper.aaApi_SelectGroupMembers(global::PWWrapper.PWWrapper.GetGroupsByName()["j22Team"].ID, -1));
@@ -132,6 +136,8 @@ namespace DALVERIO.Tests
             Assert.Equal(1, global::PWWrapper.PWWrapper.aaApi_SelectUserList(global::PWWrapper.PWWrapper.GetUserListsByName()["j22Old"].ID));
             Assert.Equal(ann, global::PWWrapper.PWWrapper.aaApi_GetUserListNumericProperty(global::PWWrapper.PWWrapper.UserListProperty.OwnerId, 0));
 
+            Assert.Equal(new[] { "j22bob" }, Names("Get-PWUsersByMatch -UserName j22bob | Set-PWUserLicenseSource -UseClient"));
+            Assert.Equal(1, (long)global::PWWrapper.PWWrapper.CreateDataTableFromSQLSelect("select o_numval from dms_usetting where o_userno = " + bob, "s").Rows[0][0]);
             m_module.Run("Set-PWUserDisabled -UserName j22bob");
             Assert.Contains("j22bob", Names("Get-PWUsersByMatch -Disabled"));
             Assert.True((bool)m_module.Run("Get-PWUsersByMatch -UserName j22bob").Single().Properties["Disabled"].Value);

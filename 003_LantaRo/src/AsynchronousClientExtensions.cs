@@ -64,21 +64,21 @@ namespace LantaRo
 
             // State is tested as flags, and running is checked first, so a state that also carries
             // a completion flag is still reported as not completed.
-            if (result.State.HasFlag(BackgroundProcessState.Initiated) || result.State.HasFlag(BackgroundProcessState.Running))
+            if (result.State.HasFlag(BackgroundProcessState.Initial) || result.State.HasFlag(BackgroundProcessState.InProgress))
             {
                 response.Completed = false;
                 return response;
             }
 
-            if (result.State.HasFlag(BackgroundProcessState.Completed))
+            if (result.State.HasFlag(BackgroundProcessState.Done))
             {
-                if (result.State.HasFlag(BackgroundProcessState.Successful))
+                if (result.State.HasFlag(BackgroundProcessState.Success))
                 {
                     response.Completed = true;
                     return response;
                 }
 
-                // Completed without the Successful flag counts as failure.
+                // Done without the Success flag counts as failure.
                 throw new Exception("Process has failed. ");
             }
 

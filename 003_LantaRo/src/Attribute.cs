@@ -76,7 +76,7 @@ namespace LantaRo
         public void SetValue(bool value)
         {
             Value = value.ToString(CultureInfo.InvariantCulture);
-            DataType = AttributeDataType.Bool;
+            DataType = AttributeDataType.Boolean;
         }
         /// <summary>
         /// Create an attribute with the specified bool value
@@ -152,7 +152,7 @@ namespace LantaRo
                     if (t != typeof(double))
                         throw new InvalidCastException();
                     return (T)(object)Convert.ToDouble(Value, CultureInfo.InvariantCulture);
-                case AttributeDataType.Bool:
+                case AttributeDataType.Boolean:
                     if (t != typeof(bool))
                         throw new InvalidCastException();
                     return (T)(object)Convert.ToBoolean(Value, CultureInfo.InvariantCulture);

@@ -24,7 +24,7 @@ namespace LantaRo
         /// <returns>Tasks of the issue.</returns>
         public ICollection<TaskInformation> RespondIssueTask(string repositoryId , Guid packageId , Bts.IssueTaskType taskType , Guid taskId , bool success , bool notifyIssuer , string blobUri = null , string authenticationToken = null )
         {
-            var request = new IssueRequest { PackageId =packageId , RequestType =Bts.IssueRequestType.RespondTask , TaskId =taskId , Success =success , NotifyIssuer =notifyIssuer, BlobUri =blobUri};
+            var request = new IssueRequest { PackageId =packageId , RequestType =Bts.IssueRequestType.TaskResponse , TaskId =taskId , Success =success , NotifyIssuer =notifyIssuer, BlobUri =blobUri};
             // Only the properties named in the first projection are sent, so a field set on the
             // request but left out of that list is not transmitted. The second projection selects
             // the response and its task list, which is what gets returned.
@@ -77,7 +77,7 @@ namespace LantaRo
             { 
                 BentleyConnectKey =inviterBentleyConnectKey
                 , InvitationId =invitationId
-                , ResponseType =Bts.InvitationResponseType.Accepted
+                , ResponseType =Bts.InvitationResponseType.Accept
                 , Projects =linkingProjectBentleyConnectKeys.Select( x => new LinkProjectsInvitationRespondRequest.ProjectInfo(){BentleyConnectKey=x}).ToList()
             };
             // The repository id is passed as null because an invitation response is addressed by
@@ -100,7 +100,7 @@ namespace LantaRo
             { 
                 BentleyConnectKey =inviterBentleyConnectKey
                 , InvitationId =invitationId
-                , ResponseType =Bts.InvitationResponseType.Accepted
+                , ResponseType =Bts.InvitationResponseType.Accept
                 , Projects =new LinkProjectsInvitationRespondRequest.ProjectInfo[]{new LinkProjectsInvitationRespondRequest.ProjectInfo(){BentleyConnectKey=linkingProjectBentleyConnectKey}}.ToList()
             };
             var result = m_client.Create( request , x => new {x.BentleyConnectKey , x.InvitationId , x.ResponseType , x.Projects} , x => new { x.Response , x.Response.ProjectLinks} , null, authenticationToken, true );
@@ -120,7 +120,7 @@ namespace LantaRo
             { 
                 BentleyConnectKey =inviterBentleyConnectKey
                 , InvitationId =invitationId
-                , ResponseType =Bts.InvitationResponseType.Rejected
+                , ResponseType =Bts.InvitationResponseType.Reject
             };
             // No response fields beyond the response itself are selected, because a rejection
             // creates no project links and the result is not used.

@@ -1,4 +1,4 @@
-using BtsAudit;
+using BRIRIBEX.Audit;
 using System;
 using System.Collections.Generic;
 using System.Linq;

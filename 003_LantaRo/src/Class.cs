@@ -54,7 +54,7 @@ namespace LantaRo
         protected T Create(string repositoryId, IExpressionBuilder<T> treeBuilder,
             string authenticationToken = null)
         {
-            return m_client.Create(treeBuilder, x => x, repositoryId, authenticationToken);
+            return m_client.Create<T, T>(treeBuilder, x => x, repositoryId, authenticationToken);
         }
 
         /// <summary>

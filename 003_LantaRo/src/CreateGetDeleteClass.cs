@@ -34,7 +34,7 @@ namespace LantaRo
         {
             // The explicit type arguments fix the result type to T, since the identity lambda
             // alone gives the compiler nothing to infer TOut from.
-            return m_client.Create<T, TIn, T>(input, propertyAccessExpression, x => x, repositoryId, authenticationToken, ignoreNull: true);
+            return m_client.Create<T, TIn, T>(input, propertyAccessExpression, x => x, repositoryId, authenticationToken, ignoreNullValues: true);
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace LantaRo
         /// </summary>
         protected T Create(string repositoryId, IExpressionBuilder<T> treeBuilder, string authenticationToken = null)
         {
-            return m_client.Create<T, T>(treeBuilder, x => x, repositoryId, authenticationToken, ignoreNull: true);
+            return m_client.Create<T, T>(treeBuilder, x => x, repositoryId, authenticationToken, ignoreNullValues: true);
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace LantaRo
         /// </summary>
         protected T Create<TIn, TOut>(string repositoryId, T input, Expression<Func<T, TIn>> inExpression, Expression<Func<T, TOut>> outExpression, string authenticationToken = null)
         {
-            return m_client.Create(input, inExpression, outExpression, repositoryId, authenticationToken, ignoreNull: true);
+            return m_client.Create(input, inExpression, outExpression, repositoryId, authenticationToken, ignoreNullValues: true);
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace LantaRo
         /// </summary>
         protected T Create<TOut>(string repositoryId, IExpressionBuilder<T> treeBuilder, Expression<Func<T, TOut>> outExpression, string authenticationToken = null)
         {
-            return m_client.Create(treeBuilder, outExpression, repositoryId, authenticationToken, ignoreNull: true);
+            return m_client.Create(treeBuilder, outExpression, repositoryId, authenticationToken, ignoreNullValues: true);
         }
 
         /// <summary>
@@ -69,12 +69,12 @@ namespace LantaRo
         /// </summary>
         protected ICreateRequestMessage<T> CreateRequest(string repositoryId, IExpressionBuilder<T> treeBuilder)
         {
-            return m_client.CreateRequest(treeBuilder, repositoryId, ignoreNull: true);
+            return m_client.CreateRequest(treeBuilder, repositoryId, ignoreNullValues: true);
         }
 
         protected ICreateRequestMessage<T> CreateRequest<TIn>(string repositoryId, T input, Expression<Func<T, TIn>> inExpression)
         {
-            return m_client.CreateRequest(input, inExpression, repositoryId, ignoreNull: true);
+            return m_client.CreateRequest(input, inExpression, repositoryId, ignoreNullValues: true);
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace LantaRo
         public IGetAllRequestMessage<T> GetAllRequest(string repositoryId, Expression<Func<T, bool>> predicate,
             uint skipCount = 0, uint topCount = 0)
         {
-            return m_client.GetAllRequest(predicate, null, repositoryId, skipCount, topCount);
+            return m_client.GetAllRequest<T>(predicate, null, repositoryId, skipCount, topCount);
         }
 
         public IGetAllRequestMessage<T> GetAllRequest(string repositoryId, Expression<Func<T, bool>> predicate,

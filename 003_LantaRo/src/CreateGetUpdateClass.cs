@@ -35,7 +35,7 @@ namespace LantaRo
         protected T Create(string repositoryId, IExpressionBuilder<T> treeBuilder,
             string authenticationToken = null)
         {
-            return m_client.Create(treeBuilder, x => x, repositoryId, authenticationToken);
+            return m_client.Create<T, T>(treeBuilder, x => x, repositoryId, authenticationToken);
         }
 
         protected T Create<TIn, TOut>(string repositoryId, T input, Expression<Func<T, TIn>> inExpression,

@@ -17,14 +17,14 @@ namespace LantaRo
 		public FileSourceType SourceType   {get;set;}
 		public string         ThumbnailUrl { get; set; }
 
-		[RelatedClass("File_BF", "BF", Direction.Target, false)]
+		[RelatedClass("File_BF", "BF", Direction.Forward, false)]
 		public FileBinding[]                      Bindings                       {get;set;}
 		/// <summary>
-		/// Reverse links from the file to response file records that use it.
+		/// Links from the file to the response file records that use it.
 		/// </summary>
-		[RelatedClass("File_IPItemRespFile", "IPItemRespFile", Direction.Target, false)]
+		[RelatedClass("File_IPItemRespFile", "IPItemRespFile", Direction.Forward, false)]
 		public IncomingPackageItemResponseFile[]  IncomingPackageItemResponseFiles{get;set;}
-		[RelatedClass("File_OPItemRespFile", "OPItemRespFl", Direction.Target, false)]
+		[RelatedClass("File_OPItemRespFile", "OPItemRespFl", Direction.Forward, false)]
 		public OutgoingPackageItemResponseFile[]  OutgoingPackageItemResponseFiles{get;set;}
 	}
 

@@ -42,8 +42,8 @@ namespace LantaRo {
                 Revision = revision
             };
 
-            return Create(repositoryId: repositoryId, instance: instance,
-                uniquenessPredicate: x => new {
+            return Create(repositoryId: repositoryId, input: instance,
+                propertyAccessExpression: x => new {
                     x.File,
                     x.BindingType,
                     x.BindingUrl,
@@ -66,8 +66,8 @@ namespace LantaRo {
             };
             
             // Uses the base class request helper with the same uniqueness fields as Create.
-            return CreateRequest(repositoryId: repositoryId, instance: instance,
-                uniquenessPredicate: x => new {
+            return CreateRequest(repositoryId: repositoryId, input: instance,
+                inExpression: x => new {
                     x.File,
                     x.BindingType,
                     x.BindingUrl,

@@ -113,7 +113,7 @@ namespace LantaRo
         public IGetAllRequestMessage<T> GetAllRequest(string repositoryId, Expression<Func<T, bool>> predicate,
             uint skipCount = 0, uint topCount = 0)
         {
-            return m_client.GetAllRequest(predicate, null, repositoryId, skipCount, topCount);
+            return m_client.GetAllRequest<T>(predicate, null, repositoryId, skipCount, topCount);
         }
 
         public IGetAllRequestMessage<T> GetAllRequest(string repositoryId, Expression<Func<T, bool>> predicate,

@@ -46,40 +46,39 @@ namespace LantaRo
         public string Value { get; set; }
 
         /// <summary>
-        /// T must match DataType exactly: string for Text, int for Whole and NaturalWhole, double
-        /// for Decimal, bool for YesNo, DateTime for DateTime. Any other T throws
-        /// InvalidCastException, so it cannot be widened, for example long for Whole.
+        /// T must match DataType exactly: string for String, int for Integer, double for Double,
+        /// bool for Boolean, DateTime for DateTime. Any other T throws InvalidCastException, so it
+        /// cannot be widened, for example long for Integer.
         /// </summary>
         public T GetValue<T>()
         {
             var type = typeof(T);
             // An unset DataType fails with a general Exception rather than an invalid cast, so
             // callers can tell the two apart.
-            if (DataType == BRIRIBEX.Model.Enum.AttributeDataType.NotSpecified)
+            if (DataType == 0)
                 throw new Exception("Cant read attribute data type");
-            if (DataType == BRIRIBEX.Model.Enum.AttributeDataType.Text)
+            if (DataType == BRIRIBEX.Model.Enum.AttributeDataType.String)
             {
                 if (type != typeof(string))
                     throw new InvalidCastException();
                 else
                     return (T)(object)this.Value;
             }
-            else if (DataType == BRIRIBEX.Model.Enum.AttributeDataType.Whole ||
-                     DataType == BRIRIBEX.Model.Enum.AttributeDataType.NaturalWhole)
+            else if (DataType == BRIRIBEX.Model.Enum.AttributeDataType.Integer)
             {
                 if (type != typeof(int))
                     throw new InvalidCastException();
                 else
                     return (T)(object)Convert.ToInt32(this.Value, CultureInfo.InvariantCulture);
             }
-            else if (DataType == BRIRIBEX.Model.Enum.AttributeDataType.Decimal)
+            else if (DataType == BRIRIBEX.Model.Enum.AttributeDataType.Double)
             {
                 if (type != typeof(double))
                     throw new InvalidCastException();
                 else
                     return (T)(object)Convert.ToDouble(this.Value, CultureInfo.InvariantCulture);
             }
-            else if (DataType == BRIRIBEX.Model.Enum.AttributeDataType.YesNo)
+            else if (DataType == BRIRIBEX.Model.Enum.AttributeDataType.Boolean)
             {
                 if (type != typeof(bool))
                     throw new InvalidCastException();

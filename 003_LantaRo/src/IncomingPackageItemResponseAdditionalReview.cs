@@ -2,7 +2,7 @@ using System;
 using System.Net.Http;
 using WSGSharp;
 using Microsoft.WindowsAzure.Storage.Blob;
-using BtsAudit;
+using BRIRIBEX.Audit;
 using BRIRIBEX.Model.Enum;
 using Newtonsoft.Json;
 
@@ -25,17 +25,17 @@ namespace LantaRo
 		/// Each RelatedClass names a relationship and its related class; Source means this entity
 		/// sits at the source end of the link.
 		/// </summary>
-		[RelatedClass("IPItemResp_IPItemRespAdvsResps", "IPItemResp", Direction.Source)]
+		[RelatedClass("IPItemResp_IPItemRespAdvsResps", "IPItemResp", Direction.Backward)]
 		public IncomingPackageItemResponse    IncomingPackageItemResponse {get;set;}
-		[RelatedClass("IPRecip_IPItemRespAdvsResps", "IPRecip", Direction.Source)]
+		[RelatedClass("IPRecip_IPItemRespAdvsResps", "IPRecip", Direction.Backward)]
 		public IncomingPackageRecipient    Recipient                 {get;set;}
-		[RelatedClass("IPResp_IPItemRespAdvsResps", "IPResp", Direction.Source)]
+		[RelatedClass("IPResp_IPItemRespAdvsResps", "IPResp", Direction.Backward)]
 		public IncomingPackagePossibleItemResponse    ResponseType {get;set;}
 		/// <summary>
 		/// Files is read from the target end of its relationship; the false argument sets it apart
 		/// from the single-valued links above.
 		/// </summary>
-		[RelatedClass("IPItemRespAdvsResp_IPItemRespAdvsRespFiles", "IPItemRespAdvsRespFile", Direction.Target, false)]
+		[RelatedClass("IPItemRespAdvsResp_IPItemRespAdvsRespFiles", "IPItemRespAdvsRespFile", Direction.Forward, false)]
 		public IncomingPackageItemResponseAdditionalReviewFile[]    Files {get;set;}
 	}
 

@@ -1,7 +1,7 @@
 using System.Net.Http;
 using WSGSharp;
 using Microsoft.WindowsAzure.Storage.Blob;
-using BtsAudit;
+using BRIRIBEX.Audit;
 using BRIRIBEX.Model.Enum;
 using Newtonsoft.Json;
 using Microsoft.WindowsAzure.Storage;
@@ -13,9 +13,9 @@ namespace LantaRo
 		/// Links one attached file record to its additional review; both ends are source-side
 		/// relations.
 		/// </summary>
-		[RelatedClass("IPItemRespAdvsResp_IPItemRespAdvsRespFiles", "IPItemRespAdvsResp", Direction.Source)]
+		[RelatedClass("IPItemRespAdvsResp_IPItemRespAdvsRespFiles", "IPItemRespAdvsResp", Direction.Backward)]
 		public IncomingPackageItemResponseAdditionalReview    AdditionalReview {get;set;}
-		[RelatedClass("File_IPItemRespAdvsRespFiles", "File", Direction.Source)]
+		[RelatedClass("File_IPItemRespAdvsRespFiles", "File", Direction.Backward)]
 		public File    File {get;set;}
 	}
 

@@ -135,13 +135,13 @@ namespace LantaRo
         /// <summary>
         /// Project to which this RFI belongs.
         /// </summary>
-        [RelatedClass("Proj_IncRfis", "Proj", Direction.N1, false)]
+        [RelatedClass("Proj_IncRfis", "Proj", Direction.Backward, false)]
         public Project Project { get; set; }
 
         /// <summary>
         /// The attributes that belong to this Incoming RFI.
         /// </summary>
-        [RelatedClass("IncRfi_Attrs", "Attr", Direction.OneN, false)]
+        [RelatedClass("IncRfi_Attrs", "Attr", Direction.Forward, false)]
         public IncomingPackageAttribute[] Attributes { get; set; }
 
         /// <summary>
@@ -152,26 +152,26 @@ namespace LantaRo
         /// <summary>
         /// external recipients
         /// </summary>
-        [RelatedClass("IncRfi_IPRecips", "IPRecip", Direction.OneN, false)]
+        [RelatedClass("IncRfi_IPRecips", "IPRecip", Direction.Forward, false)]
         public IncomingPackageRecipient[] PackageRecipients { get; set; }
 
         /// <summary>
         /// internal recipients
         /// </summary>
-        [RelatedClass("IncRfi_IncRfiRecips", "IncRfiRecip", Direction.OneN, false)]
+        [RelatedClass("IncRfi_IncRfiRecips", "IncRfiRecip", Direction.Forward, false)]
         public IncomingRfiRecipient[] RfiRecipients { get; set; }
 
         /// <summary>
         /// questions
         /// </summary>
-        [RelatedClass("IncRfi_IncRfiQstns", "IncRfiQstn", Direction.OneN, false)]
+        [RelatedClass("IncRfi_IncRfiQstns", "IncRfiQstn", Direction.Forward, false)]
         public IncomingRFIQuestion[] Questions { get; set; }
 
         /// <summary>
         /// These are the outgoing RFIs created by forwarding this incoming RFI. Their
         /// ForwardedFromIncomingRfiId holds this RFI's Id.
         /// </summary>
-        [RelatedClass("IncRfi_OutRFIs_ForwardedFrom", "OutRFI", Direction.OneN, false)]
+        [RelatedClass("IncRfi_OutRFIs_ForwardedFrom", "OutRFI", Direction.Forward, false)]
         public OutgoingRFI[] ForwarderRfis { get; set; }
         #endregion
     }

@@ -21,31 +21,31 @@ namespace LantaRo
         /// <summary>
         /// The Incoming RFI to which the question belongs.
         /// </summary>
-        [RelatedClass("IncRfi_IncRfiQstns", "IncRfi", Direction.N1, false)]
+        [RelatedClass("IncRfi_IncRfiQstns", "IncRfi", Direction.Backward, false)]
         public IncomingRFI RFI { get;  set; }
 
         /// <summary>
         /// Any File attachments associated with the question.
         /// </summary>
-        [RelatedClass("IncRfiQstn_IncRFIQstnFls", "IncRFIQstnFl", Direction.OneN, false)]
+        [RelatedClass("IncRfiQstn_IncRFIQstnFls", "IncRFIQstnFl", Direction.Forward, false)]
         public IncomingRFIQuestionFile[] Files { get; set; }
 
         /// <summary>
         /// Any answers that have been provided by the supplier of the answers.
         /// </summary>
-        [RelatedClass("IncRfiQstn_IncRFIQstnAnswrs", "IncRFIQstnAnswr", Direction.OneN, false)]
+        [RelatedClass("IncRfiQstn_IncRFIQstnAnswrs", "IncRFIQstnAnswr", Direction.Forward, false)]
         public IncomingRFIQuestionAnswer[] Answers { get; set; }
 
 		/// <summary>
 		/// Array of recipients responded to this question
 		/// </summary>
-		[RelatedClass("IncRfiQstn_IncRFIQstnRcpntAnswrs", "IncRFIQstnRcpntAnswr", Direction.OneN, false)]
+		[RelatedClass("IncRfiQstn_IncRFIQstnRcpntAnswrs", "IncRFIQstnRcpntAnswr", Direction.Forward, false)]
 		public IncomingRfiQuestionRecipientAnswer[] RecipientAnswers { get; set; }
 
 		/// <summary>
 		/// Array of recipients responded to RecipientAnswer properties
 		/// </summary>
-		[RelatedClass("IncRfiQstn_PropTmpls", "PckgItemAttrTmpl", Direction.OneN, false)]
+		[RelatedClass("IncRfiQstn_PropTmpls", "PckgItemAttrTmpl", Direction.Forward, false)]
 		public OutgoingPackageItemAttributeTemplate[] RecipientAnswerPropertyTemplates { get; set; }
 		#endregion
 

@@ -1,7 +1,7 @@
 using System.Net.Http;
 using WSGSharp;
 using Microsoft.WindowsAzure.Storage.Blob;
-using BtsAudit;
+using BRIRIBEX.Audit;
 using BRIRIBEX.Model.Enum;
 using Newtonsoft.Json;
 using Microsoft.WindowsAzure.Storage;
@@ -12,9 +12,9 @@ namespace LantaRo
 		/// <summary>
 		/// Joins one stored file to one incoming RFI question.
 		/// </summary>
-		[RelatedClass("File_IncRFIQstnFls", "File", Direction.Source)]
+		[RelatedClass("File_IncRFIQstnFls", "File", Direction.Backward)]
 		public File    File                      {get;set;}
-		[RelatedClass("IncRfiQstn_IncRFIQstnFls", "IncRfiQstn", Direction.Source)]
+		[RelatedClass("IncRfiQstn_IncRFIQstnFls", "IncRfiQstn", Direction.Backward)]
 		public IncomingRFIQuestion Question {get;set;}
 	}
 

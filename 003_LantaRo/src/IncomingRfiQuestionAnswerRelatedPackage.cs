@@ -2,7 +2,7 @@ using System;
 using System.Net.Http;
 using WSGSharp;
 using Microsoft.WindowsAzure.Storage.Blob;
-using BtsAudit;
+using BRIRIBEX.Audit;
 using BRIRIBEX.Model.Enum;
 using Newtonsoft.Json;
 using Microsoft.WindowsAzure.Storage;
@@ -17,7 +17,7 @@ namespace LantaRo
 		public bool        IsIncomingPackage{get;set;}
 		public PackageType Type             {get;set;}
 
-		[RelatedClass("IncRFIQstnAnswr_IncRFIQstnAnswrRltdPckgs", "IncRFIQstnAnswr", Direction.Source)]
+		[RelatedClass("IncRFIQstnAnswr_IncRFIQstnAnswrRltdPckgs", "IncRFIQstnAnswr", Direction.Backward)]
 		public IncomingRFIQuestionAnswer    Answer                     {get;set;}
 	}
 

@@ -89,17 +89,17 @@ namespace LantaRo
             // message; the empty Guid only shapes the mask.
             m_client.Delete<OutgoingPackageFolderAttribute, Guid>(
                 id.ToString(),
-                propertiesMask: new OutgoingPackageFolderAttribute
+                input: new OutgoingPackageFolderAttribute
                 {
                     Folder = new OutgoingPackageFolder
                     {
                         Id = Guid.Empty
                     }
                 },
-                expression: x => x.Folder.Id,
+                propertyAccessExpression: x => x.Folder.Id,
                 repositoryId: repositoryId,
                 authenticationToken: authenticationToken,
-                includeRelated: true);
+                ignoreNullValues: true);
         }
 
         /// <summary>
@@ -113,16 +113,16 @@ namespace LantaRo
         {
             return m_client.DeleteRequest<OutgoingPackageFolderAttribute, Guid>(
                 id.ToString(),
-                propertiesMask: new OutgoingPackageFolderAttribute
+                input: new OutgoingPackageFolderAttribute
                 {
                     Folder = new OutgoingPackageFolder
                     {
                         Id = Guid.Empty
                     }
                 },
-                expression: x => x.Folder.Id,
+                propertyAccessExpression: x => x.Folder.Id,
                 repositoryId: repositoryId,
-                includeRelated: true);
+                ignoreNullValues: true);
         }
 
         /// <summary>

@@ -54,14 +54,14 @@ namespace LantaRo
         /// <summary>
         /// Associated attributes
         /// </summary>
-        [RelatedClass("NotSet_Attrs", "Attr", Direction.OneN, false)]
+        [RelatedClass("NotSet_Attrs", "Attr", Direction.Forward, false)]
         public NotificationSettingAttribute[] Attributes { get; set; }
 
         /// <summary>
         /// The project for which this notification is "made".
         /// If <code>null</code>, it can apply to all projects
         /// </summary>
-        [RelatedClass("Proj_NotSet", "Proj", Direction.N1, false)]
+        [RelatedClass("Proj_NotSet", "Proj", Direction.Backward, false)]
         public Project Project { get; set; }
 
         #endregion    
@@ -79,7 +79,7 @@ namespace LantaRo
         /// <summary>
         /// Associated notification setting
         /// </summary>
-        [RelatedClass("NotSet_Attrs", "NotifSetting", Direction.N1, false)]
+        [RelatedClass("NotSet_Attrs", "NotifSetting", Direction.Backward, false)]
         public NotificationSetting NotificationSetting { get; set; }
 
         #endregion

@@ -13,7 +13,7 @@ namespace LantaRo
 		{
 			// The result projection asks only for PackageId, so nothing else of the response is
 			// filled in.
-			var __modelOperation__ = m_client.Create<SaveDraftRequest, System.Guid>(BuildInExpression(request), x => x.Response.PackageId, repositoryId, authenticationToken, updateCodeVersion: true);
+			var __modelOperation__ = m_client.Create<SaveDraftRequest, System.Guid>(BuildInExpression(request), x => x.Response.PackageId, repositoryId, authenticationToken, ignoreNullValues: true);
 			return __modelOperation__.Response.PackageId;
 		}
 
@@ -36,9 +36,8 @@ namespace LantaRo
 			{
 				return false;
 			}
-			// The package id is read from the operation request carried back with the finished
-			// result, not from a response object.
-			response = result.OperationRequest.PackageId;
+			// The package id is the one the finished operation's response gives.
+			response = result.OperationRequest.Response.PackageId;
 			return true;
 		}
 
@@ -56,7 +55,7 @@ namespace LantaRo
 				ForwardedResponses = forwardedResponses
 			}, x => new { x.IncomingPackage, x.AddedAttachments, x.RemovedAttachments, x.ModifiedResponses, x.ForwardedResponses }, x => new {
 				x.Response
-			}, repositoryId, authenticationToken, updateCodeVersion: true);
+			}, repositoryId, authenticationToken, ignoreNullValues: true);
 		}
 
 		/// <summary>
@@ -70,15 +69,15 @@ namespace LantaRo
 					Id = packageId
 				},
 				LogErrorId = logErrorId
-			}, x => new { x.Package, x.LogErrorId }, repositoryId, authenticationToken, updateCodeVersion: true);
+			}, x => new { x.Package, x.LogErrorId }, repositoryId, authenticationToken, ignoreNullValues: true);
 		}
 
 		public void RespondServiceCommunicator (string repositoryId, System.Guid conversationId, string authenticationToken = null)
 		{
 			m_client.Create(new RespondServiceCommunicatorRequest {
 				ConversationId = conversationId,
-				RequestType = BRIRIBEX.Model.Enum.ServiceCommunicatorRequestType.Response
-			}, x => new { x.ConversationId, x.RequestType }, x => x, repositoryId, authenticationToken, updateCodeVersion: true);
+				RequestType = BRIRIBEX.Model.Enum.ServiceCommunicatorRequestType.CheckReact
+			}, x => new { x.ConversationId, x.RequestType }, x => x, repositoryId, authenticationToken, ignoreNullValues: true);
 		}
 
 		/// <summary>
@@ -90,7 +89,7 @@ namespace LantaRo
 			m_client.Create(new RespondServiceCommunicatorRequest {
 				ConversationId = conversationId,
 				RequestType = BRIRIBEX.Model.Enum.ServiceCommunicatorRequestType.Cancel
-			}, x => new { x.ConversationId, x.RequestType }, x => x, repositoryId, authenticationToken, updateCodeVersion: true);
+			}, x => new { x.ConversationId, x.RequestType }, x => x, repositoryId, authenticationToken, ignoreNullValues: true);
 		}
 
 		public bool CheckDxM (string repositoryId, System.Guid dxmId, bool isNotificationRequired, out List<string> badPurp, out List<string> badAttr, out List<string> badPart, out List<InvalidResponseType> badResp, string authenticationToken = null)
@@ -98,7 +97,7 @@ namespace LantaRo
 			var __modelOperation__ = m_client.Create(new CheckDxMRequest {
 				DxMatrixId = dxmId,
 				IsNotificationRequired = isNotificationRequired
-			}, x => new { x.DxMatrixId, x.IsNotificationRequired }, x => x.Response, repositoryId, authenticationToken, updateCodeVersion: true);
+			}, x => new { x.DxMatrixId, x.IsNotificationRequired }, x => x.Response, repositoryId, authenticationToken, ignoreNullValues: true);
 			// Each list is a fresh copy built from the server response. Participants go to badPart
 			// and attributes to badAttr, in a different order from the parameter list.
 			badPurp = __modelOperation__.Response.NotExistingPurposes.Select(x => x.Value).ToList();
@@ -117,7 +116,7 @@ namespace LantaRo
 			var __modelOperation__ = m_client.Create(new CheckDxMRequest {
 				DxMatrixId = dxmId,
 				IsNotificationRequired = isNotificationRequired
-			}, x => new { x.DxMatrixId, x.IsNotificationRequired }, x => x.Response, repositoryId, authenticationToken, updateCodeVersion: true);
+			}, x => new { x.DxMatrixId, x.IsNotificationRequired }, x => x.Response, repositoryId, authenticationToken, ignoreNullValues: true);
 			return __modelOperation__.Response.Success;
 		}
 
@@ -130,7 +129,7 @@ namespace LantaRo
 				ProjectId = projectId,
 				FileId = fileId,
 				Validate = true
-			}, x => new { x.ProjectId, x.FileId, x.Validate }, x => x.Response, repositoryId, authenticationToken, updateCodeVersion: true);
+			}, x => new { x.ProjectId, x.FileId, x.Validate }, x => x.Response, repositoryId, authenticationToken, ignoreNullValues: true);
 			badPurp = __modelOperation__.Response.NotExistingPurposes.Select(x => x.Value).ToList();
 			badPart = __modelOperation__.Response.NotExistingParticipants.Select(x => x.Value).ToList();
 			badAttr = __modelOperation__.Response.NotExistingAttributes.Select(x => x.Value).ToList();
@@ -145,7 +144,7 @@ namespace LantaRo
 				ProjectId = projectId,
 				FileId = fileId,
 				Validate = false
-			}, x => new { x.ProjectId, x.FileId, x.Validate }, x => x.Response, repositoryId, authenticationToken, updateCodeVersion: true);
+			}, x => new { x.ProjectId, x.FileId, x.Validate }, x => x.Response, repositoryId, authenticationToken, ignoreNullValues: true);
 			return __modelOperation__.Response.DxMatrixId;
 		}
 
@@ -160,7 +159,7 @@ namespace LantaRo
 				}
 			}, x => new { x.Package, x.TargetResponse }, x => new {
 				x.Response.ResponseType
-			}, repositoryId, authenticationToken, updateCodeVersion: true);
+			}, repositoryId, authenticationToken, ignoreNullValues: true);
 			// Only ResponseType is requested back, so the returned object carries no Id. Callers
 			// who need the id must keep responseId themselves.
 			return new OutgoingPackageItemResponse {

@@ -23,7 +23,7 @@ namespace LantaRo
 			m_client.Create(
 				request,
 				x => new { IsDisable = x.IsDisable },
-				x => new { x }, repositoryId: null, authenticationToken: authenticationToken, autoSignIfPossible: true);
+				x => new { x }, repositoryId: null, authenticationToken: authenticationToken, ignoreNullValues: true);
 		}
 
 		/// <summary>
@@ -36,7 +36,7 @@ namespace LantaRo
 			m_client.Create(
 				request,
 				x => new { IsDisable = x.IsDisable },
-				x => new { x }, repositoryId: null, authenticationToken: authenticationToken, autoSignIfPossible: true);
+				x => new { x }, repositoryId: null, authenticationToken: authenticationToken, ignoreNullValues: true);
 		}
 
 public UploadEndOperationClass UploadEndOperation
@@ -83,6 +83,7 @@ return m_uploadEnd;
 		/// </summary>
 		public ICollection<UploadStartOut> UploadStart(string repositoryId, int uploadedFilesCount, TimeSpan? transactionTimeSpan = null, string authenticationToken = null)
  		{
+		var uploadStartTime = DateTime.UtcNow;
 		var request = new UploadStartRequest() 
 		{ 
 			FilesCount = uploadedFilesCount,
@@ -95,16 +96,16 @@ return m_uploadEnd;
 		FilesCount = x.FilesCount,
 		UploadTimeSpan = x.UploadTimeSpan
 	}, 
-	x => new { Response = x.Response }, repositoryId: repositoryId, authenticationToken: authenticationToken, autoSignIfPossible: true);
+	x => new { Response = x.Response }, repositoryId: repositoryId, authenticationToken: authenticationToken, ignoreNullValues: true);
  		// The result is copied into a list, so later enumeration does not run the projection
  		// again.
- 		return response.Response.Transactions.Select(x => new UploadStartOut() { UploadTransactionId = x.TransactionId, UploadUri = x.Uri}).ToList();  	
+ 		return response.Response.Transactions.Select(x => new UploadStartOut() { UploadTransactionId = x.TransactionId, UploadUri = x.Uri, Threshold = x.Threshold, UploadStartTime = uploadStartTime, Parts = x.Parts.Select(u => new UploadPart(u)).ToList() }).ToList();  	
 		}
 		/// <summary>
 		/// Maps client-side filter names to server PackagesFilter values; keys are case-sensitive,
 		/// so an unknown or differently cased name is not found here.
 		/// </summary>
-		private Dictionary<string, PackagesFilter> ClientFilterToServer = new Dictionary<string, PackagesFilter> { { "showAll", PackagesFilter.showAll }, { "showAssignedToMe", PackagesFilter.showAssignedToMe }, { "showCompleted", PackagesFilter.showCompleted }, { "showAllAll", PackagesFilter.showAllAll } };
+		private Dictionary<string, PackagesFilter> ClientFilterToServer = new Dictionary<string, PackagesFilter> { { "showAll", PackagesFilter.AllExceptArchived }, { "showAssignedToMe", PackagesFilter.AssignedToMe }, { "showCompleted", PackagesFilter.Completed }, { "showAllAll", PackagesFilter.AllWithArchived } };
 		internal Operations(WSGSharp.Client client)
 		{
 			m_client = client;
@@ -249,7 +250,7 @@ return m_uploadEnd;
             m_client.Create<AcknowledgeIncomingPackageRequest, Guid, Guid>(
                 request,
                 x => x.IncomingPackage.Id,
-                x => x.IncomingPackage.Id, repositoryId: repositoryId, authenticationToken: authenticationToken, autoSignIfPossible: true);
+                x => x.IncomingPackage.Id, repositoryId: repositoryId, authenticationToken: authenticationToken, ignoreNullValues: true);
 		}
 
 	}

@@ -6,8 +6,7 @@ using System.Linq.Expressions;
 using System.Net.Http;
 using System.Net.Http.Formatting;
 using System.Net.Http.Headers;
-using BtsAudit;
-using WSGSharp.IntegrationTypes;
+using BRIRIBEX.Audit;
 using WSGSharp;
 
 namespace LantaRo

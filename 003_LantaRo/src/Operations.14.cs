@@ -37,12 +37,12 @@ namespace LantaRo {
 		public void CompressDocuments(string repositoryId, System.Guid packageId, string authenticationToken = null) {
 			// CompressDocuments and CompressResponses differ only in CompressType; each sends just
 			// the package id and that type.
-			m_client.Create(new CompressOperation() { Package = new OutgoingPackage() { Id = packageId }, CompressType = BRIRIBEX.Model.Enum.CompressType.InputDocuments },
+			m_client.Create(new CompressOperation() { Package = new OutgoingPackage() { Id = packageId }, CompressType = BRIRIBEX.Model.Enum.CompressType.PackageDocumentsFile },
 																					  x => new { x.Package.Id, x.CompressType }, x => x.Package.Id, repositoryId, authenticationToken, true);
 		}
 
 		public void CompressResponses(string repositoryId, System.Guid packageId, string authenticationToken = null) {
-			m_client.Create(new CompressOperation() { Package = new OutgoingPackage() { Id = packageId }, CompressType = BRIRIBEX.Model.Enum.CompressType.Responses },
+			m_client.Create(new CompressOperation() { Package = new OutgoingPackage() { Id = packageId }, CompressType = BRIRIBEX.Model.Enum.CompressType.PackageResponsesFile },
 																					  x => new { x.Package.Id, x.CompressType }, x => x.Package.Id, repositoryId, authenticationToken, true);
 		}
 

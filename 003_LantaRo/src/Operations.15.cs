@@ -61,7 +61,7 @@ namespace LantaRo
                     // The whole source file is held in memory before it is split into chunks.
                     // WebClient is created per task because one instance cannot serve concurrent
                     // requests.
-                    fileContent = wc.DownloadData(x.SourceCoverLetterTemplate.File.DownloadUrl);
+                    fileContent = wc.DownloadData(x.SourceCoverLetterTemplate.File.Url);
                 }
 
                 // The chunk number is 1-based and moves in step with i. The byte offset is

@@ -71,13 +71,13 @@ namespace LantaRo
         /// </summary>
         public ICollection<TaskInformation> BeginIssue(string repositoryId, Guid packageId, string authenticationToken = null)
         {
-          var r = m_client.Create(new IssueRequest { PackageId = packageId, RequestType = IssueRequestType.Issue }, x => new { x.PackageId, x.RequestType }, x => new { x.Response, x.Response.Tasks }, repositoryId, authenticationToken, true);
+          var r = m_client.Create(new IssueRequest { PackageId = packageId, RequestType = IssueRequestType.StartIssue }, x => new { x.PackageId, x.RequestType }, x => new { x.Response, x.Response.Tasks }, repositoryId, authenticationToken, true);
           return r.Response.Tasks;
         }
 
         public ICollection<TaskInformation> CancelIssue(string repositoryId, Guid packageId, string authenticationToken = null)
         {
-          var r = m_client.Create(new IssueRequest { PackageId = packageId, RequestType = IssueRequestType.Cancel }, x => new { x.PackageId, x.RequestType }, x => new { x.Response, x.Response.Tasks }, repositoryId, authenticationToken, true);
+          var r = m_client.Create(new IssueRequest { PackageId = packageId, RequestType = IssueRequestType.CancelIssuing }, x => new { x.PackageId, x.RequestType }, x => new { x.Response, x.Response.Tasks }, repositoryId, authenticationToken, true);
           return r.Response.Tasks;
         }
     }

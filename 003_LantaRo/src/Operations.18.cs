@@ -5,7 +5,6 @@ using LantaRo;
 using WSGSharp;
 using System.Linq.Expressions;
 using LantaRo.Objects;
-using WSGSharp.Exceptions;
 using System.Text.RegularExpressions;
 
 namespace LantaRo
@@ -151,7 +150,7 @@ namespace LantaRo
             /// Links this request to its response class. The relationship and class names must
             /// match the service schema exactly, so they are not renamed along with the C# types.
             /// </summary>
-            [RelatedClass("CopyForwardedResponses_Resp", "CopyForwardedResponsesResp", Direction.Backward)]
+            [RelatedClass("CopyForwardedResponses_Resp", "CopyForwardedResponsesResp", Direction.Forward)]
             public CopyForwardedResponsesResponse Response { get; set; }
         }
 
@@ -165,7 +164,7 @@ namespace LantaRo
 
         public class GetIncomingPackageResponse
         {
-            public LantaRo.Operation.GetIncomingPackage.IncomingProjectInfo Project { get; set; }
+            public LantaRo.Operation.GetOutgoingPackage.OutgoingProjectInfo Project { get; set; }
             public LantaRo.Operation.GetIncomingPackage.IncomingPackageInfo Package { get; set; }
         }
 
@@ -178,7 +177,7 @@ namespace LantaRo
 
             public Guid IncomingPackageId { get; set; }
 
-            [RelatedClass("GetIncomingPackage_Resp", "GetIncomingPackageResp", Direction.Backward)]
+            [RelatedClass("GetIncomingPackage_Resp", "GetIncomingPackageResp", Direction.Forward)]
             public Operations.GetIncomingPackageResponse Response { get; set; }
         }
 
@@ -189,7 +188,7 @@ namespace LantaRo
             /// </summary>
             internal const string EcClassName = "AddAnswerAdvisors";
 
-            [RelatedClass("AddAnswerAdvisors_IncRFIQstnRcpntAnswr", "IncRFIQstnRcpntAnswr", Direction.Backward)]
+            [RelatedClass("AddAnswerAdvisors_IncRFIQstnRcpntAnswr", "IncRFIQstnRcpntAnswr", Direction.Forward)]
             public IncomingRfiQuestionRecipientAnswer RecipientAnswer { get; set; }
             /// <summary>
             /// Sent as a plain value, so the default DateTime is sent if it is never set.
@@ -197,7 +196,7 @@ namespace LantaRo
             public DateTime AnswerDueDate { get; set; }
             public int AnswerDueReminderDaysCount { get; set; }
             public String Message { get; set; }
-            [RelatedClass("AddAnswerAdvisors_ProjParticipant", "ProjParticipant", Direction.Backward)]
+            [RelatedClass("AddAnswerAdvisors_ProjParticipant", "ProjParticipant", Direction.Forward)]
             public ICollection<ProjectParticipant> Participants { get; set; }
         }
 
@@ -209,7 +208,7 @@ namespace LantaRo
         {
             public string RepositoryId { get; set; }
 
-            [RelatedClass("GetServerUrlByProject_Resp", "GetServerUrlByProjectResp", Direction.Backward)]
+            [RelatedClass("GetServerUrlByProject_Resp", "GetServerUrlByProjectResp", Direction.Forward)]
             public GetServerlUrlByProjectResponse Response { get; set; }
         }
 
@@ -245,7 +244,7 @@ namespace LantaRo
             public string ProjectId { get; set; }
             public string Email { get; set; }
 
-            [RelatedClass("ValidateInviteeEmail_Resp", "ValidateInviteeEmailResp", Direction.Backward)]
+            [RelatedClass("ValidateInviteeEmail_Resp", "ValidateInviteeEmailResp", Direction.Forward)]
             public ValidateInviteeEmailResponse Response { get; set; }
         }
 
@@ -257,7 +256,7 @@ namespace LantaRo
 
         class CheckProjectRequest : IOperationRequest
         {
-            [RelatedClass("CheckProject_Resp", "CheckProjectResp", Direction.Backward)]
+            [RelatedClass("CheckProject_Resp", "CheckProjectResp", Direction.Forward)]
             public CheckProjectResponse Response { get; set; }
 
             public Guid Key { get; set; }
@@ -288,22 +287,22 @@ namespace LantaRo
 
         class DeleteProjectDxmOperation : IOperationRequest
         {
-            [RelatedClass("DeleteProjectDxM_Proj", "Proj", Direction.Backward)]
+            [RelatedClass("DeleteProjectDxM_Proj", "Proj", Direction.Forward)]
             public Project Project { get; set; }
         }
 
         class GenerateDxMTemplateXlsResponse
         {
-            [RelatedClass("GenerateDxMTemplateXlsResp_File", "File", Direction.Backward)]
+            [RelatedClass("GenerateDxMTemplateXlsResp_File", "File", Direction.Forward)]
             public File File { get; set; }
         }
 
         class GenerateDxMTemplateXlsRequest : IOperationRequest
         {
-            [RelatedClass("GenerateDxMTemplateXls_Resp", "GenerateDxMTemplateXlsResp", Direction.Backward)]
+            [RelatedClass("GenerateDxMTemplateXls_Resp", "GenerateDxMTemplateXlsResp", Direction.Forward)]
             public GenerateDxMTemplateXlsResponse Response { get; set; }
 
-            [RelatedClass("GenerateDxMTemplateXls_Proj", "Proj", Direction.Backward)]
+            [RelatedClass("GenerateDxMTemplateXls_Proj", "Proj", Direction.Forward)]
             public Project Project { get; set; }
         }
 
@@ -330,7 +329,7 @@ namespace LantaRo
             public BRIRIBEX.Model.Enum.PackagesFilter? IncomingPackagesFilter { get; set; }
             public BRIRIBEX.Model.Enum.PackagesFilter? OutgoingPackagesFilter { get; set; }
 
-            [RelatedClass("GeneratePackagesInfoXls_Resp", "GeneratePackagesInfoXlsResp", Direction.Backward)]
+            [RelatedClass("GeneratePackagesInfoXls_Resp", "GeneratePackagesInfoXlsResp", Direction.Forward)]
             public GeneratePackagesInfoXlsResponse Response { get; set; }
 
             /// <summary>
@@ -345,7 +344,7 @@ namespace LantaRo
 
         class GetAllExistingProjectRepositoryIdsRequest : IOperationRequest
         {
-            [RelatedClass("GetAllPrjGuids_Resp", "GetAllPrjGuidsResp", Direction.Backward)]
+            [RelatedClass("GetAllPrjGuids_Resp", "GetAllPrjGuidsResp", Direction.Forward)]
             public GetAllExistingProjectRepositoryIdsResponse Response { get; set; }
         }
 
@@ -365,7 +364,7 @@ namespace LantaRo
 
         public class GetDraftPackageListResponse
         {
-            public DraftProjectInfo ProjectInfo { get; set; }
+            public LantaRo.Operation.GetOutgoingPackage.OutgoingProjectInfo ProjectInfo { get; set; }
             public ICollection<LantaRo.Objects.DraftPackageListItem> Packages { get; set; }
         }
 
@@ -380,7 +379,7 @@ namespace LantaRo
             public ICollection<GuidBox> DraftPackagesIds { get; set; }
             public BRIRIBEX.Model.Enum.PackageType? ListFilterType { get; set; }
 
-            [RelatedClass("GetDraftPackageList_Resp", "GetDraftPackageListResp", Direction.Backward)]
+            [RelatedClass("GetDraftPackageList_Resp", "GetDraftPackageListResp", Direction.Forward)]
             public GetDraftPackageListResponse Response { get; set; }
 
             public class GuidBox
@@ -391,7 +390,7 @@ namespace LantaRo
 
         public class GetIncomingPackageListResponse
         {
-            public LantaRo.Objects.IncomingProjectInfo ProjectInfo { get; set; }
+            public LantaRo.Operation.GetOutgoingPackage.OutgoingProjectInfo ProjectInfo { get; set; }
             public ICollection<LantaRo.Objects.IncomingPackageListItem> Packages { get; set; }
         }
 
@@ -406,7 +405,7 @@ namespace LantaRo
             public ICollection<GuidBox> IncomingPackagesIds { get; set; }
             public BRIRIBEX.Model.Enum.PackageType? ListFilterType { get; set; }
 
-            [RelatedClass("GetIncomingPackageList_Resp", "GetIncomingPackageListResp", Direction.Backward)]
+            [RelatedClass("GetIncomingPackageList_Resp", "GetIncomingPackageListResp", Direction.Forward)]
             public GetIncomingPackageListResponse Response { get; set; }
 
             public class GuidBox
@@ -430,13 +429,13 @@ namespace LantaRo
 
             public Guid OutgoingPackageId { get; set; }
 
-            [RelatedClass("GetOutgoingPackage_Resp", "GetOutgoingPackageResp", Direction.Backward)]
+            [RelatedClass("GetOutgoingPackage_Resp", "GetOutgoingPackageResp", Direction.Forward)]
             public Operations.GetOutgoingPackageResponse Response { get; set; }
         }
 
         public class GetOutgoingPackageListResponse
         {
-            public LantaRo.Objects.OutgoingProjectInfo ProjectInfo { get; set; }
+            public LantaRo.Operation.GetOutgoingPackage.OutgoingProjectInfo ProjectInfo { get; set; }
             public ICollection<LantaRo.Objects.OutgoingPackageListItem> Packages { get; set; }
         }
 
@@ -451,7 +450,7 @@ namespace LantaRo
             public ICollection<GuidBox> OutgoingPackagesIds { get; set; }
             public BRIRIBEX.Model.Enum.PackageType? ListFilterType { get; set; }
 
-            [RelatedClass("GetOutgoingPackageList_Resp", "GetOutgoingPackageListResp", Direction.Backward)]
+            [RelatedClass("GetOutgoingPackageList_Resp", "GetOutgoingPackageListResp", Direction.Forward)]
             public GetOutgoingPackageListResponse Response { get; set; }
 
             public class GuidBox
@@ -480,7 +479,7 @@ namespace LantaRo
 
         class GetPwDocsResponseStatusRequest : IOperationRequest
         {
-            [RelatedClass("GetPWDocsResponseStatus_Proj", "Proj", Direction.Backward)]
+            [RelatedClass("GetPWDocsResponseStatus_Proj", "Proj", Direction.Forward)]
             public Project Project { get; set; }
             public bool Forced { get; set; }
             /// <summary>
@@ -489,7 +488,7 @@ namespace LantaRo
             /// </summary>
             public DateTime? FromTimeStamp { get; set; }
 
-            [RelatedClass("GetPWDocsResponseStatus_Resp", "GetPWDocsResponseStatusResp", Direction.Backward)]
+            [RelatedClass("GetPWDocsResponseStatus_Resp", "GetPWDocsResponseStatusResp", Direction.Forward)]
             public GetPwDocsResponseStatusResponse Response { get; set; }
         }
 

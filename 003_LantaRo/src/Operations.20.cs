@@ -1,6 +1,6 @@
 using WSGSharp;
 using BRIRIBEX.Model.Enum;
-using BtsAudit;
+using BRIRIBEX.Audit;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +8,8 @@ using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using Microsoft.WindowsAzure.Storage;
+using Microsoft.WindowsAzure.Storage.Blob;
 
 namespace LantaRo
 {
@@ -290,7 +292,7 @@ namespace LantaRo
       }
       public bool TryEndExecute(Guid processId, out IEnumerable<UploadEndOperationClass.UploadEndOut> output, String authenticationToken = null)
       {
-        var response = m_client.GetAsynchronousOperationResponse(processId, x => x.Response, authenticationToken);
+        var response = m_client.GetAsynchronousOperationResponse<UploadEndRequest, UploadEndResponse>(processId, x => x.Response, authenticationToken);
         // The output is null while the process is still running. It is only filled once Completed
         // is true, so callers must check the return value before using it.
         output = response.Completed ? response.OperationRequest.Response.NewFiles.Select(x => new UploadEndOut() { File = x.File, UploadTransactionId = x.TransactionId}).ToArray() : null;
@@ -322,7 +324,7 @@ namespace LantaRo
         while (true)
         {
           await Task.Delay(timeoutValue).ConfigureAwait(false);
-          var response = m_client.GetAsynchronousOperationResponse(processId, x => x.Response, authenticationToken);
+          var response = m_client.GetAsynchronousOperationResponse<UploadEndRequest, UploadEndResponse>(processId, x => x.Response, authenticationToken);
           if (response.Completed)
           {
             return response.OperationRequest.Response.NewFiles.Select(x => new UploadEndOut() { File = x.File, UploadTransactionId = x.TransactionId}).ToArray();
@@ -351,6 +353,41 @@ namespace LantaRo
     {
       public String UploadTransactionId { get; set; }
       public String UploadUri { get; set; }
+      /// <summary>
+      /// Bytes in one block of a multipart upload.
+      /// </summary>
+      public Int32 Threshold { get; set; }
+      /// <summary>
+      /// When UploadStart asked for the transaction.
+      /// </summary>
+      public DateTime UploadStartTime { get; set; }
+      /// <summary>
+      /// The blocks the service prepared for a multipart upload, in order.
+      /// </summary>
+      public IList<UploadPart> Parts { get; set; }
+    }
+
+    /// <summary>
+    /// One block of a multipart upload, put to the block blob at the part's upload URI.
+    /// </summary>
+    public class UploadPart
+    {
+      private readonly CloudBlockBlob m_blob;
+
+      public UploadPart(String uri)
+      {
+        m_blob = new CloudBlockBlob(new Uri(uri));
+      }
+
+      /// <summary>
+      /// Stores the bytes as an uncommitted block; the storage log ties the call to the
+      /// transaction and its start. UploadEnd commits the blocks.
+      /// </summary>
+      public Task PutBlock(byte[] block, String blockId, DateTime startTime, String transactionId)
+      {
+        var blockIdBase64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(blockId));
+        return m_blob.PutBlockAsync(blockIdBase64, new System.IO.MemoryStream(block), null, null, null, new OperationContext { StartTime = startTime, ClientRequestID = transactionId });
+      }
     }
     
     private class UploadStartRequest : IOperationRequest
@@ -376,6 +413,11 @@ namespace LantaRo
       {
         public String TransactionId { get; set; }
         public String Uri { get; set; }
+        public Int32 Threshold { get; set; }
+        /// <summary>
+        /// Upload URIs of the blocks of a multipart upload; none for a single upload.
+        /// </summary>
+        public ICollection<String> Parts { get; set; } = new List<String>();
       }
     }
     

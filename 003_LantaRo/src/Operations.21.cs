@@ -325,7 +325,7 @@ namespace LantaRo
 		public class PersonInfo
 		{
 			/// <summary>
-			/// Backing fields exist only so the setters can fold sentinel values (Guid.Empty, Any)
+			/// Backing fields exist only so the setters can fold sentinel values (Guid.Empty, role 0)
 			/// into null.
 			/// </summary>
 			private Guid? m_projectLink;
@@ -348,9 +348,9 @@ namespace LantaRo
 			public ProjectParticipantRole? PersonRole
 			{
 				get { return m_personRole; }
-				// ProjectParticipantRole.Any is stored as null, so a person set to Any reads back
-				// with no role, and a null check is the only test needed for "no specific role".
-				set { m_personRole = value == ProjectParticipantRole.Any ? null : value; }
+				// A role of 0 (any role) is stored as null, so a person set to it reads back with no
+				// role, and a null check is the only test needed for "no specific role".
+				set { m_personRole = value == 0 ? null : value; }
 			}
 
 			public bool IsInternal { get; set; }
@@ -541,10 +541,10 @@ namespace LantaRo
 		private class RecallRequest : IOperationRequest
 		{
 			/// <summary>
-			/// Direction.Receive sets the direction of the relationship from this request to the
-			/// package; the other relations here use the default direction.
+			/// Direction.Backward: the package is the source of the relationship to this request;
+			/// the other relations here use the default direction.
 			/// </summary>
-			[RelatedClass("OP_Recall", "OP", Direction = Direction.Receive)]
+			[RelatedClass("OP_Recall", "OP", Direction = Direction.Backward)]
 			public OutgoingPackage Package { get; set; }
 
 			[RelatedClass("Recall_Resp", "RecallResponse")]
@@ -562,10 +562,10 @@ namespace LantaRo
 		private class RejectRequest : IOperationRequest
 		{
 			/// <summary>
-			/// Uses Direction.Receive like the recall request, so the incoming package is linked in
-			/// the receive direction.
+			/// Uses Direction.Backward like the recall request, so the incoming package is linked as
+			/// the source of the relationship.
 			/// </summary>
-			[RelatedClass("IP_RejectIP", "IP", Direction = Direction.Receive)]
+			[RelatedClass("IP_RejectIP", "IP", Direction = Direction.Backward)]
 			public IncomingPackage Package { get; set; }
 
 			public string Comment { get; set; }

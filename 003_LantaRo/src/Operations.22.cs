@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using WSGSharp;
 using BRIRIBEX.Model.Enum;
 using Microsoft.WindowsAzure.Storage.Blob;
-using BtsAudit;
+using BRIRIBEX.Audit;
 
 namespace LantaRo
 {

@@ -20,7 +20,7 @@ namespace LantaRo
 
             // Create sends only InviteKey and reads back only Response, so Response.LinkInviteData
             // is the only result this call trusts.
-            request = m_client.Create(request, x => new { x.InviteKey }, x => new { x.Response }, authenticationToken: authenticationToken);
+            request = m_client.Create(request, x => new { x.InviteKey }, x => new { x.Response }, repositoryId: null, authenticationToken: authenticationToken);
 
             return request.Response.LinkInviteData;
         }
@@ -37,7 +37,7 @@ namespace LantaRo
                 AcceptedInviteKey = acceptedInviteKey,
             };
 
-            m_client.Create(r, authenticationToken: authenticationToken);
+            m_client.Create(r, repositoryId: null, authenticationToken: authenticationToken);
         }
     }
 

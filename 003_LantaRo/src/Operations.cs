@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BtsAudit;
+using BRIRIBEX.Audit;
 using Newtonsoft.Json.Linq;
 using WSGSharp;
 using BRIRIBEX.Model.Enum;
@@ -21,7 +21,7 @@ protected Client m_client = null;
 /// </summary>
 public CopyForwardedResponsesResponse CopyForwardedResponses(string projectRepositoryId, System.Guid incomingPackageId, System.Collections.Generic.ICollection<System.Guid> forwardedPackagesIds, bool saveChanges = false, string authenticationToken = null)
 {
-	return m_client.Create<CopyForwardedResponsesRequest, CopyForwardedResponsesResponse>(
+	return m_client.Create(
 		new CopyForwardedResponsesRequest(incomingPackageId, forwardedPackagesIds, saveChanges),
 		x => new { x },
 		x => new { x.Response.CopyDate, x.Response.ForwardedPackageChanges },
@@ -31,7 +31,7 @@ public CopyForwardedResponsesResponse CopyForwardedResponses(string projectRepos
 
 public GetIncomingPackageResponse GetIncomingPackage(string projectRepositoryId, System.Guid incomingPackageId, string authenticationToken = null)
 {
-	return m_client.Create<GetIncomingPackageRequest, GetIncomingPackageResponse>(
+	return m_client.Create(
 		new GetIncomingPackageRequest(incomingPackageId),
 		x => new { x.IncomingPackageId },
 		x => new { x.Response.Package, x.Response.Project },
@@ -45,7 +45,7 @@ public GetIncomingPackageResponse GetIncomingPackage(string projectRepositoryId,
 /// </summary>
 public void AddAnswerAdvisors(string repositoryId, System.Guid incomingRfiQuestionRecipientAnswerId, System.DateTime responseDueDate, int responseDueReminderDaysCount, string message, IEnumerable<System.Guid> participantIds, string authenticationToken = null)
 {
-	m_client.Create<AddAnswerAdvisorsRequest>(
+	m_client.Create(
 		new AddAnswerAdvisorsRequest()
 		{
 			RecipientAnswer = new IncomingRfiQuestionRecipientAnswer() { Id = incomingRfiQuestionRecipientAnswerId },
@@ -65,7 +65,7 @@ public void AddAnswerAdvisors(string repositoryId, System.Guid incomingRfiQuesti
 /// </summary>
 public GetServerlUrlByProjectResponse GetServerlUrlByProject(string repositoryId)
 {
-	return m_client.Create<GetServerlUrlByProjectRequest, GetServerlUrlByProjectResponse>(
+	return m_client.Create(
 		new GetServerlUrlByProjectRequest()
 		{
 			RepositoryId = repositoryId
@@ -78,7 +78,7 @@ public GetServerlUrlByProjectResponse GetServerlUrlByProject(string repositoryId
 
 public void SaveQuestionAnswer(string repositoryId, System.Guid answerId, string text, bool prelim, ICollection<Attachment> added, ICollection<Attachment> removed, ICollection<Property> propertiesToCreateOrUpdate, ICollection<System.Guid> propertiesToDelete, string authenticationToken = null)
 {
-	m_client.Create<SaveQuestionAnswerOperation>(
+	m_client.Create(
 			new SaveQuestionAnswerOperation()
 			{
 				AnswerId = answerId,
@@ -97,7 +97,7 @@ public void SaveQuestionAnswer(string repositoryId, System.Guid answerId, string
 /// </summary>
 public ValidateInviteeEmailResponse ValidateInviteeEmail(string projectId, string email)
 {
-	return m_client.Create<ValidateInviteeEmailRequest, ValidateInviteeEmailResponse>(
+	return m_client.Create(
 		new ValidateInviteeEmailRequest() { ProjectId = projectId, Email = email },
 		x => new { x.ProjectId, x.Email },
 		x => new { x.Response.IsValid, x.Response.ErrorStatus },
@@ -157,7 +157,7 @@ public void DeleteDxm(string repositoryId, System.Guid id, string authentication
 public File GenerateDxMTemplateXls(string repositoryId, System.Guid projectId, string authenticationToken = null)
 {
 	
-	return m_client.Create<GenerateDxMTemplateXlsRequest, GenerateDxMTemplateXlsResponse>(
+	return m_client.Create(
 			new GenerateDxMTemplateXlsRequest() { Project = new Project(){ Id = projectId} },
 			x => new { x, x.Project },
 			x => new { x.Response, x.Response.File },

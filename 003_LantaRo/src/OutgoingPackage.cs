@@ -35,7 +35,7 @@ namespace LantaRo
     /// </summary>
     public class OutgoingPackageRecipientsStats
     {
-        [RelatedClass("OP_OPRecipStats", "OP", Direction.ManyToOne, false)]
+        [RelatedClass("OP_OPRecipStats", "OP", Direction.Backward, false)]
         public OutgoingPackage Package{ get; set; }
         public int Acknowledged{ get; set; }
         public int ToAcknowledge{ get; set; }
@@ -49,32 +49,32 @@ namespace LantaRo
     /// </summary>
     public class OutgoingPackage : Package
     {
-        [RelatedClass("Proj_OPs", "Proj", Direction.ManyToOne, false)]
+        [RelatedClass("Proj_OPs", "Proj", Direction.Backward, false)]
         public Project Project { get; set; }
 
         public DateTime CreatedDate { get; set; }
         public DateTime LastModifiedDate { get; set; }
 
-        [RelatedClass("ProjPart_OPs_LastModifiedBy", "ProjParticipant", Direction.ManyToOne, false)]
+        [RelatedClass("ProjPart_OPs_LastModifiedBy", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant LastModifiedBy { get; set; }
 
-        [RelatedClass("ProjPart_OPs_CreatedBy", "ProjParticipant", Direction.ManyToOne, false)]
+        [RelatedClass("ProjPart_OPs_CreatedBy", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant CreatedBy { get; set; }
         public DateTime? SentForReviewDate { get; set; }
 
-        [RelatedClass("ProjPart_OPs_Sent4RevBy", "ProjParticipant", Direction.ManyToOne, false)]
+        [RelatedClass("ProjPart_OPs_Sent4RevBy", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant SentForReviewBy { get; set; }
 
-        [RelatedClass("ProjPart_OPs_Sent4RevTo", "ProjParticipant", Direction.ManyToOne, false)]
+        [RelatedClass("ProjPart_OPs_Sent4RevTo", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant SentForReviewTo { get; set; }
         public DateTime? IssuedDate { get; set; }
 
-        [RelatedClass("ProjPart_OPs_IssBy", "ProjParticipant", Direction.ManyToOne, false)]
+        [RelatedClass("ProjPart_OPs_IssBy", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant IssuedBy { get; set; }
         public DateTime? RecalledDate { get; set; }
         public string RecallReason { get; set; }
 
-        [RelatedClass("ProjPart_OPs_RecBy", "ProjParticipant", Direction.ManyToOne, false)]
+        [RelatedClass("ProjPart_OPs_RecBy", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant RecalledBy { get; set; }
         /// <summary>
         /// Each due date has an absolute date, a days-after-issue offset and an active type; a null
@@ -101,43 +101,43 @@ namespace LantaRo
         /// </summary>
         public Guid? RelatedPackageId { get; set; }
 
-        [RelatedClass("OP_OPResps", "OPResp", Direction.OneToMany, false)]
+        [RelatedClass("OP_OPResps", "OPResp", Direction.Forward, false)]
         public OutgoingPackagePossibleItemResponse[] PossibleResponses { get; set; }
 
-        [RelatedClass("File_OP", "File", Direction.ManyToOne, false)]
+        [RelatedClass("File_OP", "File", Direction.Backward, false)]
         public OutgoingPackageFile DocumentsFile { get; set; }
 
-        [RelatedClass("File_OP_Resp", "File", Direction.ManyToOne, false)]
+        [RelatedClass("File_OP_Resp", "File", Direction.Backward, false)]
         public File ResponsesFile { get; set; }
 
-        [RelatedClass("File_OP_CovLet", "File", Direction.ManyToOne, false)]
+        [RelatedClass("File_OP_CovLet", "File", Direction.Backward, false)]
         public OutgoingPackageCoverLetterFile CoverLetterFile { get; set; }
 
-        [RelatedClass("OP_CovLetTmpl", "ProjCovLetTmpl", Direction.ManyToOne, false)]
+        [RelatedClass("OP_CovLetTmpl", "ProjCovLetTmpl", Direction.Forward, false)]
         public OutgoingPackageCoverLetterTemplate CoverLetterTemplate { get; set; }
 
-        [RelatedClass("OP_Attrs", "Attr", Direction.OneToMany, false)]
+        [RelatedClass("OP_Attrs", "Attr", Direction.Forward, false)]
         public OutgoingPackageAttribute[] Attributes { get; set; }
 
-        [RelatedClass("OP_OPRecps", "OPRecip", Direction.OneToMany, false)]
+        [RelatedClass("OP_OPRecps", "OPRecip", Direction.Forward, false)]
         public OutgoingPackageRecipient[] PackageRecipients { get; set; }
 
-        [RelatedClass("OP_PckgItemAttrTmpl", "PckgItemAttrTmpl", Direction.OneToMany, false)]
+        [RelatedClass("OP_PckgItemAttrTmpl", "PckgItemAttrTmpl", Direction.Forward, false)]
         public OutgoingPackageItemAttributeTemplate[] PackageItemAttributeTemplates { get; set; }
 
-        [RelatedClass("OP_OPFlds", "OPFld", Direction.OneToMany, false)]
+        [RelatedClass("OP_OPFlds", "OPFld", Direction.Forward, false)]
         public OutgoingPackageFolder[] Folders { get; set; }
 
-        [RelatedClass("OP_OPItems", "OPItem", Direction.OneToMany, false)]
+        [RelatedClass("OP_OPItems", "OPItem", Direction.Forward, false)]
         public OutgoingPackageItem[] Items { get; set; }
         public string PurposeName { get; set; }
         public bool IsAcknowledgeRequired { get; set; }
         public bool IsResponseRequired { get; set; }
 
-        [RelatedClass("PckgPrpTmpl_OP", "PckgPurpTmpl", Direction.ManyToOne, false)]
+        [RelatedClass("PckgPrpTmpl_OP", "PckgPurpTmpl", Direction.Backward, false)]
         public ProjectPurpose PurposeTemplate { get; set; }
 
-        [RelatedClass("PckgItemAttrTmplsSet_OPs", "PckgItemAttrTmplsSet", Direction.ManyToOne, false)]
+        [RelatedClass("PckgItemAttrTmplsSet_OPs", "PckgItemAttrTmplsSet", Direction.Backward, false)]
         public PackageItemAttributeTemplatesSet PackageItemAttributeTemplatesSet { get; set; }
         public IssueStatus IssueStatus { get; set; }
         public PackageRelationType? RelationType { get; set; }
@@ -147,18 +147,18 @@ namespace LantaRo
         /// <summary>
         /// Mapped as one-to-many, but the property holds a single stats object.
         /// </summary>
-        [RelatedClass("OP_OPRecipStats", "OPRecipStats", Direction.OneToMany, false)]
+        [RelatedClass("OP_OPRecipStats", "OPRecipStats", Direction.Forward, false)]
         public OutgoingPackageRecipientsStats Stats { get; set; }
         public bool IsConfidential { get; set; }
 
-        [RelatedClass("OP_DxMRow", "DxMRow", Direction.ManyToOne, false)]
+        [RelatedClass("OP_DxMRow", "DxMRow", Direction.Forward, false)]
         public DxMatrixRow DxMatrixRow { get; set; }
 
         /// <summary>
         /// Set when this package was forwarded from an incoming package;
         /// ForwardedResponsesConsolidationInfos then tracks the copied responses.
         /// </summary>
-        [RelatedClass("IP_OP", "IP", Direction.ManyToOne, false)]
+        [RelatedClass("IP_OP", "IP", Direction.Backward, false)]
         public IncomingPackage ForwardedFromPackage { get; set; }
         /// <summary>
         /// Not mapped as a relation and has no initializer, so it can be null.

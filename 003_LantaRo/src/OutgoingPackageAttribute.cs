@@ -8,7 +8,7 @@ namespace LantaRo
         /// <summary>
         /// Pairs with OutgoingPackage.Attributes through "OP_Attrs".
         /// </summary>
-        [RelatedClass("OP_Attrs", "OP", Direction.ManyToOne, false)]
+        [RelatedClass("OP_Attrs", "OP", Direction.Backward, false)]
         public OutgoingPackage Package { get; set; }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Linq.Expressions;
 using System.Security.Cryptography.X509Certificates;
-using BtsAudit;
+using BRIRIBEX.Audit;
 using BRIRIBEX.Model.Enum;
 using Newtonsoft.Json;
 using WSGSharp;

@@ -1,4 +1,4 @@
-using BtsAudit;
+using BRIRIBEX.Audit;
 using WSGSharp;
 
 namespace LantaRo
@@ -12,19 +12,19 @@ namespace LantaRo
         /// <summary>
         /// Read-only link to the containing folder; null for a folder at the top of a package.
         /// </summary>
-        [RelatedClass("OPFld_OPFlds", "OPFld", Direction.Retrieve, false)]
+        [RelatedClass("OPFld_OPFlds", "OPFld", Direction.Backward, false)]
         public OutgoingPackageFolder ParentFolder { get; set; }
 
         /// <summary>
-        /// Items and attributes use the store direction, so they are written along with the folder.
+        /// Items and attributes go Forward from the folder, so they are written along with it.
         /// </summary>
-        [RelatedClass("OPFld_OPItems", "OPItem", Direction.Store, false)]
+        [RelatedClass("OPFld_OPItems", "OPItem", Direction.Forward, false)]
         public OutgoingPackageItem[] Items { get; set; }
 
-        [RelatedClass("OPFld_Attrs", "Attr", Direction.Store, false)]
+        [RelatedClass("OPFld_Attrs", "Attr", Direction.Forward, false)]
         public OutgoingPackageFolderAttribute[] Attributes { get; set; }
 
-        [RelatedClass("OP_OPFlds", "OP", Direction.Retrieve, false)]
+        [RelatedClass("OP_OPFlds", "OP", Direction.Backward, false)]
         public OutgoingPackage Package { get; set; }
     }
 }

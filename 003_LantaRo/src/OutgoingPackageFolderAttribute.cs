@@ -1,5 +1,5 @@
 using System;
-using BtsAudit;
+using BRIRIBEX.Audit;
 using WSGSharp;
 
 namespace LantaRo
@@ -10,7 +10,7 @@ namespace LantaRo
     /// </summary>
     public class OutgoingPackageFolderAttribute : Attribute
     {
-        [RelatedClass("OPFld_Attrs", "OPFld", Direction.Retrieve, false)]
+        [RelatedClass("OPFld_Attrs", "OPFld", Direction.Backward, false)]
         public OutgoingPackageFolder Folder { get; set; }
     }
 }

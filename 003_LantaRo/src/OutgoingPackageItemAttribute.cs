@@ -150,32 +150,30 @@ namespace LantaRo
 
             switch (PackageItemAttributeTemplate.DataType)
             {
-                case global::BRIRIBEX.Model.Enum.AttributeDataType.Text:
+                case global::BRIRIBEX.Model.Enum.AttributeDataType.String:
                     return type == typeof(string)
                                ? (T)(object)Value
                                : throw new InvalidCastException();
 
-                case global::BRIRIBEX.Model.Enum.AttributeDataType.Number:
-                // List values are stored as integers, read with the same rule as Number.
-                case global::BRIRIBEX.Model.Enum.AttributeDataType.List:
+                case global::BRIRIBEX.Model.Enum.AttributeDataType.Integer:
                     return type == typeof(int)
                                ? (T)(object)Convert.ToInt32(Value, CultureInfo.InvariantCulture)
                                : throw new InvalidCastException();
 
-                case global::BRIRIBEX.Model.Enum.AttributeDataType.Money:
-                    // Money is read as double, so it is subject to binary rounding.
+                case global::BRIRIBEX.Model.Enum.AttributeDataType.Double:
+                    // Read as double, so it is subject to binary rounding.
                     return type == typeof(double)
                                ? (T)(object)Convert.ToDouble(Value, CultureInfo.InvariantCulture)
                                : throw new InvalidCastException();
 
-                case global::BRIRIBEX.Model.Enum.AttributeDataType.YesNo:
+                case global::BRIRIBEX.Model.Enum.AttributeDataType.Boolean:
                     // Accepts only "True" or "False" text, ignoring case; other text throws
                     // FormatException.
                     return type == typeof(bool)
                                ? (T)(object)Convert.ToBoolean(Value, CultureInfo.InvariantCulture)
                                : throw new InvalidCastException();
 
-                case global::BRIRIBEX.Model.Enum.AttributeDataType.Date:
+                case global::BRIRIBEX.Model.Enum.AttributeDataType.DateTime:
 
                     return type == typeof(DateTime)
                                ? (T)(object)Convert.ToDateTime(Value, CultureInfo.InvariantCulture)

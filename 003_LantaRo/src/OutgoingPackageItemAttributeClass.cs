@@ -33,8 +33,8 @@ namespace LantaRo {
 
             // Duplicate check compares template, value and owning item, so the same value under
             // the same template and item is not created twice.
-            return Create(repositoryId: repositoryId, instance: instance,
-                uniquenessPredicate: x => new {
+            return Create(repositoryId: repositoryId, input: instance,
+                propertyAccessExpression: x => new {
                     x.PackageItemAttributeTemplate,
                     x.Value,
                     x.OutgoingPackageItem
@@ -56,8 +56,8 @@ namespace LantaRo {
 
             // Builds the create message without sending it, so it can be batched; it carries the
             // same uniqueness fields as the direct create.
-            return m_client.CreateRequest(instance: instance,
-                uniquenessPredicate: x => new {
+            return m_client.CreateRequest(input: instance,
+                inExpression: x => new {
                     x.PackageItemAttributeTemplate,
                     x.Value,
                     x.OutgoingPackageItem
@@ -83,8 +83,8 @@ namespace LantaRo {
             // duplicate check would see an empty value.
             instance.SetValue<T>(value);
 
-            return Create(repositoryId: repositoryId, instance: instance,
-                uniquenessPredicate: x => new {
+            return Create(repositoryId: repositoryId, input: instance,
+                propertyAccessExpression: x => new {
                     x.PackageItemAttributeTemplate,
                     x.Value,
                     x.OutgoingPackageItem
@@ -104,8 +104,8 @@ namespace LantaRo {
             };
             instance.SetValue<T>(value);
 
-            return m_client.CreateRequest(instance: instance,
-                uniquenessPredicate: x => new {
+            return m_client.CreateRequest(input: instance,
+                inExpression: x => new {
                     x.PackageItemAttributeTemplate,
                     x.Value,
                     x.OutgoingPackageItem
@@ -117,11 +117,11 @@ namespace LantaRo {
         /// OutgoingPackageItem.Id; its empty Guid is not the owner being deleted.
         /// </summary>
         public override void Delete(string repositoryId, Guid id, string authenticationToken = null) {
-            m_client.Delete<OutgoingPackageItemAttribute, Guid>(id: id.ToString(), primitiveInstance: new OutgoingPackageItemAttribute() {
+            m_client.Delete<OutgoingPackageItemAttribute, Guid>(id: id.ToString(), input: new OutgoingPackageItemAttribute() {
                 OutgoingPackageItem = new OutgoingPackageItem(){
                     Id = Guid.Empty
                 },
-            }, ownerExpression: x => x.OutgoingPackageItem.Id, repositoryId: repositoryId,
+            }, propertyAccessExpression: x => x.OutgoingPackageItem.Id, repositoryId: repositoryId,
                 authenticationToken: authenticationToken); 
         }
 
@@ -130,11 +130,11 @@ namespace LantaRo {
         /// owner expression.
         /// </summary>
         public override IDeleteRequestMessage<OutgoingPackageItemAttribute> DeleteRequest(string repositoryId, Guid id) {
-            return m_client.DeleteRequest<OutgoingPackageItemAttribute, Guid>(id: id.ToString(), primitiveInstance: new OutgoingPackageItemAttribute() {
+            return m_client.DeleteRequest<OutgoingPackageItemAttribute, Guid>(id: id.ToString(), input: new OutgoingPackageItemAttribute() {
                 OutgoingPackageItem = new OutgoingPackageItem(){
                     Id = Guid.Empty
                 },
-            }, ownerExpression: x => x.OutgoingPackageItem.Id, repositoryId: repositoryId); 
+            }, propertyAccessExpression: x => x.OutgoingPackageItem.Id, repositoryId: repositoryId); 
              
         }
 
@@ -148,7 +148,7 @@ namespace LantaRo {
                     Id = Guid.Empty
                 },
             };
-            exprBuilder.Add<OutgoingPackageItem>(instance: i, expression: x => x.OutgoingPackageItem);
+            exprBuilder.Add<OutgoingPackageItem>(input: i, propertyAccessExpression: x => x.OutgoingPackageItem);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace LantaRo
     /// </summary>
     public class OutgoingPackageTemplatableProperty : Attribute
     {
-        [RelatedClass("PckgItemAttrTmpl_PckgItemAttrs", "PckgItemAttrTmpl", Direction.ManyToOne, false)]
+        [RelatedClass("PckgItemAttrTmpl_PckgItemAttrs", "PckgItemAttrTmpl", Direction.Backward, false)]
         public OutgoingPackageItemAttributeTemplate Template { get; set; }
     }
 
@@ -45,9 +45,9 @@ namespace LantaRo
         /// <summary>
         /// Pairs with OutgoingPackage.PackageItemAttributeTemplates through "OP_PckgItemAttrTmpl".
         /// </summary>
-        [RelatedClass("OP_PckgItemAttrTmpl", "OP", Direction.ManyToOne, false)]
+        [RelatedClass("OP_PckgItemAttrTmpl", "OP", Direction.Backward, false)]
         public OutgoingPackage OutgoingPackage { get; set; }
-        [RelatedClass("PckgItemAttrTmpl_Attrs", "Attr", Direction.OneToMany, false)]
+        [RelatedClass("PckgItemAttrTmpl_Attrs", "Attr", Direction.Forward, false)]
         public OutgoingPackageItemAttributeTemplateAttribute[] Attributes { get; set; }
     }
 }

@@ -24,7 +24,7 @@ namespace LantaRo
 
         public ICreateRequestMessage<OutgoingPackageItemAttributeTemplateAttribute> CreateRequest(String repositoryId, String name, BRIRIBEX.Model.Enum.AttributeDataType dataType, String value, Guid templateId, Guid outgoingPackageId)
         {
-            return m_client.CreateRequest(new OutgoingPackageItemAttributeTemplateAttribute() { PackageItemAttributeTemplate = new OutgoingPackageItemAttributeTemplate() { Id = templateId, OutgoingPackage = new OutgoingPackage() { Id = outgoingPackageId } }, Name = name, DataType = dataType, Value = value }, x => new { x.Name, x.DataType, x.Value, TemplateId = x.PackageItemAttributeTemplate.Id, PackageId = x.PackageItemAttributeTemplate.OutgoingPackage.Id }, repositoryId, ownerObjectFields: true);
+            return m_client.CreateRequest(new OutgoingPackageItemAttributeTemplateAttribute() { PackageItemAttributeTemplate = new OutgoingPackageItemAttributeTemplate() { Id = templateId, OutgoingPackage = new OutgoingPackage() { Id = outgoingPackageId } }, Name = name, DataType = dataType, Value = value }, x => new { x.Name, x.DataType, x.Value, TemplateId = x.PackageItemAttributeTemplate.Id, PackageId = x.PackageItemAttributeTemplate.OutgoingPackage.Id }, repositoryId, ignoreNullValues: true);
         }
 
         /// <summary>
@@ -46,13 +46,13 @@ namespace LantaRo
         {
             // Both owner keys are set to Guid.Empty so the projection keeps its shape while the id
             // alone picks the attribute.
-            base.m_client.Delete<OutgoingPackageItemAttributeTemplateAttribute>(id.ToString(), new OutgoingPackageItemAttributeTemplateAttribute() { PackageItemAttributeTemplate = new OutgoingPackageItemAttributeTemplate() { Id = Guid.Empty, OutgoingPackage = new OutgoingPackage() { Id = Guid.Empty } } }, x => new { TemplateId = x.PackageItemAttributeTemplate.Id, PackageId = x.PackageItemAttributeTemplate.OutgoingPackage.Id }, repositoryId, authenticationToken, ownerObjectFields: true);
+            base.m_client.Delete(id.ToString(), new OutgoingPackageItemAttributeTemplateAttribute() { PackageItemAttributeTemplate = new OutgoingPackageItemAttributeTemplate() { Id = Guid.Empty, OutgoingPackage = new OutgoingPackage() { Id = Guid.Empty } } }, x => new { TemplateId = x.PackageItemAttributeTemplate.Id, PackageId = x.PackageItemAttributeTemplate.OutgoingPackage.Id }, repositoryId, authenticationToken, ignoreNullValues: true);
         }
 
         public override IDeleteRequestMessage<OutgoingPackageItemAttributeTemplateAttribute> DeleteRequest(String repositoryId, Guid id)
         {
             // Same owner projection as Delete, returned as an unsent message.
-            return base.m_client.DeleteRequest<OutgoingPackageItemAttributeTemplateAttribute>(id.ToString(), new OutgoingPackageItemAttributeTemplateAttribute() { PackageItemAttributeTemplate = new OutgoingPackageItemAttributeTemplate() { Id = Guid.Empty, OutgoingPackage = new OutgoingPackage() { Id = Guid.Empty } } }, x => new { TemplateId = x.PackageItemAttributeTemplate.Id, PackageId = x.PackageItemAttributeTemplate.OutgoingPackage.Id }, repositoryId, ownerObjectFields: true);
+            return base.m_client.DeleteRequest(id.ToString(), new OutgoingPackageItemAttributeTemplateAttribute() { PackageItemAttributeTemplate = new OutgoingPackageItemAttributeTemplate() { Id = Guid.Empty, OutgoingPackage = new OutgoingPackage() { Id = Guid.Empty } } }, x => new { TemplateId = x.PackageItemAttributeTemplate.Id, PackageId = x.PackageItemAttributeTemplate.OutgoingPackage.Id }, repositoryId, ignoreNullValues: true);
         }
 
         protected override void AddOwnerUpdateExpression(Guid id, IExpressionBuilder<OutgoingPackageItemAttributeTemplateAttribute> exprBuilder)

@@ -24,21 +24,21 @@ namespace LantaRo
 
         public ICreateRequestMessage<OutgoingPackageItemAttributeTemplate> CreateRequest(String repositoryId, String name, BRIRIBEX.Model.Enum.AttributeDataType dataType, Guid outgoingPackageId)
         {
-            // Builds the same create call as a message without sending it; ownerObjectFields marks
-            // OutgoingPackageId as an owner field.
-            return m_client.CreateRequest(new OutgoingPackageItemAttributeTemplate() { Name = name, DataType = dataType, OutgoingPackage = new OutgoingPackage() { Id = outgoingPackageId } }, x => new { x.Name, x.DataType, OutgoingPackageId = x.OutgoingPackage.Id }, repositoryId, ownerObjectFields: true);
+            // Builds the same create call as a message without sending it; null values are not
+            // sent.
+            return m_client.CreateRequest(new OutgoingPackageItemAttributeTemplate() { Name = name, DataType = dataType, OutgoingPackage = new OutgoingPackage() { Id = outgoingPackageId } }, x => new { x.Name, x.DataType, OutgoingPackageId = x.OutgoingPackage.Id }, repositoryId, ignoreNullValues: true);
         }
 
         public override void Delete(String repositoryId, Guid id, string authenticationToken = null)
         {
             // The owner key is filled with Guid.Empty because a delete identifies the template by
             // id alone, yet the owner field must still appear in the projection.
-            m_client.Delete<OutgoingPackageItemAttributeTemplate>(id.ToString(), new OutgoingPackageItemAttributeTemplate() { OutgoingPackage = new OutgoingPackage() { Id = Guid.Empty } }, x => new { OutgoingPackageId = x.OutgoingPackage.Id }, repositoryId, authenticationToken, ownerObjectFields: true);
+            m_client.Delete(id.ToString(), new OutgoingPackageItemAttributeTemplate() { OutgoingPackage = new OutgoingPackage() { Id = Guid.Empty } }, x => new { OutgoingPackageId = x.OutgoingPackage.Id }, repositoryId, authenticationToken, ignoreNullValues: true);
         }
 
         public override IDeleteRequestMessage<OutgoingPackageItemAttributeTemplate> DeleteRequest(String repositoryId, Guid id)
         {
-            return m_client.DeleteRequest<OutgoingPackageItemAttributeTemplate>(id.ToString(), new OutgoingPackageItemAttributeTemplate() { OutgoingPackage = new OutgoingPackage() { Id = Guid.Empty } }, x => new { OutgoingPackageId = x.OutgoingPackage.Id }, repositoryId, ownerObjectFields: true);
+            return m_client.DeleteRequest(id.ToString(), new OutgoingPackageItemAttributeTemplate() { OutgoingPackage = new OutgoingPackage() { Id = Guid.Empty } }, x => new { OutgoingPackageId = x.OutgoingPackage.Id }, repositoryId, ignoreNullValues: true);
         }
 
         /// <summary>

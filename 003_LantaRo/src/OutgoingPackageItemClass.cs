@@ -24,8 +24,8 @@ namespace LantaRo
         {
             return Create(
                 repositoryId: repositoryId,
-                entity: new OutgoingPackageItem { Type = type, Folder = new OutgoingPackageFolder { Id = outgoingPackageFolderId }, File = new File { Id = fileId }, ExternalId = externalId },
-                template: x => new { x.Type, x.Folder, x.File, x.ExternalId },
+                input: new OutgoingPackageItem { Type = type, Folder = new OutgoingPackageFolder { Id = outgoingPackageFolderId }, File = new File { Id = fileId }, ExternalId = externalId },
+                propertyAccessExpression: x => new { x.Type, x.Folder, x.File, x.ExternalId },
                 authenticationToken: authenticationToken);
         }
 
@@ -37,8 +37,8 @@ namespace LantaRo
         {
             return Create(
                 repositoryId: repositoryId,
-                entity: new OutgoingPackageItem { Type = type, File = new File { Id = fileId }, Folder = new OutgoingPackageFolder { Id = Guid.Empty, Package = new OutgoingPackage { Id = outgoingPackageId } }, ExternalId = externalId },
-                template: x => new { x.Type, x.Folder, Package = x.Folder.Package, x.File, x.ExternalId },
+                input: new OutgoingPackageItem { Type = type, File = new File { Id = fileId }, Folder = new OutgoingPackageFolder { Id = Guid.Empty, Package = new OutgoingPackage { Id = outgoingPackageId } }, ExternalId = externalId },
+                propertyAccessExpression: x => new { x.Type, x.Folder, Package = x.Folder.Package, x.File, x.ExternalId },
                 authenticationToken: authenticationToken);
         }
 
@@ -49,10 +49,10 @@ namespace LantaRo
         public ICreateRequestMessage<OutgoingPackageItem> CreateRequest(string repositoryId, PackageItemType type, Guid fileId, Guid outgoingPackageFolderId, string externalId = null)
         {
             return m_client.CreateRequest(
-                data: new OutgoingPackageItem { Type = type, Folder = new OutgoingPackageFolder { Id = outgoingPackageFolderId }, File = new File { Id = fileId }, ExternalId = externalId },
-                template: x => new { x.Type, x.Folder, x.File, x.ExternalId },
+                input: new OutgoingPackageItem { Type = type, Folder = new OutgoingPackageFolder { Id = outgoingPackageFolderId }, File = new File { Id = fileId }, ExternalId = externalId },
+                inExpression: x => new { x.Type, x.Folder, x.File, x.ExternalId },
                 repositoryId: repositoryId,
-                wrap: true);
+                ignoreNullValues: true);
         }
         /// <summary>
         /// Batched counterpart of CreateInRoot; keep its entity and template in step with that
@@ -61,10 +61,10 @@ namespace LantaRo
         public ICreateRequestMessage<OutgoingPackageItem> CreateInRootRequest(string repositoryId, PackageItemType type, Guid fileId, Guid packageId, string externalId = null)
         {
             return m_client.CreateRequest(
-                data: new OutgoingPackageItem { Type = type, File = new File { Id = fileId }, Folder = new OutgoingPackageFolder { Id = Guid.Empty, Package = new OutgoingPackage { Id = packageId } }, ExternalId = externalId },
-                template: x => new { x.Type, x.Folder, Package = x.Folder.Package, x.File, x.ExternalId },
+                input: new OutgoingPackageItem { Type = type, File = new File { Id = fileId }, Folder = new OutgoingPackageFolder { Id = Guid.Empty, Package = new OutgoingPackage { Id = packageId } }, ExternalId = externalId },
+                inExpression: x => new { x.Type, x.Folder, Package = x.Folder.Package, x.File, x.ExternalId },
                 repositoryId: repositoryId,
-                wrap: true);
+                ignoreNullValues: true);
         }
     }
 }

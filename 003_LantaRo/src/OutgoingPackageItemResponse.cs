@@ -20,25 +20,25 @@ namespace LantaRo
         /// <summary>
         /// The <see cref="OutgoingPackageItem"/> to which the Response in this object belongs.
         /// </summary>
-        [RelatedClass("OPItem_OPItemResp", "OPItem", Direction.N1, false)]
+        [RelatedClass("OPItem_OPItemResp", "OPItem", Direction.Backward, false)]
         public OutgoingPackageItem PackageItem { get; set; }
 
         /// <summary>
         /// Any <see cref="Files"/> upload as part of this response.
         /// </summary>
-        [RelatedClass("OPItemResp_OPItemRespFile", "OPItemRespFl", Direction.OneN, false)]
+        [RelatedClass("OPItemResp_OPItemRespFile", "OPItemRespFl", Direction.Forward, false)]
         public OutgoingPackageItemResponseFile[] Files { get; set; }
 
         /// <summary>
         /// The recipient who provided the response.
         /// </summary>
-        [RelatedClass("OPRecp_OPItemResps", "OPRecip", Direction.N1, false)]
+        [RelatedClass("OPRecp_OPItemResps", "OPRecip", Direction.Backward, false)]
         public OutgoingPackageRecipient Recipient { get; set; }
 
         /// <summary>
         /// The type of response provided by the recipient.  e.g. "Closed" or "Approved".
         /// </summary>
-        [RelatedClass("OPResp_OPItemResps", "OPResp", Direction.N1, false)]
+        [RelatedClass("OPResp_OPItemResps", "OPResp", Direction.Backward, false)]
         public OutgoingPackagePossibleItemResponse ResponseType { get; set; }
         #endregion
     }

@@ -16,13 +16,13 @@ namespace LantaRo
         /// <summary>
         /// The <see cref="OutgoingPackageItemResponse"/> which the attachment is attached to.
         /// </summary>
-        [RelatedClass("OPItemResp_OPItemRespFile", "OPItemResp", Direction.N1, false)]
+        [RelatedClass("OPItemResp_OPItemRespFile", "OPItemResp", Direction.Backward, false)]
         public OutgoingPackageItemResponse Response { get; set; }
 
         /// <summary>
         /// The <see cref="File"/> which has been attached.
         /// </summary>
-        [RelatedClass("File_OPItemRespFile", "File", Direction.N1, false)]
+        [RelatedClass("File_OPItemRespFile", "File", Direction.Backward, false)]
         public File File { get; set; }
         #endregion
     }

@@ -20,7 +20,7 @@ namespace LantaRo
         /// <summary>
         /// The package to which the possible response belongs.
         /// </summary>
-        [RelatedClass("OP_OPResps", "OP", Direction.N1, false)]
+        [RelatedClass("OP_OPResps", "OP", Direction.Backward, false)]
         public OutgoingPackage Package { get; set; }
         #endregion
     }

@@ -10,21 +10,21 @@ namespace LantaRo
         /// Each relation attribute names the relationship class and the related class; OUT points
         /// from the recipient to its target.
         /// </summary>
-        [RelatedClass("ProjLnk_OPRecps", "ProjLnkProj", direction: Direction.OUT)]
+        [RelatedClass("ProjLnk_OPRecps", "ProjLnkProj", direction: Direction.Backward)]
         public ProjectLink ProjectLink { get; set; }
-        [RelatedClass("ProjLnkInv_OPRecps", "ProjLnkInv", direction: Direction.OUT)]
+        [RelatedClass("ProjLnkInv_OPRecps", "ProjLnkInv", direction: Direction.Backward)]
         public ProjectLinkInvite ProjectLinkInvite { get; set; }
-        [RelatedClass("OP_OPRecps", "OP", direction: Direction.OUT)]
+        [RelatedClass("OP_OPRecps", "OP", direction: Direction.Backward)]
         public OutgoingPackage Transmittal { get; set; }
-        [RelatedClass("OutRFI_OPRecips", "OutRFI", direction: Direction.OUT)]
+        [RelatedClass("OutRFI_OPRecips", "OutRFI", direction: Direction.Backward)]
         public OutgoingRFI RFI { get; set; }
         /// <summary>
         /// Responses and Attributes use IN, so they are read from the other side of the
         /// relationship.
         /// </summary>
-        [RelatedClass("OPRecp_OPItemResps", "OPItemResp", direction: Direction.IN)]
+        [RelatedClass("OPRecp_OPItemResps", "OPItemResp", direction: Direction.Forward)]
         public OutgoingPackageItemResponse[] Responses { get; set; }
-        [RelatedClass("OPResp_Attrs", "Attr", direction: Direction.IN)]
+        [RelatedClass("OPResp_Attrs", "Attr", direction: Direction.Forward)]
         public OutgoingPackageRecipientAttribute[] Attributes { get; set; }
         // DxM
         public string PersonEmail { get; set; }

@@ -8,7 +8,7 @@ namespace LantaRo
     /// </summary>
     public class OutgoingPackageRecipientAttribute : Attribute
     {
-        [RelatedClass("OPResp_Attrs", "OPRecip", direction: Direction.OUT)]
+        [RelatedClass("OPResp_Attrs", "OPRecip", direction: Direction.Backward)]
         public OutgoingPackageRecipient PackageRecipient { get; set; }
     }
 }

@@ -21,9 +21,9 @@ namespace LantaRo
             var recipientAttribute = new OutgoingPackageRecipientAttribute { PackageRecipient = new OutgoingPackageRecipient { Id = outgoingPackageRecipientId }, Name = name, DataType = dataType, Value = value };
             return Create(
                 repositoryId: repositoryId,
-                entity: recipientAttribute,
+                input: recipientAttribute,
                 authenticationToken: authenticationToken,
-                template: x => new { x.PackageRecipient, x.Name, x.DataType, x.Value });
+                propertyAccessExpression: x => new { x.PackageRecipient, x.Name, x.DataType, x.Value });
         }
         /// <summary>
         /// SetValue on the attribute fills the value from T; the template sends DataType and Value
@@ -35,9 +35,9 @@ namespace LantaRo
             recipientAttribute.SetValue(value);
             return Create(
                 repositoryId: repositoryId,
-                entity: recipientAttribute,
+                input: recipientAttribute,
                 authenticationToken: authenticationToken,
-                template: x => new { x.PackageRecipient, x.Name, x.DataType, x.Value });
+                propertyAccessExpression: x => new { x.PackageRecipient, x.Name, x.DataType, x.Value });
         }
 
         /// <summary>
@@ -47,12 +47,12 @@ namespace LantaRo
         public override void Delete(string repositoryId, Guid id, string authenticationToken = null)
         {
             m_client.Delete(
-                    entity: new OutgoingPackageRecipientAttribute { PackageRecipient = new OutgoingPackageRecipient { Id = Guid.Empty } },
-                    property: (x => x.PackageRecipient.Id),
+                    input: new OutgoingPackageRecipientAttribute { PackageRecipient = new OutgoingPackageRecipient { Id = Guid.Empty } },
+                    propertyAccessExpression: (x => x.PackageRecipient.Id),
                     id: id.ToString(),
                     repositoryId: repositoryId,
                     authenticationToken: authenticationToken,
-                    wrap: true);
+                    ignoreNullValues: true);
         }
         /// <summary>
         /// Unsent form of Delete with the same entity, property path and id, for batching.
@@ -60,11 +60,11 @@ namespace LantaRo
         public override IDeleteRequestMessage<OutgoingPackageRecipientAttribute> DeleteRequest(string repositoryId, Guid id)
         {
             return m_client.DeleteRequest(
-                    entity: new OutgoingPackageRecipientAttribute { PackageRecipient = new OutgoingPackageRecipient { Id = Guid.Empty } },
-                    property: (x => x.PackageRecipient.Id),
+                    input: new OutgoingPackageRecipientAttribute { PackageRecipient = new OutgoingPackageRecipient { Id = Guid.Empty } },
+                    propertyAccessExpression: (x => x.PackageRecipient.Id),
                     id: id.ToString(),
                     repositoryId: repositoryId,
-                    wrap: true);
+                    ignoreNullValues: true);
         }
 
         /// <summary>

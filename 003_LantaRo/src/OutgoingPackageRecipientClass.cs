@@ -59,17 +59,17 @@ namespace LantaRo
         public OutgoingPackageRecipient CreateByRFI( string repositoryId, Guid rfiId, Guid projectLinkId, string personEmail, string personName, string personSurname, ProjectParticipantRole personRole, String personRoleTitle, RFIRecipientType recipientType, string comment = null, string authenticationToken = null )
         {
             // RFI recipients always send IsAcknowledgeRequired and IsResponseRequired, both
-            // derived from recipientType. A Response recipient gets true for both and any other
+            // derived from recipientType. A Responder recipient gets true for both and any other
             // type gets false for both, unlike the transmittal methods, where a null flag is left
             // out of the request.
-            var obj = new OutgoingPackageRecipient { RFI = new OutgoingRFI { Id = rfiId }, ProjectLink = new ProjectLink { Id = projectLinkId }, PersonEmail = personEmail, PersonName = personName, PersonSurname = personSurname, PersonRole = personRole, PersonRoleTitle = personRoleTitle, Comment = comment, IsAcknowledgeRequired = recipientType == RFIRecipientType.Response, IsResponseRequired = recipientType == RFIRecipientType.Response };
+            var obj = new OutgoingPackageRecipient { RFI = new OutgoingRFI { Id = rfiId }, ProjectLink = new ProjectLink { Id = projectLinkId }, PersonEmail = personEmail, PersonName = personName, PersonSurname = personSurname, PersonRole = personRole, PersonRoleTitle = personRoleTitle, Comment = comment, IsAcknowledgeRequired = recipientType == RFIRecipientType.Responder, IsResponseRequired = recipientType == RFIRecipientType.Responder };
             var ret = Create( repositoryId, obj, x => new { x.RFI, x.ProjectLink, x.PersonEmail, x.PersonName, x.PersonSurname, x.PersonRole, x.PersonRoleTitle, x.Comment, x.IsAcknowledgeRequired, x.IsResponseRequired }, authenticationToken );
             return ret ;
         }
 
         public ICreateRequestMessage<OutgoingPackageRecipient> CreateByRfiRequest( string repositoryId, Guid rfiId, Guid projectLinkId, string personEmail, string personName, string personSurname, ProjectParticipantRole personRole, String personRoleTitle, RFIRecipientType recipientType, string comment = null)
         {
-            var obj = new OutgoingPackageRecipient { RFI = new OutgoingRFI { Id = rfiId }, ProjectLink = new ProjectLink { Id = projectLinkId }, PersonEmail = personEmail, PersonName = personName, PersonSurname = personSurname, PersonRole = personRole, PersonRoleTitle = personRoleTitle, Comment = comment, IsAcknowledgeRequired = recipientType == RFIRecipientType.Response, IsResponseRequired = recipientType == RFIRecipientType.Response };
+            var obj = new OutgoingPackageRecipient { RFI = new OutgoingRFI { Id = rfiId }, ProjectLink = new ProjectLink { Id = projectLinkId }, PersonEmail = personEmail, PersonName = personName, PersonSurname = personSurname, PersonRole = personRole, PersonRoleTitle = personRoleTitle, Comment = comment, IsAcknowledgeRequired = recipientType == RFIRecipientType.Responder, IsResponseRequired = recipientType == RFIRecipientType.Responder };
             // This goes straight to the client, not through this class's CreateRequest, and passes
             // true as the final argument. It must list the same properties as CreateByRFI so the
             // message matches what that method would create.
@@ -113,10 +113,10 @@ namespace LantaRo
         private IExpressionBuilder<OutgoingPackageRecipient> CreateByRfiByInviteExpression( Guid rfiId, Guid inviteId, RFIRecipientType recipientType, string comment = null )
         {
             var exp = m_client.CreateExpressionBuilder<OutgoingPackageRecipient>();
-            // Both flags follow the single recipient type: only RFIRecipientType.Response sets
+            // Both flags follow the single recipient type: only RFIRecipientType.Responder sets
             // acknowledgement and response to true, and every other type sets both to false. Both
             // flags are always listed, so the false values are sent as well.
-            OutgoingPackageRecipient obj = new OutgoingPackageRecipient { RFI = new OutgoingRFI { Id = rfiId }, ProjectLinkInvite = new ProjectLinkInvite { Id = inviteId }, Comment = comment , IsAcknowledgeRequired = recipientType == RFIRecipientType.Response, IsResponseRequired = recipientType == RFIRecipientType.Response };
+            OutgoingPackageRecipient obj = new OutgoingPackageRecipient { RFI = new OutgoingRFI { Id = rfiId }, ProjectLinkInvite = new ProjectLinkInvite { Id = inviteId }, Comment = comment , IsAcknowledgeRequired = recipientType == RFIRecipientType.Responder, IsResponseRequired = recipientType == RFIRecipientType.Responder };
             exp.Add( obj, x => new { x.RFI, x.ProjectLinkInvite, x.Comment, x.IsAcknowledgeRequired, x.IsResponseRequired } );
             return exp;
         }

@@ -22,7 +22,7 @@ namespace LantaRo
         /// <summary>
         /// The project to associate this RFI with
         /// </summary>
-        [RelatedClass("Proj_OutRfis", "Proj", Direction.N1, false)]
+        [RelatedClass("Proj_OutRfis", "Proj", Direction.Backward, false)]
         public Project Project { get; set; }
         #endregion
 
@@ -43,13 +43,13 @@ namespace LantaRo
         /// <summary>
         /// The participant who last modified the RFI.
         /// </summary>
-        [RelatedClass("ProjPart_OutRfis_LastModifiedBy", "ProjParticipant", Direction.N1, false)]
+        [RelatedClass("ProjPart_OutRfis_LastModifiedBy", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant LastModifiedBy { get; set; }
 
         /// <summary>
         /// The participant who created the RFI. 
         /// </summary>
-        [RelatedClass("ProjPart_OutRfis_CreatedBy", "ProjParticipant", Direction.N1, false)]
+        [RelatedClass("ProjPart_OutRfis_CreatedBy", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant CreatedBy { get; set; }
         #endregion
 
@@ -63,13 +63,13 @@ namespace LantaRo
         /// <summary>
         /// The participant who sent the RFI for review
         /// </summary>
-        [RelatedClass("ProjPart_OutRfis_Sent4RevBy", "ProjParticipant", Direction.N1, false)]
+        [RelatedClass("ProjPart_OutRfis_Sent4RevBy", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant SentForReviewBy { get; set; }
 
         /// <summary>
         /// The participant to whom the RFI sent for review
         /// </summary>
-        [RelatedClass("ProjPart_OutRfis_Sent4RevTo", "ProjParticipant", Direction.N1, false)]
+        [RelatedClass("ProjPart_OutRfis_Sent4RevTo", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant SentForReviewTo { get; set; }
         #endregion
         #endregion
@@ -84,7 +84,7 @@ namespace LantaRo
         /// <summary>
         /// The participant who issued the RFI
         /// </summary>
-        [RelatedClass("ProjPart_OutRfis_IssBy", "ProjParticipant", Direction.N1, false)]
+        [RelatedClass("ProjPart_OutRfis_IssBy", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant IssuedBy { get; set; }
         #endregion
         #endregion
@@ -104,7 +104,7 @@ namespace LantaRo
         /// <summary>
         /// The participant who recalled the RFI
         /// </summary>
-        [RelatedClass("ProjPart_OutRfis_RecBy", "ProjParticipant", Direction.N1, false)]
+        [RelatedClass("ProjPart_OutRfis_RecBy", "ProjParticipant", Direction.Backward, false)]
         public ProjectParticipant RecalledBy { get; set; }
         #endregion
         #endregion
@@ -155,31 +155,31 @@ namespace LantaRo
         /// <summary>
         /// Attributes
         /// </summary>
-        [RelatedClass("OutRFI_Attrs", "Attr", Direction.OneN, false)]
+        [RelatedClass("OutRFI_Attrs", "Attr", Direction.Forward, false)]
         public OutgoingPackageAttribute[] Attributes { get; set; }
 
         /// <summary>
         /// Templatable properties
         /// </summary>
-        [RelatedClass("OutRFI_TmplProps", "PckgItemAttr", Direction.OneN, false)]
+        [RelatedClass("OutRFI_TmplProps", "PckgItemAttr", Direction.Forward, false)]
         public OutgoingPackageTemplatableProperty[] TemplatableProperties { get; set; }
 
         /// <summary>
         /// Templatable properties templates associated with this Outgoing Rfi
         /// </summary>
-        [RelatedClass("OutRFI_PropTmpls", "PckgItemAttrTmpl", Direction.OneN, false)]
+        [RelatedClass("OutRFI_PropTmpls", "PckgItemAttrTmpl", Direction.Forward, false)]
         public OutgoingPackageItemAttributeTemplate[] TemplatablePropertyTemplates { get; set; }
 
         /// <summary>
         /// recipients
         /// </summary>
-        [RelatedClass("OutRFI_OPRecips", "OPRecip", Direction.OneN, false)]
+        [RelatedClass("OutRFI_OPRecips", "OPRecip", Direction.Forward, false)]
         public OutgoingPackageRecipient[] Recipients { get; set; }
 
         /// <summary>
         /// Questions
         /// </summary>
-        [RelatedClass("OutRFI_OutRFIQstns", "OutRFIQstn", Direction.OneN, false)]
+        [RelatedClass("OutRFI_OutRFIQstns", "OutRFIQstn", Direction.Forward, false)]
         public OutgoingRFIQuestion[] Questions { get; set; }
         #endregion
 

@@ -21,25 +21,25 @@ namespace LantaRo
         /// <summary>
         /// The <see cref="OutgoingRFI"/> to which the question belongs.
         /// </summary>
-        [RelatedClass("OutRFI_OutRFIQstns", "OutRFI", Direction.N1, false)]
+        [RelatedClass("OutRFI_OutRFIQstns", "OutRFI", Direction.Backward, false)]
         public OutgoingRFI RFI { get;  set; }
 
         /// <summary>
         /// Any <see cref="OutgoingRFIQuestionFile"/> object attached to the RFI.
         /// </summary>
-        [RelatedClass("OutRFIQstn_OutRFIQstnFls", "OutRFIQstnFl", Direction.OneN, false)]
+        [RelatedClass("OutRFIQstn_OutRFIQstnFls", "OutRFIQstnFl", Direction.Forward, false)]
         public OutgoingRFIQuestionFile[] Files { get; set; }
 
         /// <summary>
         /// The answers to an <see cref="OutgoingRFIQuestion" />
         /// </summary>
-        [RelatedClass("OutRFIQstn_OutRFIQstnAnswrs", "OutRFIQstnAnswr", Direction.OneN, false)]
+        [RelatedClass("OutRFIQstn_OutRFIQstnAnswrs", "OutRFIQstnAnswr", Direction.Forward, false)]
         public OutgoingRFIQuestionAnswer[] Answers { get; set; }
 
         /// <summary>
         /// Array of recipients responded to RecipientAnswer properties
         /// </summary>
-        [RelatedClass("OutRFIQstn_PropTmpls", "PckgItemAttrTmpl", Direction.OneN, false)]
+        [RelatedClass("OutRFIQstn_PropTmpls", "PckgItemAttrTmpl", Direction.Forward, false)]
         public OutgoingPackageItemAttributeTemplate[] RecipientAnswerPropertyTemplates { get; set; }
         #endregion
 

@@ -32,22 +32,22 @@ namespace LantaRo
         /// </summary>
         protected T Create<TIn>(string repositoryId, T input, Expression<Func<T, TIn>> propertyAccessExpression, string authenticationToken = null)
         {
-            return m_client.Create<T, TIn, T>(input, propertyAccessExpression, x => x, repositoryId, authenticationToken, ignoreNull: true);
+            return m_client.Create<T, TIn, T>(input, propertyAccessExpression, x => x, repositoryId, authenticationToken, ignoreNullValues: true);
         }
 
         protected T Create(string repositoryId, IExpressionBuilder<T> treeBuilder, string authenticationToken = null)
         {
-            return m_client.Create<T, T>(treeBuilder, x => x, repositoryId, authenticationToken, ignoreNull: true);
+            return m_client.Create<T, T>(treeBuilder, x => x, repositoryId, authenticationToken, ignoreNullValues: true);
         }
 
         protected T Create<TIn, TOut>(string repositoryId, T input, Expression<Func<T, TIn>> inExpression, Expression<Func<T, TOut>> outExpression, string authenticationToken = null)
         {
-            return m_client.Create(input, inExpression, outExpression, repositoryId, authenticationToken, ignoreNull: true);
+            return m_client.Create(input, inExpression, outExpression, repositoryId, authenticationToken, ignoreNullValues: true);
         }
 
         protected T Create<TOut>(string repositoryId, IExpressionBuilder<T> treeBuilder, Expression<Func<T, TOut>> outExpression, string authenticationToken = null)
         {
-            return m_client.Create(treeBuilder, outExpression, repositoryId, authenticationToken, ignoreNull: true);
+            return m_client.Create(treeBuilder, outExpression, repositoryId, authenticationToken, ignoreNullValues: true);
         }
 
         /// <summary>
@@ -55,12 +55,12 @@ namespace LantaRo
         /// </summary>
         protected ICreateRequestMessage<T> CreateRequest(string repositoryId, IExpressionBuilder<T> treeBuilder)
         {
-            return m_client.CreateRequest(treeBuilder, repositoryId, ignoreNull: true);
+            return m_client.CreateRequest(treeBuilder, repositoryId, ignoreNullValues: true);
         }
 
         protected ICreateRequestMessage<T> CreateRequest<TIn>(string repositoryId, T input, Expression<Func<T, TIn>> inExpression)
         {
-            return m_client.CreateRequest(input, inExpression, repositoryId, ignoreNull: true);
+            return m_client.CreateRequest(input, inExpression, repositoryId, ignoreNullValues: true);
         }
 
         /// <summary>

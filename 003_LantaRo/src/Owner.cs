@@ -13,14 +13,14 @@ namespace LantaRo
         /// <summary>
         /// Must match the relation name on OwnerAttribute.Owner so both ends map to the same link.
         /// </summary>
-        [RelatedClass("Own_Attrs", "Attr", Direction.OneToMany, false)]
+        [RelatedClass("Own_Attrs", "Attr", Direction.Forward, false)]
         public OwnerAttribute[] Attributes { get; set; }
 
 
-        [RelatedClass("Own_Accs", "Account", Direction.OneToMany, false)]
+        [RelatedClass("Own_Accs", "Account", Direction.Forward, false)]
         public Account[] Accounts { get; set; }
 
-        [RelatedClass("Own_Projs", "Proj", Direction.OneToMany, false)]
+        [RelatedClass("Own_Projs", "Proj", Direction.Forward, false)]
         public Project[] Projects { get; set; }
     }
 

@@ -8,7 +8,7 @@ namespace LantaRo
         /// <summary>
         /// Pairs with Owner.Attributes via "Own_Attrs"; renaming one side alone breaks the mapping.
         /// </summary>
-        [RelatedClass("Own_Attrs", "Owner", Direction.ManyToOne, false)]
+        [RelatedClass("Own_Attrs", "Owner", Direction.Backward, false)]
         public Owner Owner { get; set; }
     }
 

@@ -19,14 +19,14 @@ namespace LantaRo
         {
             // Owner carries only its Id; that is enough to link the new attribute to an existing
             // owner.
-            return Create<u<Owner, string, AttributeDataType, string>>(repositoryId, new OwnerAttribute()
+            return Create(repositoryId, new OwnerAttribute()
             {
                 Owner = new Owner() { Id = ownerId },
                 Name = name,
                 DataType = dataType,
                 Value = value,
             },
-            x => new u<Owner, string, AttributeDataType, string>(x.Owner, x.Name, x.DataType, x.Value),
+            x => new { x.Owner, x.Name, x.DataType, x.Value },
             authenticationToken);
         }
 
@@ -42,7 +42,7 @@ namespace LantaRo
                 Name = name,
             };
             oprop.SetValue(value);
-            return Create<u<Owner, string, AttributeDataType, string>>(repositoryId, oprop, x => new u<Owner, string, AttributeDataType, string>(x.Owner, x.Name, x.DataType, x.Value), authenticationToken);
+            return Create(repositoryId, oprop, x => new { x.Owner, x.Name, x.DataType, x.Value }, authenticationToken);
         }
 
         public override void Delete(string repositoryId, Guid id, string authenticationToken = null)

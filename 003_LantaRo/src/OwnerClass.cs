@@ -14,9 +14,9 @@ namespace LantaRo
         #region Owner
         public Owner Create(string repositoryId, string authenticationToken = null)
         {
-            // The empty q sends no properties, so the server creates a bare owner and fills in its
+            // The empty projection sends no properties, so the server creates a bare owner and fills in its
             // Id.
-            return Create<q>(repositoryId, new Owner(), s => new q() { },
+            return Create(repositoryId, new Owner(), s => new { },
             authenticationToken);
         }
         #endregion

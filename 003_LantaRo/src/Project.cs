@@ -36,16 +36,16 @@ namespace LantaRo
     public ProjectParticipant[] ProjectParticipants { get; set; }
 
     /// <summary>
-    /// Direction.ToTarget marks this side as the target of the relationship, so a single
+    /// Direction.Backward marks this side as the target of the relationship, so a single
     /// participant is exposed here.
     /// </summary>
-    [RelatedClass("ProjParticipant_Proj_ProjMngr", "ProjParticipant", Direction.ToTarget)]
+    [RelatedClass("ProjParticipant_Proj_ProjMngr", "ProjParticipant", Direction.Backward)]
     public ProjectParticipant ProjectManager { get; set; }
 
-    [RelatedClass("ProjParticipant_Proj_DocCntrl", "ProjParticipant", Direction.ToTarget)]
+    [RelatedClass("ProjParticipant_Proj_DocCntrl", "ProjParticipant", Direction.Backward)]
     public ProjectParticipant DocumentController { get; set; }
 
-    [RelatedClass("Own_Projs", "Owner", Direction.ToTarget)]
+    [RelatedClass("Own_Projs", "Owner", Direction.Backward)]
     public Owner Owner { get; set; }
 
 		/// <summary>
@@ -91,7 +91,7 @@ namespace LantaRo
     /// <summary>
     /// Only one matrix is held here, as a single object rather than an array.
     /// </summary>
-    [RelatedClass("Proj_DxM", "DxM", Direction.ToTarget)]
+    [RelatedClass("Proj_DxM", "DxM", Direction.Forward)]
     public DxMatrix CurrentDxMatrix { get; set; }
 
     public class Classification

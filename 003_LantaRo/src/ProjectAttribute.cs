@@ -11,7 +11,7 @@ namespace LantaRo
         /// <summary>
         /// Project is reached through the one-way "Proj_Attrs" relation.
         /// </summary>
-        [RelatedClassAttribute("Proj_Attrs", "Proj", Direction.UniDirectional, false)]
+        [RelatedClassAttribute("Proj_Attrs", "Proj", Direction.Backward, false)]
         public Project Project { get; set; }
     }
 }

@@ -20,7 +20,7 @@ namespace LantaRo
 
         public ICreateRequestMessage<ProjectAttribute> CreateRequest(string repositoryId, string name, BRIRIBEX.Model.Enum.AttributeDataType dataType, string value, Guid projectId)
         {
-            return m_client.CreateRequest(new ProjectAttribute { Project = new Project() { Id = projectId }, Name = name, DataType = dataType, Value = value }, x => new { x.Project, x.Name, x.DataType, x.Value }, repositoryId, singleTransactionRequest: true);
+            return m_client.CreateRequest(new ProjectAttribute { Project = new Project() { Id = projectId }, Name = name, DataType = dataType, Value = value }, x => new { x.Project, x.Name, x.DataType, x.Value }, repositoryId, ignoreNullValues: true);
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace LantaRo
         /// </summary>
         public override IDeleteRequestMessage<ProjectAttribute> DeleteRequest(string repositoryId, Guid id)
         {
-            return m_client.DeleteRequest(id.ToString(), new ProjectAttribute { Project = new Project { Id = Guid.Empty } }, x => x.Project.Id, repositoryId, singleTransactionRequest: true);
+            return m_client.DeleteRequest(id.ToString(), new ProjectAttribute { Project = new Project { Id = Guid.Empty } }, x => x.Project.Id, repositoryId, ignoreNullValues: true);
         }
 
         /// <summary>

@@ -43,8 +43,8 @@ namespace LantaRo {
                 }
             };
 
-            return Create(repositoryId: repositoryId, instance: instance,
-                uniquenessPredicate: x => new {
+            return Create(repositoryId: repositoryId, input: instance,
+                propertyAccessExpression: x => new {
                     x.Description,
                     x.IsDefault,
                     x.Project,
@@ -68,8 +68,8 @@ namespace LantaRo {
                 }
             };
 
-            return m_client.CreateRequest(instance: instance,
-                uniquenessPredicate: x => new {
+            return m_client.CreateRequest(input: instance,
+                inExpression: x => new {
                     x.Description,
                     x.IsDefault,
                     x.Project,

@@ -8,7 +8,7 @@ namespace LantaRo
 	/// </summary>
 	public class ProjectIncomingPackageStats : BtsEntity
 	{
-    [RelatedClass("Proj_ProjInPckgStats", "Proj", Direction.ToTarget)]
+    [RelatedClass("Proj_ProjInPckgStats", "Proj", Direction.Backward)]
 		public Project Project { get; set; }
 		
 		public int DueCount { get; set; }

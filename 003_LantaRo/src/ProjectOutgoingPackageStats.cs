@@ -9,7 +9,7 @@ namespace LantaRo
 	/// </summary>
 	public class ProjectOutgoingPackageStats : BtsEntity
 	{
-    [RelatedClass("Proj_ProjOPStats", "Proj", Direction.ToTarget)]
+    [RelatedClass("Proj_ProjOPStats", "Proj", Direction.Backward)]
 		public Project Project { get; set; }
 		
 		public int DueCount { get; set; }

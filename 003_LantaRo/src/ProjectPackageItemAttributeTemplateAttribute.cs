@@ -7,7 +7,7 @@ namespace LantaRo
   /// </summary>
   public class ProjectPackageItemAttributeTemplateAttribute : Attribute
   {
-    [RelatedClass("PckgItemAttrTmpl_Attrs", "PckgItemAttrTmpl", Direction.ToTarget)]
+    [RelatedClass("PckgItemAttrTmpl_Attrs", "PckgItemAttrTmpl", Direction.Backward)]
     public ProjectSetItemAttributeTemplate ProjectSetItemAttributeTemplate { get; set; }
   }
 }

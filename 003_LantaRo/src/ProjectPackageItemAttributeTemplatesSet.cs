@@ -8,7 +8,7 @@ namespace LantaRo
   /// </summary>
   public class ProjectPackageItemAttributeTemplatesSet : LantaRo.PackageItemAttributeTemplatesSet
   {
-    [RelatedClass("Proj_PckgItemAttrTmplsSet", "Proj", Direction.ToTarget)]
+    [RelatedClass("Proj_PckgItemAttrTmplsSet", "Proj", Direction.Backward)]
     public Project Project { get; set; }
 
     [RelatedClass("PckgItemAttrTmplsSet_PckgItemAttrTmpl", "PckgItemAttrTmpl")]

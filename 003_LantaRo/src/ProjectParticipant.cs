@@ -25,29 +25,29 @@ namespace LantaRo
         /// <summary>
         /// Parent relations: a participant belongs to exactly one account and one project.
         /// </summary>
-        [RelatedClass("Acc_ProjParts", "Account", Direction.Parent)]
+        [RelatedClass("Acc_ProjParts", "Account", Direction.Backward)]
         public Account Account { get; set; }
 
-        [RelatedClass("Proj_ProjParts", "Proj", Direction.Parent)]
+        [RelatedClass("Proj_ProjParts", "Proj", Direction.Backward)]
         public Project Project { get; set; }
 
         /// <summary>
         /// The four OutgoingPackage arrays share one target class and differ only by relationship
         /// name.
         /// </summary>
-        [RelatedClass("ProjPart_IPRecps", "IPRecip", Direction.Child)]
+        [RelatedClass("ProjPart_IPRecps", "IPRecip", Direction.Forward)]
         public IncomingPackageRecipient[] PackageRecipients { get; set; }
 
-        [RelatedClass("ProjPart_OPs_CreatedBy", "OP", Direction.Child)]
+        [RelatedClass("ProjPart_OPs_CreatedBy", "OP", Direction.Forward)]
         public OutgoingPackage[] CreatedPackages { get; set; }
 
-        [RelatedClass("ProjPart_OPs_Sent4RevBy", "OP", Direction.Child)]
+        [RelatedClass("ProjPart_OPs_Sent4RevBy", "OP", Direction.Forward)]
         public OutgoingPackage[] SentForReviewPackages { get; set; }
 
-        [RelatedClass("ProjPart_OPs_IssBy", "OP", Direction.Child)]
+        [RelatedClass("ProjPart_OPs_IssBy", "OP", Direction.Forward)]
         public OutgoingPackage[] IssuedPackages { get; set; }
 
-        [RelatedClass("ProjPart_OPs_RecBy", "OP", Direction.Child)]
+        [RelatedClass("ProjPart_OPs_RecBy", "OP", Direction.Forward)]
         public OutgoingPackage[] RecalledPackages { get; set; }
     }
 }

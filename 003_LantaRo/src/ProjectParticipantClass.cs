@@ -23,7 +23,7 @@ namespace LantaRo
 
         public ICreateRequestMessage<ProjectParticipant> CreateRequest(string repositoryId, bool canIssue, bool canReview, bool canReceive, BRIRIBEX.Model.Enum.ProjectParticipantRole role, string roleTitle, Guid accountId, Guid projectId)
         {
-            return m_client.CreateRequest(new ProjectParticipant { CanIssue = canIssue, CanReview = canReview, CanReceive = canReceive, Project = new Project { Id = projectId }, Account = new Account { Id = accountId }, Role = role, RoleTitle = roleTitle }, x => new { x.CanIssue, x.CanReceive, x.CanReview, x.Project, x.Account, x.Role, x.RoleTitle }, repositoryId, singleTransactionRequest: true);
+            return m_client.CreateRequest(new ProjectParticipant { CanIssue = canIssue, CanReview = canReview, CanReceive = canReceive, Project = new Project { Id = projectId }, Account = new Account { Id = accountId }, Role = role, RoleTitle = roleTitle }, x => new { x.CanIssue, x.CanReceive, x.CanReview, x.Project, x.Account, x.Role, x.RoleTitle }, repositoryId, ignoreNullValues: true);
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace LantaRo
                 }
             };
             // The two selectors send the whole request object and read back its Response.
-            return m_client.CreateRequest(request, rqst => rqst, rqst => rqst.Response, repositoryId, singleTransactionRequest: true);
+            return m_client.CreateRequest(request, rqst => rqst, rqst => rqst.Response, repositoryId, ignoreNullValues: true);
         }
     }
 }

@@ -9,13 +9,13 @@ namespace LantaRo
     /// </summary>
     public class ProjectPurpose : Purpose
     {
-        [RelatedClass("PckgPrpTmpl_Resps", "PckgPurpTmplResp", Direction.Child)]
+        [RelatedClass("PckgPrpTmpl_Resps", "PckgPurpTmplResp", Direction.Forward)]
         public ProjectPurposeResponse[] Responses;
 
-        [RelatedClass("Proj_PckgPrpTmpl", "Proj", Direction.Parent)]
+        [RelatedClass("Proj_PckgPrpTmpl", "Proj", Direction.Backward)]
         public Project Project { get; set; }
 
-        [RelatedClass("PckgPrpTmpl_OP", "OP", Direction.Child)]
+        [RelatedClass("PckgPrpTmpl_OP", "OP", Direction.Forward)]
         public OutgoingPackage[] Packages { get; set; }
 
         public int SequenceNumber { get; set; }

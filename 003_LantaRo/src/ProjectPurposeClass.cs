@@ -42,7 +42,7 @@ namespace LantaRo
         /// </summary>
         public ICreateRequestMessage<ProjectPurpose> CreateRequest(string repositoryId, string name, System.Guid project, bool isAcknowledgeRequired, bool isResponseRequired)
         {
-            return m_client.CreateRequest(new ProjectPurpose { Name = name, Project = new Project { Id = project }, IsAcknowledgeRequired = isAcknowledgeRequired, IsResponseRequired = isResponseRequired }, x => new { x.Name, x.Project, x.IsAcknowledgeRequired, x.IsResponseRequired }, repositoryId, singleTransactionRequest: true);
+            return m_client.CreateRequest(new ProjectPurpose { Name = name, Project = new Project { Id = project }, IsAcknowledgeRequired = isAcknowledgeRequired, IsResponseRequired = isResponseRequired }, x => new { x.Name, x.Project, x.IsAcknowledgeRequired, x.IsResponseRequired }, repositoryId, ignoreNullValues: true);
         }
     }
 }

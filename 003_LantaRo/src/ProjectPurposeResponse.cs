@@ -7,7 +7,7 @@ namespace LantaRo
     /// </summary>
     public class ProjectPurposeResponse : PurposeResponse
     {
-        [RelatedClass("PckgPrpTmpl_Resps", "PckgPurpTmpl", Direction.Parent)]
+        [RelatedClass("PckgPrpTmpl_Resps", "PckgPurpTmpl", Direction.Backward)]
         public ProjectPurpose Purpose { get; set; }
     }
 }

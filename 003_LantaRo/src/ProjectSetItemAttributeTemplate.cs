@@ -26,7 +26,7 @@ namespace LantaRo
     /// </summary>
     public ICollection<PredefinedValue> PredefinedValues { get; set; }
 
-    [RelatedClass("PckgItemAttrTmplsSet_PckgItemAttrTmpl", "PckgItemAttrTmplsSet", Direction.ToTarget)]
+    [RelatedClass("PckgItemAttrTmplsSet_PckgItemAttrTmpl", "PckgItemAttrTmplsSet", Direction.Backward)]
     public ProjectPackageItemAttributeTemplatesSet PackageItemAttributeTemplatesSet { get; set; }
 
     [RelatedClass("PckgItemAttrTmpl_Attrs","Attr")]

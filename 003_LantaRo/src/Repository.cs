@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using BRIRIBEX.Model;
 using WSGSharp;
-using LantaRo.Classes.ProjectManagement.PackageItems;
 
 
 namespace LantaRo

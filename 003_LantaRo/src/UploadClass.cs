@@ -28,8 +28,8 @@ namespace LantaRo
         {
             // Only FileName is sent; the server answers with the new upload's Id and the Uri the
             // file bytes go to.
-            var result = m_client.Create<Upload, string, p<Guid, string>>(new Upload() { FileName = fileName }, (x) => x.FileName,
-                x => new p<Guid, string>(x.Id, x.Uri),
+            var result = m_client.Create(new Upload() { FileName = fileName }, (x) => x.FileName,
+                x => new { x.Id, x.Uri },
                 repositoryId, authenticationToken, true);
             uri = result.Uri;
             return result.Id;
@@ -41,10 +41,10 @@ namespace LantaRo
         /// </summary>
         public Guid CommitUpload(string repositoryId, Guid Id, string authenticationToken = null)
         {
-            // The empty q means no properties are written; the commit itself is the update of this
+            // The empty projection means no properties are written; the commit itself is the update of this
             // upload id.
-            return m_client.Update<Upload, q, File>(Id.ToString(),
-                s_dummy, (x) => new q() , (x) => x.File,
+            return m_client.Update(Id.ToString(),
+                s_dummy, (x) => new { } , (x) => x.File,
                 repositoryId, authenticationToken).FileId;
         }
 
@@ -52,9 +52,9 @@ namespace LantaRo
         {
             // There is no need to specify which properties shall be modified. Only File property is going to be modified.
             // We also need to specify return properties, as we need to re-load also .BytesLength
-            return m_client.Update<Upload, q, t<Guid, string, string, File>>(Id.ToString(),
-                s_dummy, (x) => new q(), 
-                x => new t<Guid, string, string, File>(x.Id, x.FileName, x.Uri, x.File),
+            return m_client.Update(Id.ToString(),
+                s_dummy, (x) => new { }, 
+                x => new { x.Id, x.FileName, x.Uri, x.File },
                 repositoryId, authenticationToken);
         }
 
@@ -64,8 +64,8 @@ namespace LantaRo
         /// </summary>
         public ISingleItemRequestMessage<Upload> StartUploadRequest(string repositoryId, string fileName)
         {
-            return m_client.CreateRequest<Upload, string, p<Guid, string>>(new Upload() { FileName = fileName }, (x) => x.FileName,
-                x => new p<Guid, string>(x.Id, x.Uri),
+            return m_client.CreateRequest(new Upload() { FileName = fileName }, (x) => x.FileName,
+                x => new { x.Id, x.Uri },
                 repositoryId, true);
         }
 
@@ -73,9 +73,9 @@ namespace LantaRo
         {
             // There is no need to specify which properties shall be modified. Only File property is going to be modified.
             // We also need to specify return properties, as we need to re-load also .BytesLength
-            return m_client.UpdateRequest<Upload, q, t<Guid, string, string, File>>(id.ToString(),
-                s_dummy, (x) => new q(),
-                x => new t<Guid, string, string, File>(x.Id, x.FileName, x.Uri, x.File),
+            return m_client.UpdateRequest(id.ToString(),
+                s_dummy, (x) => new { },
+                x => new { x.Id, x.FileName, x.Uri, x.File },
                 repositoryId);
         }
 

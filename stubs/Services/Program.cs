@@ -1,4 +1,5 @@
-// Stands in for the web services (gateway and token service) when a user runs the module by hand:
+// Stands in for the web services (gateway, token service, transmittal operations and upload blobs)
+// when a user runs the module by hand:
 //   dotnet run --project stubs/Services -- <port>
 // listens on http://127.0.0.1:<port>/ (a free port when none is given) until stopped.
 using System;

@@ -71,12 +71,10 @@ namespace Services
                 {
                     return;
                 }
-                _ = Task.Run(() => { Log("start " + context.Request.HttpMethod + " " + context.Request.RawUrl); try { Serve(context); Log("end"); } catch (Exception e) { Log(e.ToString()); } });
+                _ = Task.Run(() => Serve(context));
             }
         }
 
-        private static readonly object s_log = new object();
-        private static void Log(string s) { lock (s_log) System.IO.File.AppendAllText("/tmp/h4/serve.log", s + "\n"); }
         private void Serve(HttpListenerContext context)
         {
             var request = context.Request;
@@ -126,6 +124,9 @@ namespace Services
             using (var response = context.Response)
             {
                 response.StatusCode = status;
+                // Each answer closes its connection: on a kept-alive one the listener now and then
+                // dropped the next request ("the response ended prematurely").
+                response.KeepAlive = false;
                 response.ContentType = answer.Headers.ContentType.ToString();
                 var bytes = answer.ReadAsByteArrayAsync().Result;
                 response.ContentLength64 = bytes.Length;

@@ -117,7 +117,7 @@ namespace LantaRo.Objects
         /// </summary>
         public int CurrentResponseCycle { get; set; }
         public PackageContentStatus PackageContentStatus { get; set; }
-        public IncomingLastResponse LastResponse { get; set; }
+        public LastResponse LastResponse { get; set; }
         /// <summary>
         /// 1 if response is overdue, 0 if response is not overdue, -1 if overdue cannot be determined
         /// </summary>
@@ -203,7 +203,7 @@ namespace LantaRo.Objects
         public OutgoingRecipientInfo RejectedBy { get; set; }
         public DateTime? RejectedDate { get; set; }
         public int CurrentResponseCycle { get; set; }
-        public OutgoingLastResponse LastResponse { get; set; }
+        public LastResponse LastResponse { get; set; }
         /// <summary>
         /// 1 if response is overdue, 0 if response is not overdue, -1 if overdue cannot be determined
         /// </summary>
@@ -214,6 +214,14 @@ namespace LantaRo.Objects
         public bool FullyRejected { get; set; }
         public bool IsResponseOriginallyRequired { get; set; }
         public object PackageUrls { get; set; }
+    }
+
+    /// <summary>
+    /// The last response of a package's current response cycle.
+    /// </summary>
+    public class LastResponse
+    {
+        public LastResponseStatus Status { get; set; }
     }
 
     public class OutgoingRecipientInfo

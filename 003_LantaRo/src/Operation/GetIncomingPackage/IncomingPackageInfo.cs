@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BRIRIBEX.Model.Enum;
+using LantaRo.Operation.GetOutgoingPackage;
 
 namespace LantaRo.Operation.GetIncomingPackage
 {
@@ -49,6 +50,15 @@ namespace LantaRo.Operation.GetIncomingPackage
         public ICollection<PackageItemAttributeTemplateInfo> PackageItemAttributeTemplates { get; set; } = new List<PackageItemAttributeTemplateInfo>();
         public ICollection<RelatedVersionedPackageInfo> RelatedVersionedPackages { get; set; } = new List<RelatedVersionedPackageInfo>();
         public ICollection<ForwardedPackageInfo> ForwardedPackages { get; set; } = new List<ForwardedPackageInfo>();
+    }
+    /// <summary>
+    /// A package forwarded from this incoming package; its Id is what CopyForwardedResponses takes.
+    /// </summary>
+    public sealed class ForwardedPackageInfo
+    {
+        public Guid Id { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
     }
     public sealed class PersonInfo
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Management.Automation;
 using Bentley.ProjectWise.PowerShell.Common;
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 
 namespace DALVERIO
 {

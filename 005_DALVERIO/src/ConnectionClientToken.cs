@@ -67,7 +67,7 @@ namespace DALVERIO
 
             // A new HttpClient is built on every cache miss and is not disposed.
             var httpclient = new HttpClient();
-            httpclient.BaseAddress = new Uri(IMSURL);
+            httpclient.BaseAddress = new Uri(System.Environment.GetEnvironmentVariable("DALVERIO_IMS_URL") ?? IMSURL);
             // This is HTTP Basic auth: "user:password" as UTF-8, then base64.
             string auth = string.Format("{0}:{1}", user, password);
             auth = Convert.ToBase64String(Encoding.UTF8.GetBytes(auth), Base64FormattingOptions.None);
@@ -180,7 +180,7 @@ namespace DALVERIO
             // make a SAML from this security token
             try
             {
-                SecurityToken outboundToken = null;
+                object outboundToken = null;
                 SecurityTokenHandlerCollection col = SecurityTokenHandlerCollection.CreateDefaultSecurityTokenHandlerCollection();
                 // The token must be base64 of UTF-8 XML; a malformed value throws FormatException,
                 // which is caught below.

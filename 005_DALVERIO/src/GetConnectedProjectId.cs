@@ -1,4 +1,4 @@
-using CommonTypes;
+using static DALVERIO.CommonTypes;
 using System;
 using System.Management.Automation;
 

@@ -79,7 +79,7 @@ namespace DALVERIO
             {
                 // Every call below is sent to this service using the token built from the user
                 // name and password.
-                var wrapper = new LantaRo.Repository(@"https://connect-bts.bentley.com");
+                var wrapper = new LantaRo.Repository(System.Environment.GetEnvironmentVariable("DALVERIO_TRANSMITTAL_URL") ?? @"https://connect-bts.bentley.com");
 
 
                 WriteVerbose("1. Logging in...");
@@ -104,25 +104,25 @@ namespace DALVERIO
                     TransmittalName = string.Format("Transmittal {0}", System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"));
 
                 var request = new LantaRo.Operations.SaveDraftRequest(
-                        packageId: null,
-                        title: TransmittalName,
+                        pckgId: null,
+                        name: TransmittalName,
                         projectId: Guid.Parse(ConnectedProjectId),
-                        classification: Classification,
-                        projectPurposeId: package_purpose.Id,
+                        classificationLabel: Classification,
+                        purposeTemplateId: package_purpose.Id,
                         comment: TransmittalComment, // comment
-                        responseDueDate: System.DateTime.UtcNow.AddDays(1),
-                        responseDueDateFreezed: 1,
-                        activeResponseDueDateType: BRIRIBEX.Model.Enum.ActiveDueDateType.Human,
-                        acknowledgementDueDate: System.DateTime.UtcNow.AddDays(AcknowledgementDays),
-                        acknowledgementFreezedDueDate: AcknowledgementDays,
-                        acknowledgementDueDateFreezed: 2,
-                        activeAcknowledgementDueDate: BRIRIBEX.Model.Enum.ActiveDueDateType.Human,
-                        responseDueDate2: System.DateTime.UtcNow.AddDays(ResponseDays),
-                        responseFrozenDueDate: ResponseDays,
-                        responseDueDateFreezed2: 1,
-                        bindingFileId: null,
-                        browserFileId: null,
-                        browserPreset: null
+                        issueDueDate: System.DateTime.UtcNow.AddDays(1),
+                        issueReminderDaysBefore: 1,
+                        acknowledgeDueType: BRIRIBEX.Model.Enum.ActiveDueDateType.DaysCountAfterIssue,
+                        acknowledgeDueDate: System.DateTime.UtcNow.AddDays(AcknowledgementDays),
+                        acknowledgeDaysAfterIssue: AcknowledgementDays,
+                        acknowledgeReminderDaysBefore: 2,
+                        responseDueType: BRIRIBEX.Model.Enum.ActiveDueDateType.DaysCountAfterIssue,
+                        responseDueDate: System.DateTime.UtcNow.AddDays(ResponseDays),
+                        responseDaysAfterIssue: ResponseDays,
+                        responseReminderDaysBefore: 1,
+                        projectItemAttributeTemplatesSetId: null,
+                        coverletterTemplateId: null,
+                        dxmRowId: null
                         );
 
                 // Only the first attribute template set of the project is used.
@@ -149,7 +149,7 @@ namespace DALVERIO
                             Id = draftTransmittalId,
                             FileId = file.Id,
                             FolderId = folderId,
-                            Type = BRIRIBEX.Model.Enum.PackageItemType.File,
+                            Type = BRIRIBEX.Model.Enum.PackageItemType.Document,
                             ExternalId = doc.DocumentGUIDString
                         });
 
@@ -189,7 +189,7 @@ namespace DALVERIO
                                 ProjectLinkId = recipient.ProjectLinkId,
                                 LinkInviteId = recipient.LinkInviteId,
                                 PersonEmail = recipient.PersonEmail,
-                                PersonRole = BRIRIBEX.Model.Enum.ProjectParticipantRole.Recipient,
+                                PersonRole = recipient.PersonRole,
                                 PersonRoleTitle = recipient.PersonRoleTitle,
                                 Comment = "Comment for recipient"
                             });
@@ -235,7 +235,7 @@ namespace DALVERIO
         {
             var blob = new CloudBlockBlob(blobUri);
             using (var file = System.IO.File.OpenWrite(filePath))
-                blob.DownloadToStream(file);
+                blob.DownloadToStreamAsync(file).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace DALVERIO
                 Encoding.UTF8, "application/json");
 
             var imsClient = new System.Net.Http.HttpClient();
-            imsClient.BaseAddress = new Uri("https://ims.bentley.com");
+            imsClient.BaseAddress = new Uri(System.Environment.GetEnvironmentVariable("DALVERIO_IMS_URL") ?? "https://ims.bentley.com");
             var authorizationHeader = string.Format("{0}:{1}", userName, password);
             authorizationHeader = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(authorizationHeader), Base64FormattingOptions.None);
             imsClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", authorizationHeader);
@@ -286,8 +286,8 @@ namespace DALVERIO
             using (System.IO.Stream stream = new System.IO.FileStream(sCopiedOutFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 var blob = new Microsoft.WindowsAzure.Storage.Blob.CloudBlockBlob(new Uri(uploadInfo.UploadUri));
-                blob.Properties.ContentType = "binary"; // explicity setting the content type as REST API doesn't set the content type as well
-                blob.UploadFromStream(stream);
+                blob.Properties.ContentType = "application/octet-stream"; // explicity setting the content type as REST API doesn't set the content type as well ("binary" is no media type: the storage client on net10 refuses it)
+                blob.UploadFromStreamAsync(stream).GetAwaiter().GetResult();
             }
 
             file = wrapper.Operations.UploadEnd(repositoryId, uploadInfo.UploadTransactionId, name, imsToken);
@@ -315,17 +315,17 @@ namespace DALVERIO
                 // check for error explicitly 
                 foreach (var t in tasks)
                 {
-                    if (t.State == BRIRIBEX.Model.Enum.IssueTaskState.ErrorOccured || t.State == BRIRIBEX.Model.Enum.IssueTaskState.Canceled)
+                    if (t.State == BRIRIBEX.Model.Enum.IssueTaskState.Failed || t.State == BRIRIBEX.Model.Enum.IssueTaskState.Canceled)
                         WriteVerbose(string.Format("'{0}' failed with state '{1}'", t.TaskType, t.State));
                 }
 
-                var emailTask = tasks.FirstOrDefault(x => x.TaskType == BRIRIBEX.Model.Enum.IssueTaskType.SendEmail && x.State == BRIRIBEX.Model.Enum.IssueTaskState.WaitingApproval);
+                var emailTask = tasks.FirstOrDefault(x => x.TaskType == BRIRIBEX.Model.Enum.IssueTaskType.WaitingForConfirmation && x.State == BRIRIBEX.Model.Enum.IssueTaskState.InProgress);
                 if (emailTask != null)
                 {
                     wrapper.Operations.RespondIssueTask(
                         projectId,
                         packageId,
-                        BRIRIBEX.Model.Enum.IssueTaskType.SendEmail,
+                        BRIRIBEX.Model.Enum.IssueTaskType.WaitingForConfirmation,
                         emailTask.TaskId,
                         //true to send transmittal otherwise false
                         true,
@@ -340,7 +340,7 @@ namespace DALVERIO
                 {
                     // Done only when there is one task per IssueTaskType value and every one has
                     // succeeded.
-                    if (tasks.Count == Enum.GetValues(typeof(BRIRIBEX.Model.Enum.IssueTaskType)).Length && tasks.All(x => x.State == BRIRIBEX.Model.Enum.IssueTaskState.Success))
+                    if (tasks.Count == Enum.GetValues(typeof(BRIRIBEX.Model.Enum.IssueTaskType)).Length && tasks.All(x => x.State == BRIRIBEX.Model.Enum.IssueTaskState.Done))
                     {
                         WriteVerbose("  -Successfully issued.");
                         break;

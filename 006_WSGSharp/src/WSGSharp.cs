@@ -517,6 +517,9 @@ namespace WSGSharp
                 // decides whether the object node includes all properties.
                 BuildSyntaxTreeByReflection(memberArg.Type, jsonNode, objNode);
                 objNode.IncludeAllProperties = relation.IncludeAllProperties;
+                // Linked back as a plain leaf is, so the walk up in BuildSyntaxTree pairs the
+                // members on the way to it (x => x.Response.Project read no Response without it).
+                jsonNode.Related = objNode;
             }
             else
             {

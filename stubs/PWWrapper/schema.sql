@@ -404,3 +404,7 @@ create table dms_dept (
     o_deptname text not null,
     o_deptdesc text
 );
+create table dms_cprj (
+    o_projectno integer primary key,
+    o_cprjguid text not null
+);

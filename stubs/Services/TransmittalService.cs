@@ -60,6 +60,7 @@ namespace Services
                 { "SaveThisDraft", SaveThisDraft },
                 { "Issue", Issue },
             };
+            foreach (var operation in ConnectedProjects.Operations(store)) m_operations.Add(operation.Key, x => operation.Value(x.Repository, x.Schema, x.Properties));
         }
 
         public bool IsOperation(string className)

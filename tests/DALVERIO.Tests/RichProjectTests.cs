@@ -21,7 +21,7 @@ namespace DALVERIO.Tests
         }
 
         /// <summary>A project type (a class with the project-type qualifier) made through the object-store API, as the archive import makes them.</summary>
-        private static void NewProjectType(string name, params string[] properties)
+        internal static void NewProjectType(string name, params string[] properties)
         {
             if (W.GetClassIdFromClassName(name) > 0)
                 return;

@@ -270,7 +270,7 @@ namespace PWWrapper
         {
             if (Db == null || !ProjectExists(projectId))
                 return false;
-            if (sourceFile != null && !File.Exists(sourceFile) && itemType != DocumentType.Abstract)
+            if (!string.IsNullOrEmpty(sourceFile) && !File.Exists(sourceFile) && itemType != DocumentType.Abstract)
                 return SetError(ERR_NOT_FOUND, sourceFile);
             fileName = itemType == DocumentType.Abstract ? "" : (string.IsNullOrEmpty(fileName) ? Path.GetFileName(sourceFile ?? "") : fileName);
             name = string.IsNullOrEmpty(name) ? fileName : name;

@@ -133,8 +133,8 @@ namespace Services
         }
 
         /// <summary>
-        /// Creates the instance, or changes the properties it was sent if its id is held, and does
-        /// the same for each related instance, linking it.
+        /// Creates the instance, or changes the properties it was sent if its id is held, and links
+        /// each related instance: one whose id is held is only linked, any other is created.
         /// </summary>
         private Instance Upsert(string repository, string schema, string className, JObject sent)
         {
@@ -150,7 +150,8 @@ namespace Services
             foreach (JObject relationship in sent["relationshipInstances"] ?? new JArray())
             {
                 var sentRelated = (JObject)relationship["relatedInstance"];
-                var related = Upsert(repository, (string)sentRelated["schemaName"] ?? schema, (string)sentRelated["className"], sentRelated);
+                var related = m_instances.FirstOrDefault(x => x.Id == (string)sentRelated["instanceId"])
+                    ?? Upsert(repository, (string)sentRelated["schemaName"] ?? schema, (string)sentRelated["className"], sentRelated);
                 var forward = (string)relationship["direction"] == "forward";
                 var link = new Link { Relationship = (string)relationship["className"], Source = forward ? id : related.Id, Target = forward ? related.Id : id };
                 if (!m_links.Any(x => x.Relationship == link.Relationship && x.Source == link.Source && x.Target == link.Target))

@@ -45,7 +45,9 @@ namespace DALVERIO.Tests
             m_module.Run(@"Get-PWOutgoingTransmittalsReport -FolderPath 'J29\Bridge' -OutputFileName '{0}' -ConnectedProjectUser issuer@example.com -ConnectedProjectPassword secret", report);
 
             var service = new LantaRo.Repository(m_services.BaseUrl, id.ToString(), new Uri(m_services.BaseUrl), "tester@example.com", "secret");
-            Assert.Equal("Bridge", service.Projects.Get(id.ToString(), id).Name);
+            var project = service.Projects.Get(id.ToString(), id);
+            Assert.Equal("Bridge", project.Name);
+            Assert.True(project.IsEnabled);
             var people = service.Operations.GetPossibleRecipients(id.ToString(), id, true).OrderBy(x => x.PersonEmail).ToArray();
             Assert.Equal(new[] { "ann@example.com|Document Recipient", "cy@example.org|Document Reviewer, Document Issuer" }, people.Select(x => x.PersonEmail + "|" + x.PersonRoleTitle));
             var package = service.OutgoingPackages.Get(id.ToString(), packageId, x => new { x.Name, x.IssueStatus, x.PackageRecipients, Items = x.Items.Select(i => i.File) });

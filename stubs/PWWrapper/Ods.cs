@@ -578,11 +578,17 @@ namespace PWWrapper
             return Ok();
         }
 
-        /// <summary>Gives a rich project a resource of a type (an application, department, environment, storage area or view).</summary>
+        /// <summary>The table and key of each resource type, 1 to 6; workspace profiles (7) are kept in none.</summary>
+        private static readonly string[] s_resourceTables = { null, "dms_appl where o_applno", "dms_dept where o_deptno", "dms_env where o_envno", "dms_stor where o_storno", "dms_view where o_viewno", "dms_workflow where o_workflowno" };
+
+        /// <summary>Gives a rich project a resource of a type (an application, department, environment, storage area or view); id 0 is an explicit "none".</summary>
         public static bool CreateProjectResource(int projectId, int resourceType, int resourceId, int flags)
         {
             if (Db == null || !ProjectExists(projectId))
                 return false;
+            if (resourceId != 0 && (resourceType < 1 || resourceType >= s_resourceTables.Length
+                || Convert.ToInt32(Scalar("select count(*) from " + s_resourceTables[resourceType] + " = @p0", resourceId)) == 0))
+                return SetError(ERR_NOT_FOUND);
             Execute(Db, "insert into dms_projres (o_projectno, o_restype, o_resid, o_flags) values (@p0, @p1, @p2, @p3)", projectId, resourceType, resourceId, flags);
             return Ok();
         }

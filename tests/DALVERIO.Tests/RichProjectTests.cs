@@ -100,6 +100,8 @@ namespace DALVERIO.Tests
             m_module.Run(@"Set-PWRichProjectResource -FolderPath 'J5\Jobs\J-1' -ResourceType storagearea -ResourceMemberName J5S");
             DataTable resources = W.CreateDataTableFromSQLSelect("select o_resid from dms_projres r join dms_stor s on s.o_storno = r.o_resid where s.o_storname = 'J5S'", "Resources");
             Assert.Single(resources.Rows);
+            m_module.Run(@"Set-PWRichProjectResource -FolderPath 'J5\Jobs\J-1' -ResourceType storagearea -ResourceMemberName NoSuchArea");
+            Assert.Empty(W.CreateDataTableFromSQLSelect("select o_resid from dms_projres where o_resid = -1", "Resources").Rows);
         }
     
         [Fact]

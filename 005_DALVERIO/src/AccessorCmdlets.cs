@@ -108,12 +108,6 @@ namespace DALVERIO
                         {
                             Exception strException = new Exception("No valid access type parameters entered.");
                             this.WriteError(new ErrorRecord(strException, "No valid access type parameters entered.", ErrorCategory.InvalidArgument, InputFolder[i].FullPath.ToString()));
-                            // The switch values live in static fields shared by every instance in
-                            // the process, so they are cleared before returning. Otherwise a later
-                            // call in the same session would inherit them.
-                            g_bFolderSecurity = false;
-                            g_bDocumentSecurity = false;
-                            g_bAllSecurity = false;
                             return;
                         }
                         this.WriteVerbose(string.Format("Preparing to remove {0} access control settings for project: {1}.", access, iProjectId.ToString()));
@@ -130,15 +124,19 @@ namespace DALVERIO
                         }
                     }
                     this.WriteVerbose(string.Format("Ending Access Control Update Process {0}.", DateTime.Now.ToString()));
-                    // The switches are reset only after all folders are processed. An early return
-                    // on a bad folder path skips this reset, so those switches stay set for the
-                    // next call.
-                    g_bFolderSecurity = false;
-                    g_bDocumentSecurity = false;
-                    g_bAllSecurity = false;
                 }
             }
 
+        }
+
+        protected override void EndProcessing()
+        {
+            // The switch values live in static fields shared by every instance in the process, so
+            // they are cleared once the pipeline ends. Otherwise a later call in the same session
+            // would inherit them.
+            g_bFolderSecurity = false;
+            g_bDocumentSecurity = false;
+            g_bAllSecurity = false;
         }
 
         public void removeAccessControl(PWWrapper.AccessObjectType pAOT, int piProjectID)
@@ -303,8 +301,7 @@ namespace DALVERIO
                     // examined. getName and getDescription depend on these tables being filled.
                     PopulateSortedLists();
                     // When neither switch is given, both kinds are reported. Because the static
-                    // fields are set here, the cleanup at the end of the folder loop must clear
-                    // them.
+                    // fields are set here, the cleanup in EndProcessing must clear them.
                     if (this.DocumentSecurity == false && this.FolderSecurity == false)
                     {
                         g_bDocumentSecurity = true;
@@ -324,18 +321,22 @@ namespace DALVERIO
                         else
                         { this.WriteObject(pwr, true); }
                     }
-                    // All switches are static and shared across invocations in the session, so
-                    // they are reset after the folders are processed. Otherwise the next call
-                    // would start with this call's values.
-                    g_bFolderSecurity = false;
-                    g_bDocumentSecurity = false;
-                    g_bAccessMask = false;
-                    g_bDescription = false;
-                    g_bRichProjectsOnly = false;
                     this.WriteVerbose(string.Format("Ending Access Control Update Process {0}.", DateTime.Now.ToString()));
                 }
             }
 
+        }
+
+        protected override void EndProcessing()
+        {
+            // All switches are static and shared across invocations in the session, so they are
+            // reset once the pipeline ends. Otherwise the next call would start with this call's
+            // values.
+            g_bFolderSecurity = false;
+            g_bDocumentSecurity = false;
+            g_bAccessMask = false;
+            g_bDescription = false;
+            g_bRichProjectsOnly = false;
         }
 
         public bool ProjectHasAccessControlItems(int iProjectId)
@@ -748,6 +749,11 @@ namespace DALVERIO
                 }
                 this.WriteObject(true);
             }
+        }
+
+        protected override void EndProcessing()
+        {
+            g_bAllLevels = false;
         }
         #endregion
     }

@@ -249,6 +249,7 @@ namespace DALVERIO
                     switch(sAccessFlag.ToLower())
                     {
                         case "fc":
+                        case "full":
                             iAccessFlagValue = 65535;
                             break;
                         case "cp":
@@ -289,8 +290,7 @@ namespace DALVERIO
                     }
 
                     // "fc" (or "full") replaces everything gathered so far and stops the loop, so
-                    // later flags are ignored. "full" is not a case above, so it hits the default
-                    // value of 382, and that becomes the whole mask.
+                    // later flags are ignored.
                     if ((sAccessFlag.ToLower().Equals("fc")) || (sAccessFlag.ToLower().Equals("full")))
                     {
                         iAccessMask = iAccessFlagValue;

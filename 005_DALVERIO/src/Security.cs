@@ -101,9 +101,11 @@ namespace DALVERIO
                     if (users.ContainsKey(member))
                         found[member] = users[member];
                     else if (groups.ContainsKey(member) && usersInGroups.ContainsKey(member))
+                    {
                         foreach (string user in usersInGroups[member])
                             if (users.ContainsKey(user))
                                 found[user] = users[user];
+                    }
                     else
                         lists.Push(member);
                 }

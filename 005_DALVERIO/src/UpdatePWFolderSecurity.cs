@@ -11,8 +11,7 @@ namespace DALVERIO
 {
     /// <summary>
     /// Cmdlet that grants or changes folder and document access rights for named members on each
-    /// input folder. Switch values are kept in static fields, so they persist between calls in the
-    /// same session until reset at the end of ProcessRecord.
+    /// input folder. Switch values are kept in static fields, which are reset in EndProcessing.
     /// </summary>
     [Cmdlet(VerbsData.Update, "PWFolderSecurity")]
     public class UpdatePWFolderSecurity : PSCmdlet
@@ -59,7 +58,7 @@ namespace DALVERIO
 
         /// <summary>
         /// The backing field is static, so a value set here is still visible to
-        /// ProjectHasAccessControlItems and to later invocations.
+        /// ProjectHasAccessControlItems.
         /// </summary>
         [Parameter()]
         public SwitchParameter FolderSecurity
@@ -441,13 +440,18 @@ namespace DALVERIO
                         }
                     }
                 }
-                /* Need to set the security booleans back so proper method is started on next run */
-                g_bFolderSecurity = false;
-                g_bDocumentSecurity = false;
 
                 WriteVerbose(string.Format($@"Ending Access Control Update Process {DateTime.Now.ToString()}."));
                 WriteObject(true);
             }
+        }
+
+        protected override void EndProcessing()
+        {
+            /* Need to set the security booleans back so proper method is started on next run */
+            g_bFolderSecurity = false;
+            g_bDocumentSecurity = false;
+            bIncludeInheritance = false;
         }
 
         #region Helper Methods
@@ -539,10 +543,6 @@ namespace DALVERIO
                                 bHasAccessControlItems = true;
                             }
                         }
-                        // The caller receives the table only when the folder read returned rows.
-                        // Document rows added later to the same table also reach the caller
-                        // through this assignment, but only when it has happened.
-                        dtInheritedAccessControl = dt;
                     }
                     // The buffer is native memory from the wrapper and is freed only when it was
                     // obtained.
@@ -625,6 +625,7 @@ namespace DALVERIO
                 }
             }
 
+            dtInheritedAccessControl = dt;
             return bDoesProjectHaveAccessControlItems;
         }
 

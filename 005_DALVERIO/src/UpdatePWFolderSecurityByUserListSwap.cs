@@ -172,10 +172,9 @@ namespace DALVERIO
                 // If only need one folder updated
                 if (this.bJustOneFolder)
                 {
-                    // With JustOne, only this folder is added and slProjectsWorkflow stays empty.
-                    // As a result, the workflow lookup below yields 0 and the non-workflow path is
-                    // always taken.
+                    // With JustOne, only this folder is added, together with its workflow ID.
                     slProjects.Add(piProjectID, sProjectName);
+                    slProjectsWorkflow.Add(piProjectID, PWWrapper.aaApi_DmsDataBufferGetNumericProperty(ptprojectInfoReturn, 7, 0));
                 }
                 else
                 {

@@ -39,8 +39,8 @@ namespace DALVERIO.Tests
         public void FolderSecurity()
         {
             Accounts("j19");
-            m_module.Run(@"New-PWStorageArea J19S localhost '{0}'; New-PWFolder 'J19\Sub' J19S", Path.Combine(m_module.Folder, "J19S"));
-            m_module.Run(@"$f = Get-PWFolders -FolderPath J19 -JustOne; $f | Update-PWFolderSecurity -MemberType user -MemberName j19ann -MemberAccess r,w -FolderSecurity; " +
+            m_module.Run(@"New-PWStorageArea J19S localhost '{0}'; New-PWFolder 'J19\Sub' J19S; New-PWFolder 'J19\Doc' J19S; New-PWFolder J19B J19S", Path.Combine(m_module.Folder, "J19S"));
+            m_module.Run(@"$f = Get-PWFolders -FolderPath J19 -JustOne; $f, (Get-PWFolders -FolderPath J19B -JustOne) | Update-PWFolderSecurity -MemberType user -MemberName j19ann -MemberAccess r,w -FolderSecurity; " +
                 "$f | Update-PWFolderSecurity -MemberType group -MemberName j19Team -Role 'Project Leader'; $f | Update-PWFolderSecurity -MemberType ul -MemberName j19Old -MemberAccess r -DocumentSecurity");
             Assert.Equal(new[] { @"group|j19Team|document|382||J19", @"group|j19Team|folder|102||J19", @"user|j19ann|folder|6||J19", @"userlist|j19Old|document|4||J19" },
                 Security(@"J19\Sub"));
@@ -51,6 +51,12 @@ namespace DALVERIO.Tests
                     r.Properties["Name"].Value, r.Properties["Type"].Value, r.Properties["Role"].Value)).OrderBy(s => s).ToArray());
             Assert.Equal(new[] { "Document|382", "Project|102" }, m_module.Run("Get-PWAccessControlItems Group j19Team").Select(r => (DataRow)r.BaseObject)
                 .Select(r => r["dcType"] + "|" + r["dcMaskValue"]).OrderBy(s => s).ToArray());
+            Assert.Equal(new[] { "user|j19ann|folder|6||" }, Security("J19B"));
+            m_module.Run(@"Get-PWFolders -FolderPath 'J19\Doc' -JustOne | Update-PWFolderSecurity -MemberType user -MemberName j19bob -MemberAccess full -DocumentSecurity -IncludeInheritance");
+            Assert.Contains("user|j19bob|document|65535||", Security(@"J19\Doc"));
+            Assert.Contains("group|j19Team|document|382||", Security(@"J19\Doc"));
+            m_module.Run("Get-PWFolders -FolderPath J19B -JustOne | Update-PWFolderSecurity -MemberType user -MemberName j19ann -MemberAccess r -FolderSecurity");
+            Assert.Equal(new[] { "user|j19ann|folder|4||" }, Security("J19B"));
 
             m_module.Run("Get-PWFolders -FolderPath J19 -JustOne | Update-PWFolderSecurityByUserListSwap -NewUserListName j19New -OldUserListName j19Old");
             Assert.Contains(@"userlist|j19New|document|4||", Security("J19"));
@@ -64,6 +70,8 @@ namespace DALVERIO.Tests
             Assert.Contains(@"userlist|j19Old|folder|4|J19Done|", Security("J19"));
             Assert.DoesNotContain(@"userlist|j19New|folder|4|J19Done|", Security("J19"));
             Assert.Contains(@"userlist|j19New|document|4||", Security("J19"));
+            m_module.Run("Get-PWFolders -FolderPath J19 -JustOne | Update-PWFolderSecurityByUserListSwapWithWorkflow -NewUserListName j19New -OldUserListName j19Old -JustOne");
+            Assert.Contains(@"userlist|j19New|folder|4|J19Done|", Security("J19"));
 
             m_module.Run("Get-PWFolders -FolderPath J19 -JustOne | Reset-PWFolderSecurity -DocumentSecurity");
             m_module.Run("Get-PWFolders -FolderPath J19 -JustOne | Remove-PWFolderSecurity -MemberType user -MemberName j19ann");
@@ -90,6 +98,8 @@ namespace DALVERIO.Tests
             m_module.Run(@"New-PWFolder 'J21Dst\A\B' J21S; New-PWFolder 'J21Dst\C' J21S");
             string export = Directory.CreateDirectory(Path.Combine(m_module.Folder, "J21Export")).FullName;
             m_module.Run("Export-PWAccessControlToExcel J21Src '{0}' acl -AllLevels", export);
+            m_module.Run("Export-PWAccessControlToExcel J21Src '{0}' top -Levels 1", export);
+            Assert.DoesNotContain(File.ReadLines(Path.Combine(export, "top.csv")), l => l.StartsWith(@"A\"));
             Assert.Equal("Folder,ObjectType,MemberType,Member,Workflow,State,Mask", File.ReadLines(Path.Combine(export, "acl.csv")).First());
             Assert.True((bool)m_module.Run("Import-PWAccessControlFromExcel J21Dst '{0}'", Path.Combine(export, "acl.csv")).Single().BaseObject);
             Assert.Contains("user|j21bob|document|30||", Security(@"J21Dst\A\B"));
@@ -150,6 +160,9 @@ namespace DALVERIO.Tests
             Assert.Equal("j22NEW", renamed.Properties["SecProvider"].Value);
             m_module.Run("Set-PWUserToLogical -UserList j22Old -Domain j22NEW -PasswordPrefix pp");
             Assert.Equal("Logical", m_module.Run("Get-PWUsersByMatch -UserName j22anne").Single().Properties["Type"].Value.ToString());
+            Assert.True(global::PWWrapper.PWWrapper.aaApi_AddUserListMember(global::PWWrapper.PWWrapper.GetUserListsByName()["j22Old"].ID, 3, global::PWWrapper.PWWrapper.GetUserListsByName()["j22New"].ID));
+            m_module.Run("Set-PWUserToLogical -UserList j22Old -Domain j22DOM -PasswordPrefix pp");
+            Assert.Equal("Logical", m_module.Run("Get-PWUsersByMatch -UserName j22bob").Single().Properties["Type"].Value.ToString());
             Assert.True((bool)m_module.Run("New-PWLogin {0} j22anne (ConvertTo-SecureString 'pp&j22anne' -AsPlainText -Force)", ModuleFixture.Datasource).Single().BaseObject);
             Assert.True(m_module.Login(ModuleFixture.Password));
         }

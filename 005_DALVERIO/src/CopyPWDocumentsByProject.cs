@@ -74,7 +74,7 @@ namespace DALVERIO
             // The search runs across the whole source tree, and each row carries its own
             // ProjectID. Rows can therefore come from subfolders, not just from the source folder
             // itself.
-            DataTable dt = PWSearchAssembly.PWSearch.SearchForDocuments(iSourceProjectId, false, string.Empty, false, false, false, string.Empty, string.Empty, string.Empty, true, iEnvId, htAttributeFilters, false);
+            DataTable dt = PWSearchAssembly.PWSearch.SearchForDocuments(iSourceProjectId, true, string.Empty, false, false, false, string.Empty, string.Empty, string.Empty, true, iEnvId, htAttributeFilters, false);
             if (dt.Rows.Count == 0)
             {
                 WriteError(new ErrorRecord(new Exception(string.Format("No documents found in source folder. '{0}'", SourceFolderPath)), "No documents found", ErrorCategory.InvalidResult, null));

@@ -547,8 +547,8 @@ namespace DALVERIO
 
         private bool RemoveDocuments()
         {
-            // This starts true and turns false once any document can still be selected after its
-            // delete reported success.
+            // This starts true and turns false once any delete fails, or any document can still be
+            // selected after its delete reported success.
             bool removedAtLeastOne = true;
             foreach (ProjectWiseDocument document in inputDocuments)
             {
@@ -567,7 +567,8 @@ namespace DALVERIO
                 }
                 else
                 {
-                    WriteVerbose("Deleted OK");
+                    WriteVerbose(string.Format("Error deleting document {0}", PWWrapper.aaApi_GetLastErrorId()));
+                    removedAtLeastOne = false;
                 }
             }
             return removedAtLeastOne;

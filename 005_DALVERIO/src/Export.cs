@@ -352,8 +352,7 @@ namespace DALVERIO
 					string sVersion = PWWrapper.aaApi_GetDocumentStringProperty(DocumentProperty.Version, 0);
 					dr["VersionSequence"] = aaApi_GetDocumentNumericProperty(DocumentProperty.VersSequence, 0);
 					int iVersionSeq = aaApi_GetDocumentNumericProperty(DocumentProperty.VersSequence, 0);
-					// LatestVers is inverted here: a non-zero value stores 0 and zero stores 1.
-					dr["IsActiveDocument"] = aaApi_GetDocumentNumericProperty(DocumentProperty.LatestVers, 0) != 0 ? 0 : 1;
+					dr["IsActiveDocument"] = aaApi_GetDocumentNumericProperty(DocumentProperty.PW_DOC_PROP_IS_OLD_VERSION, 0) == 0 ? 1 : 0;
 					if (!bIsAbstract)
 						dr["FileSystemPath"] = sTargetFileNameToUse;
 

@@ -172,9 +172,7 @@ namespace DALVERIO
                             {
                                 int iProjectId = PWWrapper.aaApi_GetDocumentNumericProperty(PWWrapper.DocumentProperty.ProjectId, 0);
                                 string szDocName = PWWrapper.aaApi_GetDocumentStringProperty(PWWrapper.DocumentProperty.Name, 0);
-                                // The Version column is filled from the document description
-                                // property.
-                                string szDocVersion = PWWrapper.aaApi_GetDocumentStringProperty(PWWrapper.DocumentProperty.Description, 0);
+                                string szDocVersion = PWWrapper.aaApi_GetDocumentStringProperty(PWWrapper.DocumentProperty.Version, 0);
                                 string szDocumentMoniker = PWWrapper.GetMonikerStringFromDocumentGuid(gDocGuid);
                                 if (!slProjectPathByProjectNo.ContainsKey(iProjectId))
                                 {

@@ -51,7 +51,7 @@ namespace PWWrapper
         private static readonly string[] s_documentColumns =
         {
             null, "o_itemno", "o_projectno", "o_filename", "o_itemdesc", "o_workflowno", "o_stateno", "o_version", "o_versionseq", "o_original", "o_status",
-            "o_isold", "o_isactive", "o_credatetime", "o_updatetime", "o_fupdatetime", "o_creatorno", "o_updaterno", "o_fupdaterno", "o_itemtype", "o_itemname",
+            "o_isold", "o_activeno", "o_credatetime", "o_updatetime", "o_fupdatetime", "o_creatorno", "o_updaterno", "o_fupdaterno", "o_itemtype", "o_itemname",
             "o_filename", "o_isout", "o_lockdate", "o_settype", "o_deleted", "o_wsid", "o_wsrev", "o_final"
         };
 
@@ -104,7 +104,7 @@ namespace PWWrapper
         [Flags]
         public enum DocumentDeleteMasks { None = 0, DeleteDatabase = 1, PW_DOCDEL_DELETE_ITEM = 1, DeletePermanent = 2, Local = 4, IncludeVersions = 8, ALLVERSIONS = 8 }
 
-        private const string DocumentSelect = "select d.*, (d.o_original <> 0) as o_isold, (d.o_original = 0) as o_isactive, (d.o_status <> 'I') as o_isout from dms_doc d";
+        private const string DocumentSelect = "select d.*, (d.o_original <> 0) as o_isold, (case d.o_original when 0 then d.o_itemno else d.o_original end) as o_activeno, (d.o_status <> 'I') as o_isout from dms_doc d";
 
         private static int SelectDocuments(string where, params object[] args)
         {

@@ -2,7 +2,8 @@
 // calls fill and the aaApi_Get*Property calls read by index, and the SQL path. SQL sent by the
 // module runs on the same SQLite store as the API. The stand-in answers the Oracle dialect:
 // to_date(text, format) is a function of the connection, and "create view v_X as select * from X"
-// makes v_X an alias that later statements write through to X.
+// makes v_X an alias that later statements write through to X; a row inserted through v_X gets a
+// new key.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -133,7 +134,12 @@ namespace PWWrapper
             if (drop.Success && s_viewAliases.Remove(drop.Groups[1].Value))
                 return null;
             foreach (KeyValuePair<string, string> alias in s_viewAliases)
+            {
+                // A row inserted through a view by position gets a new key for its first value,
+                // as the datasource gives new rows.
+                sql = Regex.Replace(sql, @"^(\s*insert\s+into\s+" + alias.Key + @"\s+values\s*\()[^,]*", "${1}null", RegexOptions.IgnoreCase);
                 sql = Regex.Replace(sql, @"\b" + alias.Key + @"\b", alias.Value, RegexOptions.IgnoreCase);
+            }
             // A select list's "name = literal" (an alias written the SQL Server way) is "literal as name".
             if (Regex.IsMatch(sql, @"^\s*select\b", RegexOptions.IgnoreCase))
                 sql = Regex.Replace(sql, @",\s*(\w+)\s*=\s*('(?:[^']|'')*'|-?\d+)(?=\s*(?:,|from\b))", ", $2 as $1", RegexOptions.IgnoreCase);

@@ -68,7 +68,7 @@ namespace DALVERIO.Tests
         public void FindDocuments()
         {
             string files = Setup("J11", "A", "B");
-            m_module.Run(@"New-PWDocument -FolderPath 'J11\A' -FilePath '{0}'", NewFile(files, "same1.txt", "twin"));
+            m_module.Run(@"New-PWDocument -FolderPath 'J11\A' -FilePath '{0}' -Description d1 -Version B", NewFile(files, "same1.txt", "twin"));
             m_module.Run(@"New-PWDocument -FolderPath 'J11\B' -FilePath '{0}'", NewFile(files, "same2.txt", "twin"));
             m_module.Run(@"New-PWDocument -FolderPath 'J11\B' -FilePath '{0}'", NewFile(files, "other.txt", "single"));
             m_module.Run(@"Get-PWDocumentsBySearch -FolderPath 'J11\B' -DocumentName other.txt | Update-PWDocumentAttributes -Attributes @{{code='C-7'}}");
@@ -82,6 +82,7 @@ namespace DALVERIO.Tests
             m_module.Run("Get-PWFileCheckSumReport -FolderPath J11 -OutputReportName '{0}'", report);
             DataTable duplicates = XLSXDataSetTools.DataSetFromXSLX(report).Tables[0];
             Assert.Equal(2, duplicates.Rows.Count);
+            Assert.Equal(new[] { "", "B" }, duplicates.Rows.Cast<DataRow>().Select(r => r["Version"].ToString()).OrderBy(v => v));
 
             File.Delete(Directory.GetFiles(Path.Combine(m_module.Folder, "J11S"), "other.txt", SearchOption.AllDirectories).Single());
             System.Collections.Generic.SortedList<int, string> paths = (System.Collections.Generic.SortedList<int, string>)m_module.Run(@"Search-PWDocumentWithMissingFile (Get-PWDocumentsBySearch -FolderPath 'J11\B' -DocumentName other.txt)").Single().BaseObject;
@@ -134,7 +135,7 @@ namespace DALVERIO.Tests
         [Fact]
         public void CopyMoveRemoveDocuments()
         {
-            string files = Setup("J14", "A", "B", "C");
+            string files = Setup("J14", "A", "B", "C", "D");
             m_module.Run(@"New-PWDocument -FolderPath 'J14\A' -FilePath '{0}'", NewFile(files, "one.txt", "1"));
             m_module.Run(@"New-PWDocument -FolderPath 'J14\A' -FilePath '{0}'", NewFile(files, "two.txt", "2"));
             m_module.Run(@"Copy-PWDocument -SourceDocumentNamePath 'J14\A\one.txt' -TargetFolderPath 'J14\B'");
@@ -148,13 +149,18 @@ namespace DALVERIO.Tests
             m_module.Run(@"Get-PWDocumentsBySearch -FolderPath 'J14\C' | Remove-PWDocumentVersions -NumberOfVersionsToKeep 1");
             Assert.Equal(2, Documents(@"J14\C", "-GetVersionsToo").Length);
 
-            m_module.Run(@"Get-PWDocumentsBySearch -FolderPath 'J14\B' | Remove-PWDocuments");
+            m_module.Run(@"$d = Get-PWDocumentsBySearch -FolderPath 'J14\B'; $d | Remove-PWDocuments | Out-Null");
             Assert.Empty(Documents(@"J14\B"));
+            Assert.False((bool)m_module.Run("$d | Remove-PWDocuments").Single().BaseObject);
 
             global::PWWrapper.PWWrapper.aaApi_ExecuteSqlStatement(string.Format("insert into dms_query (o_name, o_projectno, o_docname) values ('J14 ones', {0}, 'one*')",
                 m_module.Run(@"Get-PWFolders -FolderPath 'J14\A' -JustOne").Single().Properties["ProjectID"].Value));
             m_module.Run("Remove-PWDocumentsBySearch 'J14 ones'");
             Assert.Empty(Documents(@"J14\A"));
+
+            m_module.Run(@"New-PWFolder 'J14\A\Sub' J14S -Environment DocAttrs; New-PWDocument -FolderPath 'J14\A\Sub' -FilePath '{0}'", NewFile(files, "sub.txt", "s"));
+            m_module.Run(@"Copy-PWDocumentsByProject 'J14\A' 'J14\D'");
+            Assert.Equal(new[] { "sub.txt" }, Names(Documents(@"J14\D")));
         }
 
         [Fact]
@@ -178,18 +184,23 @@ namespace DALVERIO.Tests
                 string[] header = { "ProjectWisePath", "Name", "FileName", "FileSystemPath", "Description", "ProjectWiseDocumentVersion", "VersionSequence", "Environment",
                     "Workflow", "State", "Creator", "CreateDate", "Updater", "UpdateDate", "FileUpdater", "FileUpdateDate" };
                 string[] row = { @"J15\B\imported", "imported", "imported.txt", NewFile(files, "in.txt", "imported bytes"), "from a sheet", "", "0", "DocAttrs",
-                    "", "", "admin", "", "admin", "", "admin", "" };
+                    "", "", "admin", "2024-01-02 03:04:05.000", "admin", "2024-01-02 03:04:05.000", "admin", "2024-01-02 03:04:05.000" };
+                string[] second = (string[])row.Clone();
+                second[3] = NewFile(files, "in2.txt", "second bytes");
+                second[5] = "B";
+                second[6] = "1";
                 for (int c = 0; c < header.Length; c++)
                 {
                     sheet.Cell(1, c + 1).Value = header[c];
                     sheet.Cell(2, c + 1).Value = row[c];
+                    sheet.Cell(3, c + 1).Value = second[c];
                 }
                 workbook.SaveAs(import);
             }
-            m_module.Run(@"Import-PWDocumentsBySpreadsheet '{0}' -DefaultStorage J15S", import);
+            m_module.Run(@"Import-PWDocumentsBySpreadsheet '{0}' -DefaultStorage J15S -VersionIfExists", import);
             PSObject imported = Documents(@"J15\B").Single();
             Assert.Equal("imported", imported.Properties["Name"].Value);
-            Assert.Equal("imported bytes", File.ReadAllText(Directory.GetFiles(Path.Combine(m_module.Folder, "J15S"), "imported.txt", SearchOption.AllDirectories).Single()));
+            Assert.Equal(new[] { "imported bytes", "second bytes" }, Directory.GetFiles(Path.Combine(m_module.Folder, "J15S"), "imported.txt", SearchOption.AllDirectories).Select(File.ReadAllText).OrderBy(t => t));
         }
     
         [Fact]
@@ -204,8 +215,11 @@ namespace DALVERIO.Tests
             m_module.Run(@"Export-PWDocumentsToArchive -OutputFolder '{0}' -ProjectWiseFolder 'J16\A' -OutputFileName j16.db", archive);
             DataSet exported = (DataSet)m_module.Run(@"Export-PWDocumentsToDataSet -ProjectWiseFolder 'J16\A'").Single().BaseObject;
             Assert.Equal(3, exported.Tables["General_Documents_Table"].Rows.Count);
+            Assert.Equal(new[] { 0, 1, 1 }, exported.Tables["General_Documents_Table"].Rows.Cast<DataRow>().Select(r => (int)r["IsActiveDocument"]).OrderBy(a => a));
 
             m_module.Run(@"Import-PWDocumentsFromArchive -InputFile '{0}' -TargetProjectWiseFolder J16Copy -DefaultStorage J16S", Path.Combine(archive, "j16.db"));
+            Func<string, int> audits = folder => m_module.Run("Get-PWDocumentAuditTrailRecords -FolderPath '{0}' -DocumentName plain.txt", folder).Count;
+            Assert.Equal(audits(@"J16\A") + 1, audits(@"J16Copy\J16\A"));
             PSObject[] versions = Documents(@"J16Copy", "-GetVersionsToo");
             Assert.Equal(new[] { "kept.txt", "kept.txt", "plain.txt" }, Names(versions));
             PSObject active = Documents(@"J16Copy", "-DocumentName kept.txt").Single();

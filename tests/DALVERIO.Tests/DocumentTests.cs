@@ -211,6 +211,7 @@ namespace DALVERIO.Tests
             m_module.Run(@"New-PWDocument -FolderPath 'J16\A' -FilePath '{0}'", NewFile(files, "plain.txt", "plain bytes"));
             m_module.Run(@"$d = Get-PWDocumentsBySearch -FolderPath 'J16\A' -DocumentName kept.txt; New-PWDocumentVersion $d -VersionString 2 | Out-Null; Update-PWDocumentFile $d -NewFile '{0}'",
                 NewFile(files, "kept2.txt", "version two"));
+            m_module.Run(@"Get-PWDocumentsBySearch -FolderPath 'J16\A' -DocumentName plain.txt | CheckOut-PWDocuments | Out-Null; Get-PWDocumentsBySearch -FolderPath 'J16\A' -DocumentName plain.txt | CheckIn-PWDocumentsOrFree");
             string archive = Directory.CreateDirectory(Path.Combine(files, "archive")).FullName;
             m_module.Run(@"Export-PWDocumentsToArchive -OutputFolder '{0}' -ProjectWiseFolder 'J16\A' -OutputFileName j16.db", archive);
             DataSet exported = (DataSet)m_module.Run(@"Export-PWDocumentsToDataSet -ProjectWiseFolder 'J16\A'").Single().BaseObject;

@@ -22,7 +22,7 @@ namespace DALVERIO
 		[Parameter(Position = 1, Mandatory = false, ValueFromPipeline = false)]
 		public string Application { get; set; }
 
-		[Parameter(Position = 1, ValueFromPipeline = false)]
+		[Parameter(Position = 2, ValueFromPipeline = false)]
 		public string ExtensionFrom { get; set; }
 
 		[Parameter(Mandatory = false, ValueFromPipeline = false)]
@@ -46,17 +46,16 @@ namespace DALVERIO
 		{
 			string PWType = string.Empty;
 
-			// Type is limited by ValidateSet, so PWType stays empty only if the value differs in
-			// case from the listed names, because the switch compares case-sensitively.
-			switch(Type)
+			// Type is limited by ValidateSet, which ignores case, so the switch compares it lower-cased.
+			switch(Type.ToLower())
 			{
-				case "File Property":
+				case "file property":
 					PWType = "3e8884cb-cd0a-4f9a-8e40-96f261cb4284"; //COMPGUID_FILE_PROPERTIES
 					break;
-				case "Full Text":
+				case "full text":
 					PWType = "4deaeff5-999f-44c8-a26e-b2e621304cb2"; //COMPGUID_INDEXING
 					break;
-				case "Thumbnail":
+				case "thumbnail":
 					PWType = "681014dc-859b-4c25-ac5b-a813548a5ee9"; //COMPGUID_THUMBNAILS
 					break;
 			}

@@ -165,17 +165,15 @@ namespace DALVERIO
                 // see if an alternate source folder path is provided
                 int iSourceFolderID = iFolderID;
                 int iSourceDocID = -1;
-                // Without SetFileFolderPath, iSourceDocID stays -1 while the set file is still
-                // looked for in the IPS folder by the copy-out below.
                 if (!string.IsNullOrEmpty(SetFileFolderPath))
                 {
                     iSourceFolderID = PWWrapper.ProjectNoFromPath(SetFileFolderPath);
-                    iSourceDocID = Common.GetDocumentID(iSourceFolderID, SetFileName);
-                    if (iSourceDocID == -1)
-                    {
-                        this.WriteError(new ErrorRecord(new Exception(string.Format("Specified set file '{0}' not found", SetFileName)), "Set file not found", ErrorCategory.InvalidArgument, null));
-                        return;
-                    }
+                }
+                iSourceDocID = Common.GetDocumentID(iSourceFolderID, SetFileName);
+                if (iSourceDocID == -1)
+                {
+                    this.WriteError(new ErrorRecord(new Exception(string.Format("Specified set file '{0}' not found", SetFileName)), "Set file not found", ErrorCategory.InvalidArgument, null));
+                    return;
                 }
 
                 // checkout the set file we are going to apply to
@@ -200,7 +198,7 @@ namespace DALVERIO
 
                 // Get activex object for IPlot
                 Type aType = Type.GetTypeFromCLSID(new Guid("CAC2C26A-4215-11D0-98FB-08003601E054"));
-                Iplotorg.Document dObj = (Iplotorg.Document)Activator.CreateInstance(aType);
+                Iplotorg.Document dObj = aType == null ? new Iplotorg.Document() : (Iplotorg.Document)Activator.CreateInstance(aType);
 
                 // login into projectwise
                 dObj.ProjectWiseLogin(strDbName, strUserName, strPassword);

@@ -14,11 +14,7 @@ namespace DALVERIO
         [Parameter(HelpMessage="Type of access control item. (Folder/Document).",Position = 0, Mandatory = true, ValueFromPipeline = true)]
         public string AccessType { get; set; }
 
-        /// <summary>
-        /// MaskValue also claims Position 0, the same as AccessType, so positional binding is
-        /// ambiguous and it should be passed by name.
-        /// </summary>
-        [Parameter(HelpMessage="Access Mask value to get string version of.", Position = 0, Mandatory = true, ValueFromPipeline = false)]
+        [Parameter(HelpMessage="Access Mask value to get string version of.", Position = 1, Mandatory = true, ValueFromPipeline = false)]
         public uint MaskValue { get; set; }
 
         protected override void ProcessRecord()

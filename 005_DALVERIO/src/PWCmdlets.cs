@@ -344,7 +344,7 @@ namespace DALVERIO
         [Parameter(Position = 6)]
         public string Address { get; set; }
 
-        [Parameter(Position = 6)]
+        [Parameter(Position = 7)]
         public string WKT { get; set; }
 
         protected override void ProcessRecord()

@@ -151,7 +151,7 @@ namespace DALVERIO
 
                 // Get activex object for IPlot
                 Type aType = Type.GetTypeFromCLSID(new Guid("CAC2C26A-4215-11D0-98FB-08003601E054"));
-                Iplotorg.Document dObj = (Iplotorg.Document)Activator.CreateInstance(aType);
+                Iplotorg.Document dObj = aType == null ? new Iplotorg.Document() : (Iplotorg.Document)Activator.CreateInstance(aType);
 
                 try
                 {

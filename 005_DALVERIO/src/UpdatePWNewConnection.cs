@@ -84,7 +84,7 @@ namespace DALVERIO
             if (1 == PWWrapper.aaApi_SelectStorage(iNewStorageNo))
             {
                 sTargetFolder = PWWrapper.aaApi_GetStorageStringProperty(PWWrapper.StorageProperty.Storage_NetworkPath, 0);
-                sTargetFolder = sTargetFolder.Replace("/", "\\");
+                sTargetFolder = sTargetFolder.Replace('/', Path.DirectorySeparatorChar);
                 // Turns a local drive path such as "D:\\pw" on server SRV into the admin share
                 // "\\\\SRV\\D$\\pw", so the storage can be reached from another machine.
                 // Substring(1) throws on an empty path.
@@ -167,7 +167,7 @@ namespace DALVERIO
                             if (1 == PWWrapper.aaApi_SelectStorage(iFromStorageNo))
                             {
                                 string sSourceFolder = PWWrapper.aaApi_GetStorageStringProperty(PWWrapper.StorageProperty.Storage_NetworkPath, 0);
-                                sSourceFolder = sSourceFolder.Replace("/", "\\");
+                                sSourceFolder = sSourceFolder.Replace('/', Path.DirectorySeparatorChar);
                                 if (bUseAdminPaths && sSourceFolder.Substring(1).StartsWith(":\\"))
                                 {
                                     string stemp = PWWrapper.aaApi_GetStorageStringProperty(PWWrapper.StorageProperty.Storage_ServerId, 0);
@@ -175,7 +175,7 @@ namespace DALVERIO
                                     sSourceFolder = sSourceFolder.Replace(":", "$");
                                 }
 
-                                string sSourceSubFolderPath = Path.Combine(sSourceFolder, sSubFolder).Replace("/", "\\");
+                                string sSourceSubFolderPath = Path.Combine(sSourceFolder, sSubFolder).Replace('/', Path.DirectorySeparatorChar);
                                 deleteSourceFolder(sSourceSubFolderPath);
                             }
                         }
@@ -186,14 +186,14 @@ namespace DALVERIO
                     if (1 == PWWrapper.aaApi_SelectStorage(iFromStorageNo))
                     {
                         string sSourceFolder = PWWrapper.aaApi_GetStorageStringProperty(PWWrapper.StorageProperty.Storage_NetworkPath, 0);
-                        sSourceFolder = sSourceFolder.Replace("/", "\\");
+                        sSourceFolder = sSourceFolder.Replace('/', Path.DirectorySeparatorChar);
                         if (bUseAdminPaths && sSourceFolder.Substring(1).StartsWith(":\\"))
                         {
                             string stemp = PWWrapper.aaApi_GetStorageStringProperty(PWWrapper.StorageProperty.Storage_ServerId, 0);
                             sSourceFolder = string.Format("\\\\{0}\\{1}", stemp, sSourceFolder);
                             sSourceFolder = sSourceFolder.Replace(":", "$");
                         }
-                        string sSourceSubFolderPath = Path.Combine(sSourceFolder, sSubFolder).Replace("/", "\\");
+                        string sSourceSubFolderPath = Path.Combine(sSourceFolder, sSubFolder).Replace('/', Path.DirectorySeparatorChar);
                         // Does it folder really exist and contain the bulk of the files?
                         if (!Directory.Exists(sSourceSubFolderPath))
                         {
@@ -227,7 +227,7 @@ namespace DALVERIO
                                 // used as is, so target folders created here are all lower case.
                                 string sNewFolderPath = sFolder.ToLower().Replace(sSourceFolder.ToLower(), "");
                                 // trim leading slashes
-                                while (sNewFolderPath.StartsWith("\\"))
+                                while (sNewFolderPath.StartsWith("\\") || sNewFolderPath.StartsWith("/"))
                                 {
                                     sNewFolderPath = sNewFolderPath.Substring(1);
                                 }
@@ -251,10 +251,10 @@ namespace DALVERIO
                                 // path; any later occurrence of the root text inside the path
                                 // would also be removed.
                                 string sNewFolderPath = sFile.ToLower().Replace(sSourceFolder.ToLower(), "");
-                                // Path.Combine treats a relative part that starts with a backslash
+                                // Path.Combine treats a relative part that starts with a separator
                                 // as rooted and would drop the target storage path, so leading
                                 // slashes must be removed first.
-                                while (sNewFolderPath.StartsWith("\\"))
+                                while (sNewFolderPath.StartsWith("\\") || sNewFolderPath.StartsWith("/"))
                                 {
                                     sNewFolderPath = sNewFolderPath.Substring(1);
                                 }

@@ -433,11 +433,14 @@ namespace PWWrapper
             return Ok();
         }
 
-        /// <summary>Changes a document's file name, name and description (null or empty: unchanged).</summary>
+        /// <summary>Changes a document's file name, name and description (null or empty: unchanged) and its application (0: unchanged).</summary>
         public static bool aaApi_ModifyDocument(int projectId, int documentId, int fileType, int itemType, int applicationId, int departmentId, int workspaceProfileId,
             string fileName, string name, string description)
         {
-            return Db != null && ModifyDocument(DocumentRow(projectId, documentId), fileName, name, description, null);
+            DataRow document = Db == null ? null : DocumentRow(projectId, documentId);
+            if (document != null && applicationId > 0)
+                Execute(Db, "update dms_doc set o_applno = @p0 where o_itemno = @p1", applicationId, document["o_itemno"]);
+            return ModifyDocument(document, fileName, name, description, null);
         }
 
         public static bool aaApi_GUIDModifyDocument(ref Guid documentGuid, int fileType, int itemType, int applicationId, int departmentId, int workspaceProfileId,

@@ -44,7 +44,7 @@ namespace PWWrapper
         /// <summary>A folder is a rich project when its type is this.</summary>
         public enum ProjectType { FL_RICH_PROJECT = 2 }
 
-        /// <summary>Container types: a template folder is one that new rich projects are copied from.</summary>
+        /// <summary>Container types: a template folder is one that new rich projects are copied from, a child of the folder that setting 144 names.</summary>
         public enum ProjectTypes { PWCT_TEMPLATE = 1 }
 
         /// <summary>Datasource settings by id.</summary>
@@ -80,9 +80,14 @@ namespace PWWrapper
         private static int SelectProjects(string where, params object[] args)
         {
             int count = SelectInto("project", ProjectSelect + " where " + where + " order by p.o_projectname", args);
+            int templateRoot = GetPWNumericSetting((int)PWSettings.PW_NMST_TEMPLATE_ROOTID);
             if (count > 0)
                 foreach (DataRow row in s_selections["project"].Rows)
+                {
                     row["o_namepath"] = GetProjectNamePath2(Convert.ToInt32(row["o_projectno"]));
+                    if (templateRoot > 0 && Convert.ToInt32(row["o_parentno"]) == templateRoot)
+                        row["o_containertype"] = (int)ProjectTypes.PWCT_TEMPLATE;
+                }
             return count;
         }
 

@@ -49,6 +49,8 @@ namespace DALVERIO.Tests
             PSObject byId = m_module.Run("Get-PWFolders -FolderID {0} -JustOne | Get-PWFolderPathAndProperties", leaf.Properties["ProjectID"].Value).Single();
             Assert.Equal(@"J3\A\B", byId.Properties["FullPath"].Value);
             Assert.Equal(leaf.Properties["ProjectGUIDString"].Value, byId.Properties["ProjectGUIDString"].Value);
+            m_module.Run(@"Set-PWCustomNumericSetting 144 (Get-PWFolders -FolderPath 'J3\A' -JustOne).ProjectID");
+            Assert.Equal(@"J3\A\B", m_module.Run("Get-PWProjectTemplates").Single().Properties["FullPath"].Value);
 
             Assert.Empty(m_module.Run("Get-PWFolders -FolderPath 'J3\\Nope'"));
             Assert.Equal(@"'J3\Nope' is not a valid folder name", m_module.Errors.Single().ToString());
@@ -100,12 +102,15 @@ namespace DALVERIO.Tests
             Assert.Equal(target, m_module.Run("Get-PWStorageAreaList -StorageAreaNames j24to").Single().Properties["Path"].Value);
 
             m_module.Run(@"New-PWFolder 'J24\Sub' J24From");
+            File.WriteAllText(Path.Combine(m_module.Folder, "j24.txt"), "moved");
+            m_module.Run(@"New-PWDocument -FolderPath 'J24\Sub' -FilePath '{0}'", Path.Combine(m_module.Folder, "j24.txt"));
             m_module.Run("Update-PWStorageAreaForProjectTree J24 J24To");
             Assert.All(m_module.Run("Get-PWFolders -FolderPath J24 -Slow"), f => Assert.Equal("J24To", f.Properties["Storage"].Value));
+            Assert.Equal("moved", File.ReadAllText(Directory.GetFiles(target, "j24.txt", SearchOption.AllDirectories).Single()));
 
             File.WriteAllText(Path.Combine(target, "kept.txt"), "12345");
             PSObject usage = m_module.Run("Get-PWStorageDiskUsage -StorageAreaName J24To").Single();
-            Assert.Equal(5UL, usage.Properties["TotalStorageAreaFileSize"].Value);
+            Assert.Equal(10UL, usage.Properties["TotalStorageAreaFileSize"].Value);
             Assert.True((double)usage.Properties["PercentFree"].Value > 0);
         }
 

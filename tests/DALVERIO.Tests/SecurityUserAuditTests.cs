@@ -75,6 +75,7 @@ namespace DALVERIO.Tests
         {
             Assert.Equal("--CDrw-----", m_module.Run("Convert-PWAccessMaskToString -AccessType Folder -MaskValue 102").Single().BaseObject);
             Assert.Equal("FPCDrwSRWf-", m_module.Run("Convert-PWAccessMaskToString -AccessType Document -MaskValue 65535").Single().BaseObject);
+            Assert.Equal("--CDrw-----", m_module.Run("Convert-PWAccessMaskToString Folder 102").Single().BaseObject);
         }
 
         [Fact]

@@ -168,6 +168,9 @@ namespace DALVERIO.Tests
             Assert.True((bool)m_module.Run("Add-PWFileTypeAssocation 'Full Text' -ExtensionFrom j9x -DoNotProcessFiles").Single().BaseObject);
             Assert.Equal(new object[] { "4deaeff5-999f-44c8-a26e-b2e621304cb2", -2L, @"\file-less\" },
                 Sql("select o_compguid, o_applno, o_extensionto from dms_ftypeassoc where o_extensionfrom = 'j9x'").Rows[0].ItemArray);
+            Assert.True((bool)m_module.Run("Add-PWFileTypeAssocation Thumbnail '' j9p -DoNotProcessFiles").Single().BaseObject);
+            m_module.Run("Add-PWFileTypeAssocation 'full text' -ExtensionFrom j9l -DoNotProcessFiles");
+            Assert.Equal("4deaeff5-999f-44c8-a26e-b2e621304cb2", Sql("select o_compguid from dms_ftypeassoc where o_extensionfrom = 'j9l'").Rows[0][0]);
         }
 
         [Fact]

@@ -92,7 +92,10 @@ namespace DALVERIO.Tests
         {
             Setup(@"J27\Sheets", "A-101.dgn", "A-102.dgn", "A-103.pdf", "pen.set");
             string common = @"-UserPassword {0} -IPSFolderPath 'J27\Sheets' -IPSFileName ";
+            Assert.True(Api.aaApi_ExecuteSqlStatement("insert into dms_appl (o_applname) values ('J27IPlot')"));
+            m_module.Run("Add-PWFileTypeAssocation 'File Property' -Application J27IPlot -ExtensionFrom ips -DoNotProcessFiles");
             Assert.Equal(true, m_module.Run("New-PWIPlotIPSFile " + common + "plan", ModuleFixture.Password).Single().BaseObject);
+            Assert.Equal("J27IPlot", Api.CreateDataTableFromSQLSelect("select a.o_applname from dms_doc d join dms_appl a on a.o_applno = d.o_applno where d.o_filename = 'plan.ips'", "application").Rows[0][0]);
             foreach (string plot in new[] { "A-101.dgn", "A-103.pdf" })
                 Assert.Equal(true, m_module.Run("Add-PWIPlotDocumentsToIPSFile " + common + "plan.ips -SetFileName pen.set -PlotFileName " + plot, ModuleFixture.Password).Single().BaseObject);
 
@@ -102,13 +105,16 @@ namespace DALVERIO.Tests
             m_module.Run("Add-PWIPlotDocumentsToIPSFile " + common + "plan.ips -SetFileName pen.set -PlotFileName A-102.dgn", ModuleFixture.Password);
             plots = (SortedList<int, string>)m_module.Run("Get-PWIPlotPlotsInIPSFile " + common + "plan.ips", ModuleFixture.Password).Single().BaseObject;
             Assert.Equal(new[] { "A-101:DGN", "A-103:PDF", "A-102:DGN" }, plots.Values);
+
+            Assert.Equal(true, m_module.Run("Add-PWIPlotSetFile " + common + "plan.ips -SetFileName pen.set -AllPlots", ModuleFixture.Password).Single().BaseObject);
+            Assert.Equal(true, m_module.Run("Publish-PWIPlotCreatePDF " + common + "plan.ips -PDFFileName plan", ModuleFixture.Password).Single().BaseObject);
         }
 
         [Fact]
         public void FolderAndDocumentLocationsAndAddress()
         {
             Setup(@"J28\Site", "survey.dgn");
-            m_module.Run(@"Set-PWFolderGeoSpatialLocation -FolderPath J28 -Latitude 51.5 -Longitude -0.12 -Point");
+            m_module.Run(@"Set-PWFolderGeoSpatialLocation (Get-PWFolders -FolderPath J28 -JustOne) -Latitude 51.5 -Longitude -0.12 -Point");
             Assert.Equal("POINT (-0.12 51.5)", m_module.Run("Get-PWFolderGeoSpatialLocation -FolderPath J28").Single().BaseObject);
             Assert.Equal("<Point><coordinates>-0.12,51.5</coordinates></Point>", m_module.Run("Get-PWFolderGeoSpatialLocation -FolderPath J28 -GetKML").Single().BaseObject);
 

@@ -27,8 +27,8 @@ namespace LantaRo {
         }
 
         /// <summary>
-        /// Revision defaults to zero and isSource to false, and both count in the duplicate check,
-        /// so the same URL at a different revision makes a new binding.
+        /// Revision defaults to zero and isSource to false, and both are sent with the file, type
+        /// and URL.
         /// </summary>
         public FileBinding Create(string repositoryId, Guid fileId, string bindingUrl, BRIRIBEX.Model.Enum.FileSourceType bindingType, bool isSource = false, int revision = 0, string authenticationToken = null) {
 
@@ -65,7 +65,7 @@ namespace LantaRo {
                 Revision = revision
             };
             
-            // Uses the base class request helper with the same uniqueness fields as Create.
+            // Uses the base class request helper with the same properties as Create.
             return CreateRequest(repositoryId: repositoryId, input: instance,
                 inExpression: x => new {
                     x.File,

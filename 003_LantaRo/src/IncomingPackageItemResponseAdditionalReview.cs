@@ -22,8 +22,8 @@ namespace LantaRo
 		public bool               IsDeleted                         {get;set;}
 
 		/// <summary>
-		/// Each RelatedClass names a relationship and its related class; Source means this entity
-		/// sits at the source end of the link.
+		/// Each RelatedClass names a relationship and its related class; Backward means this entity
+		/// sits at the target end of the link, the related class at its source.
 		/// </summary>
 		[RelatedClass("IPItemResp_IPItemRespAdvsResps", "IPItemResp", Direction.Backward)]
 		public IncomingPackageItemResponse    IncomingPackageItemResponse {get;set;}

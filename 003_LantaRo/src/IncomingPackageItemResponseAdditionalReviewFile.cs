@@ -10,8 +10,8 @@ namespace LantaRo
 	public class IncomingPackageItemResponseAdditionalReviewFile : BtsEntity
 	{
 		/// <summary>
-		/// Links one attached file record to its additional review; both ends are source-side
-		/// relations.
+		/// Links one attached file record to its additional review; the review and the file are
+		/// each the source of their relationship, so both links are Backward.
 		/// </summary>
 		[RelatedClass("IPItemRespAdvsResp_IPItemRespAdvsRespFiles", "IPItemRespAdvsResp", Direction.Backward)]
 		public IncomingPackageItemResponseAdditionalReview    AdditionalReview {get;set;}

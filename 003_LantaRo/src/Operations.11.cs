@@ -44,7 +44,7 @@ namespace LantaRo
 		public void SaveResponses (string repositoryId, System.Guid packageId, ICollection<ResponseChangeSet> added = null, ICollection<ResponseChangeSet> removed = null, ICollection<ResponseChangeSet> modified = null, ICollection<ForwardedResponseCommitment> forwardedResponses = null, string authenticationToken = null)
 		{
 			// Added and removed change sets go out as AddedAttachments and RemovedAttachments. Any
-			// collection left null is sent as null, not as an empty list.
+			// collection left null is left out of the request.
 			m_client.Create(new SaveResponsesOperation {
 				IncomingPackage = new IncomingPackage {
 					Id = packageId

@@ -145,7 +145,7 @@ namespace LantaRo
         public string ReviewComment { get; set; }
         public bool IsArchived { get; set; }
         /// <summary>
-        /// Mapped as one-to-many, but the property holds a single stats object.
+        /// Mapped Forward like the package's lists, but the property holds a single stats object.
         /// </summary>
         [RelatedClass("OP_OPRecipStats", "OPRecipStats", Direction.Forward, false)]
         public OutgoingPackageRecipientsStats Stats { get; set; }

@@ -133,8 +133,8 @@ namespace LantaRo
 
 
         /// <summary>
-        /// Requested T must match the template's data type exactly, e.g. a Number attribute read as
-        /// double throws InvalidCastException.
+        /// Requested T must match the template's data type exactly, e.g. an Integer attribute read
+        /// as double throws InvalidCastException.
         /// </summary>
         public virtual T GetValue<T>()
         {

@@ -31,8 +31,7 @@ namespace LantaRo {
                 Value = value
             };
 
-            // Duplicate check compares template, value and owning item, so the same value under
-            // the same template and item is not created twice.
+            // The template, the value and the owning item are the properties sent.
             return Create(repositoryId: repositoryId, input: instance,
                 propertyAccessExpression: x => new {
                     x.PackageItemAttributeTemplate,
@@ -55,7 +54,7 @@ namespace LantaRo {
             };
 
             // Builds the create message without sending it, so it can be batched; it carries the
-            // same uniqueness fields as the direct create.
+            // same properties as the direct create.
             return m_client.CreateRequest(input: instance,
                 inExpression: x => new {
                     x.PackageItemAttributeTemplate,
@@ -66,7 +65,7 @@ namespace LantaRo {
 
         /// <summary>
         /// Generic overload: the value goes through SetValue rather than being assigned, so
-        /// non-string values get converted before the uniqueness check compares Value.
+        /// non-string values get converted before Value is sent.
         /// </summary>
         public OutgoingPackageItemAttribute Create<T> (string repositoryId, T value, Guid packageItemAttributeTemplateId,
             Guid packageItemId, string authenticationToken = null) {
@@ -79,8 +78,8 @@ namespace LantaRo {
                     Id = packageItemId
                 }
             };
-            // Must run after the instance is built and before the predicate reads Value, or the
-            // duplicate check would see an empty value.
+            // Must run after the instance is built and before the expression reads Value, or the
+            // request would carry an empty value.
             instance.SetValue<T>(value);
 
             return Create(repositoryId: repositoryId, input: instance,

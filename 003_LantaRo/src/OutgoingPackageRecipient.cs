@@ -7,8 +7,8 @@ namespace LantaRo
     public class OutgoingPackageRecipient : PackageRecipient
     {
         /// <summary>
-        /// Each relation attribute names the relationship class and the related class; OUT points
-        /// from the recipient to its target.
+        /// Each relation attribute names the relationship class and the related class; Backward
+        /// points from the recipient to the relationship's source.
         /// </summary>
         [RelatedClass("ProjLnk_OPRecps", "ProjLnkProj", direction: Direction.Backward)]
         public ProjectLink ProjectLink { get; set; }
@@ -19,8 +19,8 @@ namespace LantaRo
         [RelatedClass("OutRFI_OPRecips", "OutRFI", direction: Direction.Backward)]
         public OutgoingRFI RFI { get; set; }
         /// <summary>
-        /// Responses and Attributes use IN, so they are read from the other side of the
-        /// relationship.
+        /// Responses and Attributes use Forward: the recipient is the relationship's source, and
+        /// they are read from its other side.
         /// </summary>
         [RelatedClass("OPRecp_OPItemResps", "OPItemResp", direction: Direction.Forward)]
         public OutgoingPackageItemResponse[] Responses { get; set; }

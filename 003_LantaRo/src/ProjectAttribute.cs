@@ -9,7 +9,7 @@ namespace LantaRo
     public class ProjectAttribute : Attribute
     {
         /// <summary>
-        /// Project is reached through the one-way "Proj_Attrs" relation.
+        /// Project is reached Backward through the "Proj_Attrs" relation, whose source it is.
         /// </summary>
         [RelatedClassAttribute("Proj_Attrs", "Proj", Direction.Backward, false)]
         public Project Project { get; set; }

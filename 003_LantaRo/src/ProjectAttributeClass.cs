@@ -43,8 +43,8 @@ namespace LantaRo
         }
 
         /// <summary>
-        /// Builds the same delete as Delete without sending it, marked for a single transaction so
-        /// it can be batched with other requests.
+        /// Builds the same delete as Delete without sending it, leaving out null values, so it can
+        /// be batched with other requests.
         /// </summary>
         public override IDeleteRequestMessage<ProjectAttribute> DeleteRequest(string repositoryId, Guid id)
         {

@@ -28,8 +28,7 @@ namespace LantaRo {
         }
 
         /// <summary>
-        /// Description and IsDefault both count toward uniqueness, so the same file in the same
-        /// project with a different description counts as a separate template.
+        /// Description and IsDefault are sent with the project and the file.
         /// </summary>
         public ProjectCoverLetterTemplate Create(string repositoryId, Guid projectId, Guid fileId, string description = null, bool isDefault = false, string authenticationToken = null) {
             ProjectCoverLetterTemplate instance = new ProjectCoverLetterTemplate() {
@@ -53,8 +52,7 @@ namespace LantaRo {
         }
 
         /// <summary>
-        /// Unsent create message for batching, with the same fields as Create for the duplicate
-        /// check.
+        /// Unsent create message for batching, with the same fields as Create.
         /// </summary>
         public ICreateRequestMessage<ProjectCoverLetterTemplate> CreateRequest(string repositoryId, Guid projectId, Guid fileId, string description = null, bool isDefault = false) {
             ProjectCoverLetterTemplate instance = new ProjectCoverLetterTemplate() {

@@ -38,8 +38,8 @@ namespace LantaRo
 
         /// <summary>
         /// Returns a request that wraps a SaveProjectParticipantsRequest holding one DeleteDto. It
-        /// has no create entries, so only the given id is removed. It is single-transaction so it
-        /// can be batched.
+        /// has no create entries, so only the given id is removed. Null values are left out of it,
+        /// and it can be batched.
         /// </summary>
         public ICrudRequestMessage DeleteRequest(string repositoryId, Guid id)
         {

@@ -38,7 +38,7 @@ namespace LantaRo
         }
 
         /// <summary>
-        /// Always sends both flags, and is marked single-transaction so it can join a batch.
+        /// Always sends both flags, leaves out null values, and can join a batch.
         /// </summary>
         public ICreateRequestMessage<ProjectPurpose> CreateRequest(string repositoryId, string name, System.Guid project, bool isAcknowledgeRequired, bool isResponseRequired)
         {

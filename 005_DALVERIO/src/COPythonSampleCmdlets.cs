@@ -77,8 +77,7 @@ namespace DALVERIO
                 return;
             }
             // -1 remains if no catalogue entry matches the lowered name. The select below then
-            // gets -1. (Mended: the map is keyed by the lowered name and holds the column id; the
-            // loops compared the ids with the name, so no column ever matched.)
+            // gets -1. The map is keyed by the lowered name and holds the column id.
             int columnNumber = -1;
             foreach (DictionaryEntry dict in cols)
             {

@@ -472,7 +472,7 @@ namespace DALVERIO
     /// Get-PWAuditTrailRecords reads rows from the dms_audt table into AuditTrailInfo entries.
     /// </summary>
     [Cmdlet(VerbsCommon.Get, "PWAuditTrailRecords")]
-    public class GetPWAuditTrailRecords : Cmdlet // mended: not public, so it was never exported
+    public class GetPWAuditTrailRecords : Cmdlet
     {
         [Parameter(Position = 0, HelpMessage = "Specifies the AuditTrail Type to get records for. Valid entries: project, document, set, user, group, userlist.", Mandatory = false)]
         [ValidateSet("project", "document", "set", "user", "group", "userlist")]
@@ -491,14 +491,13 @@ namespace DALVERIO
         {
             AuditTrailInfo[] arrayAuditTrailInfo = new AuditTrailInfo[0];
 
-            // Mended: both stayed empty, so the statement ended in "WHERE  LIKE " and always failed;
-            // the record type selects o_objtype (as in the settings: project 1 ... userlist 8), the value o_itemname.
+            // A value selects o_itemname, a record type o_objtype (as in the settings: project 1 ...
+            // userlist 8); with neither, every row matches.
             string sWhereField = AuditTrailTypeValue != null ? "o_itemname" : AuditTrailType != null ? "o_objtype" : "1";
             string sWhereValue = AuditTrailTypeValue != null ? "'" + AuditTrailTypeValue.Replace("'", "''").Replace('*', '%') + "'" : AuditTrailType != null ? (Array.IndexOf(new[] { "project", "document", "set", "", "", "user", "group", "userlist" }, AuditTrailType.ToLower()) + 1).ToString() : "1";
 
             int rowCount = 0;
-            // Every column value below is written to this index, which is never incremented, so
-            // each row overwrites entry 0.
+            // Every column value below is written to this index, which moves on with each row.
             int realCount = 0;
 
             // The column order in this SELECT must match the case numbers in the switch below,
@@ -557,9 +556,9 @@ namespace DALVERIO
                     // loop through each row we have returned
                     int iRowNumber = 0;
                     int iColumnNumber = 0;
-                    for (iRowNumber = 0; iRowNumber < iRowCount; iRowNumber++, realCount++) // mended: realCount never grew, so every row overwrote entry 0
+                    for (iRowNumber = 0; iRowNumber < iRowCount; iRowNumber++, realCount++)
                     {
-                        arrayAuditTrailInfo[realCount] = new AuditTrailInfo(); // mended: the entries of the array were null
+                        arrayAuditTrailInfo[realCount] = new AuditTrailInfo();
 
                         // loop through the columns
                         for (iColumnNumber = 0; iColumnNumber < iColumnCount; iColumnNumber++)
@@ -659,7 +658,7 @@ namespace DALVERIO
                 // The data buffer is freed only on this path. If a conversion above throws, this
                 // line is never reached and the buffer is not freed.
                 PWWrapper.aaApi_DmsDataBufferFree(buffhandle);
-                WriteObject(arrayAuditTrailInfo, true); // mended: the records were read but never written
+                WriteObject(arrayAuditTrailInfo, true);
 
             }
         }

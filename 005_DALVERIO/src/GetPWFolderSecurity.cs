@@ -76,8 +76,8 @@ namespace DALVERIO
                     return;
                 }
 
-                // Mended: this used the ProjectID of the first input folder for every input folder,
-                // and each folder's table repeated its rows once for every folder before it.
+                // Each input folder's own ProjectID is used, and the list is cleared first, so each
+                // folder's table holds only its own rows.
                 slProjects.Clear();
                 if (inputFolders[i].ProjectID > 0)
                 {
@@ -107,8 +107,8 @@ namespace DALVERIO
             // The path is limited to 256 characters, including the terminator.
             PWWrapper.aaApi_GetProjectNamePath(piProjectID, false, '\\', sbProjectPath, 256);
 
-            // Add throws if this ID is already in the list, so calling this twice for the same
-            // project within one record fails.
+            // Add throws if this ID is already in the list; the caller clears the list before
+            // each call.
             slProjects.Add(piProjectID, sProjectName);
 
             SortedList<int, uint> slProjectWorkFlowStates = new SortedList<int, uint>();

@@ -286,7 +286,7 @@ namespace DALVERIO
             using (System.IO.Stream stream = new System.IO.FileStream(sCopiedOutFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 var blob = new Microsoft.WindowsAzure.Storage.Blob.CloudBlockBlob(new Uri(uploadInfo.UploadUri));
-                blob.Properties.ContentType = "application/octet-stream"; // explicity setting the content type as REST API doesn't set the content type as well ("binary" is no media type: the storage client on net10 refuses it)
+                blob.Properties.ContentType = "application/octet-stream"; // explicity setting the content type as REST API doesn't set the content type as well
                 blob.UploadFromStreamAsync(stream).GetAwaiter().GetResult();
             }
 

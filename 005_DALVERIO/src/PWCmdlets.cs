@@ -88,7 +88,7 @@ namespace DALVERIO
     public class GeoSpatial
     {
         private const string MAPS_KEY = "YOUR_GOOGLE_MAPS_API_KEY";
-        // The geocoding service: the setting DALVERIO_GEOCODE_URL, else the address the code was written for.
+        // The geocoding service: the setting DALVERIO_GEOCODE_URL, else the Google Maps Geocoding API.
         private static string GeocodeUrl => System.Environment.GetEnvironmentVariable("DALVERIO_GEOCODE_URL") ?? "https://maps.googleapis.com/maps/api/geocode/xml";
 
         /// <summary>

@@ -106,7 +106,7 @@ namespace DALVERIO
 
                     // Each member's file name comes from its own document buffer. That buffer is
                     // freed before comparing, so an early return or break never leaves it
-                    // allocated. (Mended: the folder id comes first; the ids were passed the other way round.)
+                    // allocated. The folder id comes first, then the document id.
                     pBuffer = PWWrapper.aaApi_SelectDocumentDataBuffer(nSetDocumentProjectId, nSetDocumentId);
 
                     if (pBuffer == IntPtr.Zero)

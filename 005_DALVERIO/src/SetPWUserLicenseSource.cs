@@ -25,7 +25,7 @@ namespace DALVERIO {
 			set { this.inputUsers = value; }
 		}
 
-		[Parameter] // mended: without it -UseClient was no parameter, so client licensing could not be set
+		[Parameter]
 		public SwitchParameter UseClient { get; set; }
 		protected override void ProcessRecord() {
 

@@ -518,7 +518,7 @@ namespace WSGSharp
                 BuildSyntaxTreeByReflection(memberArg.Type, jsonNode, objNode);
                 objNode.IncludeAllProperties = relation.IncludeAllProperties;
                 // Linked back as a plain leaf is, so the walk up in BuildSyntaxTree pairs the
-                // members on the way to it (x => x.Response.Project read no Response without it).
+                // members on the way to it (x => x.Response.Project reads Response too).
                 jsonNode.Related = objNode;
             }
             else

@@ -123,9 +123,9 @@ namespace Bentley.ProjectWise.PowerShell.Common
             DateTime.TryParse(cd, out creationDate);
             _creationDate = creationDate;
             _isConnected = PWWrapper.aaApi_IsUserConnected(userID);
-            // Disabled is true when the enabled property equals 1, so it holds the raw comparison
+            // Disabled is true when the enabled property equals 0, so it holds the raw comparison
             // result.
-            Disabled = PWWrapper.aaApi_GetUserNumericProperty(PWWrapper.UserProperty.USER_PROP_ENABLED, 0) == 0; // mended: "== 1" made every enabled user Disabled
+            Disabled = PWWrapper.aaApi_GetUserNumericProperty(PWWrapper.UserProperty.USER_PROP_ENABLED, 0) == 0;
             string authmode = PWWrapper.aaApi_GetUserStringProperty(PWWrapper.UserProperty.USER_PROP_AUTHTYPE, 0);
             // Auth modes other than "W" or "D" leave Type at the enum default.
             if (authmode.ToUpper() == "W")

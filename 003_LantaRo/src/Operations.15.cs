@@ -96,12 +96,6 @@ namespace LantaRo
             // reads it through GetUniqueName. The order in which names are assigned follows
             // filesToBeUploaded.
             var existingNames = new HashSet<string>(tagetCoverLetterTemplatesResponse.CoverLetterTemplates.Select(x => x.File.Name));
-            if (resetDefault)
-            {
-                // After clearing, only names picked within this batch are checked. Names already
-                // in the target project are no longer avoided.
-                existingNames.Clear();
-            }
 
             // Notify service to finish the multipart upload, and return a list of created file IDs.
             var uploadEndRespone = repository.Operations.UploadEndOperation.Execute(bcKey2,

@@ -125,19 +125,22 @@ namespace LantaRo
             {
                 // If DefaultUrl has never been set, this builds a Repository with a null URL.
                 // Whatever Client does with that is outside this class.
-                if (m_defaultRepository == null)
+                var repository = m_defaultRepository;
+                if (repository == null)
                 {
                     lock (SyncRoot)
                     {
-                        if (m_defaultRepository == null)
+                        repository = m_defaultRepository;
+                        if (repository == null)
                         {
                             // The repository is built from the DefaultUrl value read under the
                             // lock, which is the same value the setter writes under it.
-                            m_defaultRepository = new Repository(DefaultUrl);
+                            repository = new Repository(DefaultUrl);
+                            m_defaultRepository = repository;
                         }
                     }
                 }
-                return m_defaultRepository;
+                return repository;
             }
         }
 

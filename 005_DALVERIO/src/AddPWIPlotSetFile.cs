@@ -232,13 +232,13 @@ namespace DALVERIO
                 }
                 catch (Exception ex)
                 {
-                    // After a failure here, false is written but the method goes on, so true may
-                    // also be written later.
+                    // After a failure here, false is written and the method stops.
                     string strIPlotError = dObj.GetLastErrorDescription();
                     BPSUtilities.WriteLog("--IPlot Error Detail: {0}", strIPlotError);
                     BPSUtilities.WriteLog("ERROR: Failed to save IPS file.");
                     BPSUtilities.WriteLog("--Detail: {0}", ex.ToString());
                     WriteObject(false);
+                    return;
                 }
 
                 // get project folder for third party data directory

@@ -68,8 +68,10 @@ namespace DALVERIO
             {
                 BPSUtilities.WriteLog("ERROR: Failed to add workflow state.");
                 BPSUtilities.WriteLog("--Detail: {0}", PWWrapper.aaApi_GetMessageByErrorId(PWWrapper.aaApi_GetLastErrorId()));
+                WriteObject(false);
+                return;
             }
-            // True is written even when the add failed. The failure appears only in the log.
+            // True is written only when the add succeeded. A failure is logged and false is written.
             WriteObject(true);
         }
     }

@@ -92,7 +92,7 @@ namespace DALVERIO {
                             if (!string.IsNullOrEmpty(fName)) {
                                 System.IO.FileInfo fi = new System.IO.FileInfo(fName);
                                 // ensure there is something downloaded locally
-                                if (fi.Length > 0) {
+                                if (fi.Exists && fi.Length > 0) {
                                     if (PWWrapper.aaApi_CheckInDocument(pwDoc.ProjectID, pwDoc.DocumentID)) {
                                         pwDoc.CheckedOutLocalFileName = string.Empty;
                                     } else {

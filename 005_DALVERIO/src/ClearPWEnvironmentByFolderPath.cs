@@ -88,7 +88,7 @@ namespace DALVERIO
 						{
 							if (1 == PWWrapper.aaApi_SelectEnv(iMainEnvironmentKey))
 							{
-								Int32 iEnvLinkId = PWWrapper.aaApi_GetEnvNumericProperty(PWWrapper.EnvironmentProperty.ENVIRONMENTID, 0);
+								Int32 iEnvLinkId = PWWrapper.aaApi_GetEnvNumericProperty(PWWrapper.EnvironmentProperty.TABLENO, 0);
 
 								Int32 iCount1 = 0;
 								// The same no-link-data rule as the branch above, applied to the

@@ -14,7 +14,7 @@ namespace DALVERIO
             try
             {
                 StringBuilder sb = new StringBuilder(256);
-                int piSize = -1;
+                int piSize = sb.Capacity;
                 // Setting 119 holds the secondary table name. The name is read into a buffer of
                 // 256 characters.
                 PWWrapper.aaApi_GetStringSetting((PWWrapper.DatasourceGenericSettings)119, sb, ref piSize);

@@ -6,6 +6,7 @@ using System.Text;
 using System.IO;
 using System.Xml;
 using System.IdentityModel.Tokens;
+using System.Security.Cryptography;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -34,21 +35,29 @@ namespace DALVERIO
         {
             public string TokenString { get; set; }
             public DateTimeOffset TokenValidTime { get; set; }
+            public string CredentialKey { get; set; }
         }
         private static SerializedToken m_cachedToken = null;
+
+        private static string GetCredentialKey(string user, string password, string realm)
+        {
+            using (var sha = SHA256.Create())
+                return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new[] { user, password, realm }))));
+        }
 
         private static bool use_prod = true;
 
         /// <summary>
-        /// A cached token is returned no matter which user, password or realm is passed. Only
-        /// expiry invalidates it.
+        /// A cached token is returned only for the same user, password and realm that obtained
+        /// it, and only until it expires.
         /// </summary>
         public static String GetServiceAccountToken(string user, string password, string realm = null)
         {
             Console.WriteLine("Authenticating...");
             // The cached token stays valid through the exact expiry instant, because the
             // comparison is greater than or equal.
-            if (m_cachedToken != null && m_cachedToken.TokenValidTime >= DateTimeOffset.UtcNow)
+            string credentialKey = GetCredentialKey(user, password, realm);
+            if (m_cachedToken != null && m_cachedToken.CredentialKey == credentialKey && m_cachedToken.TokenValidTime >= DateTimeOffset.UtcNow)
                 return m_cachedToken.TokenString;
 
             // This relative path resolves against IMSURL once BaseAddress is set below.
@@ -93,7 +102,8 @@ namespace DALVERIO
             m_cachedToken = new SerializedToken()
             {
                 TokenString = base64,
-                TokenValidTime = DateTimeOffset.UtcNow + TimeSpan.FromHours(1)
+                TokenValidTime = DateTimeOffset.UtcNow + TimeSpan.FromHours(1),
+                CredentialKey = credentialKey
             };
 
             Console.WriteLine("OK.");

@@ -157,8 +157,10 @@ namespace DALVERIO
 
                     if (!ret)
                     {
-                        WriteVerbose(string.Format("Failed to created document version. {0}", PWWrapper.aaApi_GetMessageByErrorId(PWWrapper.aaApi_GetLastErrorId()).ToString()));
+                        var strVersionError = PWWrapper.aaApi_GetMessageByErrorId(PWWrapper.aaApi_GetLastErrorId()).ToString();
+                        WriteVerbose(string.Format("Failed to created document version. {0}", strVersionError));
                         _returnResult = string.Format("Errors encountered. See log.");
+                        WriteError(new ErrorRecord(new Exception(string.Format("Error creating document version for '{0}'. {1}", strDocName, strVersionError)), "Create version failed", ErrorCategory.InvalidResult, null));
                     }
                     else
                     {

@@ -182,7 +182,7 @@ namespace DALVERIO
                                 if (bCreateVersions)
                                 {
                                     var docItems = new PWWrapper.AaDocItem[1];
-                                    docItems[0].lProjectId = iSourceProjectId;
+                                    docItems[0].lProjectId = System.Convert.ToInt32(row["ProjectID"]);
                                     docItems[0].lDocumentId = System.Convert.ToInt32(row["DocumentId"]);
 
                                     var docNewItems = new PWWrapper.AaDocItem[1];
@@ -192,13 +192,12 @@ namespace DALVERIO
                                     var pErrorString = string.Empty;
 
                                     WriteVerbose("Creating new document versions.");
-                                    // This passes iSourceProjectId, not the row's own project.
-                                    // Documents from subfolders are therefore paired with the top
-                                    // source folder id.
+                                    // This passes the row's own project, so documents from
+                                    // subfolders are paired with their own folder id.
                                     var ret = PWWrapper.aaApi_CreateDocumentVersionsFromSource(IntPtr.Zero, docNewItems, IntPtr.Zero, docItems, 1, pErrorString, (PWWrapper.CreateVersionsFromSourceFlags)16, IntPtr.Zero, -1);
                                     if (!ret)
                                     {
-                                        WriteVerbose(string.Format("Failed to created document version. {0}", PWWrapper.aaApi_GetMessageByErrorId(PWWrapper.aaApi_GetLastErrorId()).ToString()));
+                                        WriteError(new ErrorRecord(new Exception(string.Format("Failed to created document version. {0}", PWWrapper.aaApi_GetMessageByErrorId(PWWrapper.aaApi_GetLastErrorId()).ToString())), "Version creation failed", ErrorCategory.InvalidResult, null));
                                         _returnResult = string.Format("Errors encountered. See log.");
                                     }
                                     else WriteVerbose("Successfully created document version.");

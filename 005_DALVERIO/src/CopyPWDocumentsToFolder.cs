@@ -42,8 +42,8 @@ namespace DALVERIO
         }
 
         /// <summary>
-        /// Returns only documents actually copied; in version mode nothing is copied and the list
-        /// stays empty.
+        /// Returns only documents actually copied; in version mode only documents without a current
+        /// counterpart in the target folder are copied.
         /// </summary>
         private List<ProjectWiseDocument> CopyDocuments(int iTargetFolder)
         {
@@ -135,8 +135,8 @@ namespace DALVERIO
                 }
 
 
-                // Copy the document unless new versions were requested.
-                if (!CreateVersion)
+                // Copy the document unless new versions were requested for a current counterpart.
+                if (!CreateVersion || slTargetDocIds.Count == 0)
                 {
                     // The deep copy with fetch returns the new id through iCopiedDocumentId, which
                     // stays 0 on failure.

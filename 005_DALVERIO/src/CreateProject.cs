@@ -91,9 +91,8 @@ namespace DALVERIO
         }
 
         /// <summary>
-        /// Only succeeds when the parent holds exactly one child after the copy, which is then
-        /// taken as the copy and renamed. A parent with other children yields false even though the
-        /// copy happened.
+        /// Succeeds when, after the copy, the parent holds a child still named after the template;
+        /// the newest such child is taken as the copy and renamed. A failed rename yields false.
         /// </summary>
         private static bool CopyProject(int lSourceProjectId, string sSourceName, int lParentProjectId, string szProjectNameP, int iStorageAreaId, ref int lCreatedProjectIdP, bool bCopyDocuments)
         {
@@ -111,17 +110,29 @@ namespace DALVERIO
                 IntPtr.Zero, IntPtr.Zero, ref iMessageId))
             {
 
-                // When the parent holds a single child folder, that folder is the copy;
-                // rename it to the requested project name.
-                if (PWWrapper.aaApi_SelectChildProjects(lParentProjectId) == 1)
+                // The child folder still carrying the template's name is the copy (the
+                // newest one if several); rename it to the requested project name.
+                int iCopyId = 0;
+                int iChildCount = PWWrapper.aaApi_SelectChildProjects(lParentProjectId);
+                for (int i = 0; i < iChildCount; i++)
                 {
-                    lCreatedProjectIdP = PWWrapper.aaApi_GetProjectNumericProperty(PWWrapper.ProjectProperty.ProjectId, 0);
-                    // A failed rename is logged but still counts as success, leaving the copy
-                    // under the template's name.
+                    if (sSourceName.ToLower() == PWWrapper.aaApi_GetProjectStringProperty(PWWrapper.ProjectProperty.Name, i).ToLower())
+                    {
+                        int iChildId = PWWrapper.aaApi_GetProjectNumericProperty(PWWrapper.ProjectProperty.ProjectId, i);
+                        if (iChildId > iCopyId)
+                            iCopyId = iChildId;
+                    }
+                }
+                if (iCopyId > 0)
+                {
+                    lCreatedProjectIdP = iCopyId;
+                    // A failed rename is logged and counts as failure, as the copy still has
+                    // the template's name.
                     if (!PWWrapper.aaApi_ModifyProject(lCreatedProjectIdP, -1, -1, -1, szProjectNameP, szProjectNameP))
                     {
                         BPSUtilities.WriteLog(string.Format("Error renaming project '{0}' to '{1}'. {2}.",
                                 PWWrapper.GetProjectNamePath(lCreatedProjectIdP), szProjectNameP, PWWrapper.aaApi_GetLastErrorId()));
+                        return false;
                     }
                     return true;
                 }

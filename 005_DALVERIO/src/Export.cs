@@ -1986,6 +1986,7 @@ namespace DALVERIO
 					}
 
 					string sInsert = string.Format("insert into [{0}] ({1}) Values ({2})", dt.TableName.Replace("]", "]]"), sbColumns.ToString(), sbVariables.ToString());
+					List<string> listTableZipFiles = new List<string>();
 
 					// Each table is inserted inside its own transaction. An exception in any row
 					// rolls back that whole table for this batch, but tables already committed
@@ -2035,7 +2036,7 @@ namespace DALVERIO
 														cmdInsert.Parameters.Add(new SQLiteParameter("@ThisPart", iCounter));
 														cmdInsert.Parameters.Add(new SQLiteParameter("@ArchivedFile", GetZipFileBytes(sZipPart)));
 														cmdInsert.ExecuteNonQuery();
-														listZipFilesToDelete.Add(sZipPart);
+														listTableZipFiles.Add(sZipPart);
 													}
 													catch (Exception x)
 													{
@@ -2048,7 +2049,7 @@ namespace DALVERIO
 											// zip are both queued for deletion. An unsplit zip is
 											// returned as its own single part and is queued once.
 											if (zipFilesToUpload.Count > 1)
-												listZipFilesToDelete.Add(dr["ExportedZipFile"].ToString());
+												listTableZipFiles.Add(dr["ExportedZipFile"].ToString());
 
 										}
 									}
@@ -2064,6 +2065,7 @@ namespace DALVERIO
 							}
 
 							transaction.Commit();
+							listZipFilesToDelete.AddRange(listTableZipFiles);
 						}
 						catch (Exception xx)
 						{
@@ -2082,8 +2084,8 @@ namespace DALVERIO
             }
 
 			// Files are deleted only after the connection is closed and after every table has been
-			// processed. A file whose blob insert failed is never added to this list and stays on
-			// disk.
+			// processed. A file whose blob insert failed, or whose table was rolled back, is never
+			// added to this list and stays on disk.
 			foreach (string s in listZipFilesToDelete)
             {
 				try

@@ -85,7 +85,7 @@ namespace DALVERIO
         [Parameter(Position = 0, Mandatory = false, ValueFromPipeline = true)]
         public String Server { get; set; }
      
-        [Parameter(Position = 1, Mandatory = false, ValueFromPipeline = true)]
+        [Parameter(Position = 1, Mandatory = false)]
         public String DatasourceName { get; set; }
         #endregion
         
@@ -173,9 +173,8 @@ namespace DALVERIO
 
                 PWWrapper.aaApi_GetAPIVersion (ref major, ref minor, ref dot, ref tag);
                 // STS is queried only when the API version passes this check; otherwise it is
-                // reported as False. Both the major and dot parts must pass, so 11.0.x is treated
-                // as too old while 10.0.2 qualifies.
-                if (major >= 10 && dot >= 2)
+                // reported as False. Any version from 10.0.2 onwards qualifies, including 11.0.x.
+                if (major > 10 || (major == 10 && (minor > 0 || dot >= 2)))
                 {
                     bSTS = aaApi_IsDatasourceSTS(i);
                 }

@@ -76,7 +76,7 @@ namespace DALVERIO
                     int iProjectNo = (int)(dr["ProjectId"]);
                     string szPath = string.Empty;
                     // The file is copied out to a local path and locked; only a successful
-                    // copy-out is hashed and then deleted.
+                    // copy-out is hashed, freed and then deleted.
                     if (PWWrapper.CopyOutDocument((int)dr["ProjectId"], (int)dr["DocumentId"], false, PWWrapper.FetchDocumentFlags.Lock, ref szPath))
                     {
                         using (var bs = new BufferedStream(File.OpenRead(szPath), 1200000))
@@ -110,6 +110,7 @@ namespace DALVERIO
                                 }
                             }
                         }
+                        PWWrapper.aaApi_FreeDocument((int)dr["ProjectId"], (int)dr["DocumentId"], PWWrapper.aaApi_GetCurrentUserId());
                         File.Delete(szPath);
                     }
                 }

@@ -45,6 +45,28 @@ namespace DALVERIO
             set { bOriginalsAndVersions = value; }
         }
 
+        private DataSet dsOutputFile = null;
+
+        protected override void EndProcessing()
+        {
+            if (dsOutputFile != null)
+            {
+                try
+                {
+                    //we're outputting to the file as asked by the user.
+                    XLSXDataSetTools.DataSetToXLSXFast(dsOutputFile, OutputFileName);
+
+                    //if we write out a file, and the file exists, open it so its stick in the users face as part of the result set
+                    if (File.Exists(OutputFileName))
+                        System.Diagnostics.Process.Start(OutputFileName);
+                }
+                catch (Exception ex)
+                {
+                    BPSUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+                }
+            }
+        }
+
         protected override void ProcessRecord()
         {
             if (ParameterSetName == "InputFolder")
@@ -149,19 +171,11 @@ namespace DALVERIO
                 //did they ask for an output file?
                 if (!String.IsNullOrEmpty(OutputFileName))
                 {
-                    try
-                    {
-                        //we're outputting to the file as asked by the user.
-                        XLSXDataSetTools.DataSetToXLSXFast(dsOutputData, OutputFileName);
-
-                        //if we write out a file, and the file exists, open it so its stick in the users face as part of the result set
-                        if (File.Exists(OutputFileName))
-                            System.Diagnostics.Process.Start(OutputFileName);
-                    }
-                    catch (Exception ex)
-                    {
-                        BPSUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
-                    }
+                    //rows from every piped record are gathered and written once in EndProcessing
+                    if (dsOutputFile == null)
+                        dsOutputFile = dsOutputData;
+                    else
+                        dsOutputFile.Tables[0].Merge(dtDocumentStateCounts);
                 }
                 else
                 {

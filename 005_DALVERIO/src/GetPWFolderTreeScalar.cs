@@ -47,8 +47,35 @@ namespace DALVERIO
         }
 
         /// <summary>
-        /// Runs once per pipeline record, so each record builds its own table and, with
-        /// OutputFileName set, overwrites and reopens the same file.
+        /// Gathers the rows of every record when OutputFileName is set.
+        /// </summary>
+        private DataSet dsFileOutput = null;
+
+        protected override void EndProcessing()
+        {
+            if (dsFileOutput == null)
+                return;
+
+            // Errors are only logged, so a failed write gives the pipeline no output and
+            // no error record.
+            try
+            {
+                //we're outputting to the file as asked by the user.
+                XLSXDataSetTools.DataSetToXLSXFast(dsFileOutput, OutputFileName);
+
+                //if we write out a file, and the file exists, open it so its stick in the users face as part of the result set
+                if (System.IO.File.Exists(OutputFileName))
+                    System.Diagnostics.Process.Start(OutputFileName);
+            }
+            catch (System.Exception ex)
+            {
+                BPSUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Runs once per pipeline record, so each record builds its own table; with
+        /// OutputFileName set, the rows are gathered and written once in EndProcessing.
         /// </summary>
         protected override void ProcessRecord()
         {
@@ -133,21 +160,11 @@ namespace DALVERIO
                 //did they ask for an output file?
                 if (!string.IsNullOrEmpty(OutputFileName))
                 {
-                    // Errors are only logged, so a failed write gives the pipeline no output and
-                    // no error record.
-                    try
-                    {
-                        //we're outputting to the file as asked by the user.
-                        XLSXDataSetTools.DataSetToXLSXFast(dsOutputData, OutputFileName);
-
-                        //if we write out a file, and the file exists, open it so its stick in the users face as part of the result set
-                        if (System.IO.File.Exists(OutputFileName))
-                            System.Diagnostics.Process.Start(OutputFileName);
-                    }
-                    catch (System.Exception ex)
-                    {
-                        BPSUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
-                    }
+                    // Rows from every record are gathered and written once the pipeline ends.
+                    if (dsFileOutput == null)
+                        dsFileOutput = dsOutputData;
+                    else
+                        dsFileOutput.Merge(dsOutputData);
                 }
                 else
                 {

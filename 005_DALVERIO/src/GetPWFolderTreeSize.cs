@@ -22,6 +22,11 @@ namespace DALVERIO
         /// </summary>
         private bool bOriginalsAndVersions = false;
 
+        /// <summary>
+        /// Rows gathered from every pipeline record when an output file is requested.
+        /// </summary>
+        private DataSet dsFileOutput = null;
+
         [Parameter(ParameterSetName = "InputFolder", Position = 0, Mandatory = true, ValueFromPipeline = true)]
         public ProjectWiseFolder[] InputFolder
         {
@@ -42,6 +47,26 @@ namespace DALVERIO
         {
             get { return bOriginalsAndVersions; }
             set { bOriginalsAndVersions = value; }
+        }
+
+        protected override void EndProcessing()
+        {
+            if (dsFileOutput != null)
+            {
+                try
+                {
+                    //we're outputting to the file as asked by the user.
+                    XLSXDataSetTools.DataSetToXLSXFast(dsFileOutput, OutputFileName);
+
+                    //if we write out a file, and the file exists, open it so its stick in the users face as part of the result set
+                    if (File.Exists(OutputFileName))
+                        System.Diagnostics.Process.Start(OutputFileName);
+                }
+                catch (Exception ex)
+                {
+                    BPSUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+                }
+            }
         }
 
         protected override void ProcessRecord()
@@ -98,12 +123,11 @@ namespace DALVERIO
                 {
                     try
                     {
-                        //we're outputting to the file as asked by the user.
-                        XLSXDataSetTools.DataSetToXLSXFast(dsOutputData, OutputFileName);
-
-                        //if we write out a file, and the file exists, open it so its stick in the users face as part of the result set
-                        if (File.Exists(OutputFileName))
-                            System.Diagnostics.Process.Start(OutputFileName);
+                        //collect the rows; the file is written once all pipeline input is processed.
+                        if (dsFileOutput == null)
+                            dsFileOutput = dsOutputData;
+                        else
+                            dsFileOutput.Tables[0].Merge(dtDocumentStateCounts);
                     }
                     catch (Exception ex)
                     {

@@ -79,7 +79,7 @@ namespace DALVERIO
                     item.CurrentTime = currentTime;
                     item.IsRichProject = true;
                     item.KeyProjectPropertyName = this.KeyProjectProperty;
-                    item.KeyProjectPropertyValue = row[this.KeyProjectProperty].ToString();
+                    item.KeyProjectPropertyValue = string.IsNullOrEmpty(this.KeyProjectProperty) ? string.Empty : row[this.KeyProjectProperty].ToString();
                     // These are direct casts, so each of these columns must hold a boxed int, or
                     // the loop throws. This branch has no catch around it.
                     item.NumberOfContainedDocuments = (int)row["DocumentCount"];

@@ -197,6 +197,8 @@ namespace DALVERIO
             catch (Exception ex)
             {
                 BPSUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+                base.WriteError(new ErrorRecord(ex, ex.Message, ErrorCategory.NotSpecified, null));
+                return;
             }
 
             // The name search runs only when no folder ID was resolved, so an ID or path given

@@ -490,11 +490,11 @@ namespace DALVERIO
                 sSql = string.Format("update v_dms_doc set o_credatetime=to_date('{0}', 'YYYY-MM-DD HH24:MI:SS')," +
                     "o_updatetime=to_date('{3}', 'YYYY-MM-DD HH24:MI:SS')," +
                     "o_fupdatetime=to_date('{4}', 'YYYY-MM-DD HH24:MI:SS'), o_creatorno={5}, o_updaterno={6}, o_fupdaterno={7} where o_projectno = {1} and o_itemno = {2}",
-                    EscapeSqlQuotes(sCreateDate.Substring(0, sCreateDate.IndexOf('.')).Trim(".".ToCharArray())),
+                    EscapeSqlQuotes(sCreateDate.Split('.')[0].Trim(".".ToCharArray())),
                     iProjectId,
                     iDocumentId,
-                    EscapeSqlQuotes(sUpdateDate.Substring(0, sUpdateDate.IndexOf('.')).Trim(".".ToCharArray())),
-                    EscapeSqlQuotes(sFileUpdateDate.Substring(0, sFileUpdateDate.IndexOf('.')).Trim(".".ToCharArray())),
+                    EscapeSqlQuotes(sUpdateDate.Split('.')[0].Trim(".".ToCharArray())),
+                    EscapeSqlQuotes(sFileUpdateDate.Split('.')[0].Trim(".".ToCharArray())),
                     iCreatorId,
                     iUpdaterId,
                     iFileUpdaterId);

@@ -613,14 +613,13 @@ namespace DALVERIO
             {
                 // Each date string is cut at its first '.', which drops fractional seconds to fit
                 // the 'YYYY-MM-DD HH24:MI:SS' mask: "YYYY-MM-DD HH:MM:SS.fff" becomes "YYYY-MM-DD
-                // HH:MM:SS". A value with no '.' makes IndexOf return -1, Substring then throws,
-                // and the exception reaches the caller's catch.
+                // HH:MM:SS". A value with no '.' is used as it is.
                 sqlUpdate = string.Format( "update v_dms_doc set o_credatetime=to_date('{0}', 'YYYY-MM-DD HH24:MI:SS'),o_updatetime=to_date('{3}', 'YYYY-MM-DD HH24:MI:SS'),o_fupdatetime=to_date('{4}', 'YYYY-MM-DD HH24:MI:SS'), o_creatorno={5}, o_updaterno={6}, o_fupdaterno={7} where o_projectno = {1} and o_itemno = {2}",
-                  EscapeSqlString( sCreateDate.Substring( 0, sCreateDate.IndexOf( '.' ) ).Trim( ".".ToCharArray() ) ),
+                  EscapeSqlString( sCreateDate.Split( '.' )[ 0 ].Trim( ".".ToCharArray() ) ),
                   iProjectId,
                   iDocumentId,
-                  EscapeSqlString( sUpdateDate.Substring( 0, sUpdateDate.IndexOf( '.' ) ).Trim( ".".ToCharArray() ) ),
-                  EscapeSqlString( sFileUpdateDate.Substring( 0, sFileUpdateDate.IndexOf( '.' ) ).Trim( ".".ToCharArray() ) ),
+                  EscapeSqlString( sUpdateDate.Split( '.' )[ 0 ].Trim( ".".ToCharArray() ) ),
+                  EscapeSqlString( sFileUpdateDate.Split( '.' )[ 0 ].Trim( ".".ToCharArray() ) ),
                   iCreatorId,
                   iUpdaterId,
                   iFileUpdaterId
@@ -934,9 +933,9 @@ namespace DALVERIO
                                         }
                                     }
 
+                                    bool bAlreadyAdded = false;
                                     foreach( DataRow dr in ar )
                                     {
-                                        bool bAlreadyAdded = false;
                                         SortedList<string, string> slColumnNamesAndValues = new SortedList<string, string>();
 
                                         foreach( DataColumn drColumn in dr.Table.Columns )
@@ -1156,6 +1155,7 @@ namespace DALVERIO
                                 }
 
                                 CommonTypes.ProjectWiseDocument pwd = new CommonTypes.ProjectWiseDocument( iLocalTargetProject, iCreatedDocumentNumber, false );
+                                lstRet.Add( pwd );
                             }
                         }
                         else
@@ -1306,9 +1306,9 @@ namespace DALVERIO
                 XmlElement elem = parentElement.OwnerDocument.CreateElement( sNodeName );
                 if( sAttributeName != null && sAttributeName.Length > 0 )
                 {
-                    elem.SetAttribute( sAttributeName, SecurityElement.Escape( sAttributeValue ) );
+                    elem.SetAttribute( sAttributeName, sAttributeValue );
                 }
-                elem.InnerText = SecurityElement.Escape( sValue );
+                elem.InnerText = sValue;
                 parentElement.AppendChild( elem );
             }
             catch( Exception e )

@@ -37,9 +37,9 @@ namespace DALVERIO
             }
 
             int folderID = PWWrapper.aaApi_GetProjectIdByNamePath(InputFolder);
-            // Any ID below 50 is rejected, including a failed lookup, before a data buffer is
+            // Any ID of zero or below is rejected, including a failed lookup, before a data buffer is
             // opened.
-            if (folderID < 50)
+            if (folderID <= 0)
             {
                 string msg = "Invalid input folder.";
                 Exception ex = new Exception(msg);

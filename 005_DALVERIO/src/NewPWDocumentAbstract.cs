@@ -132,6 +132,7 @@ namespace DALVERIO
                     var iDocClassNo = 0;
                     var iLifeCycleStateNo = 0;
                     var iDocStateNo = 0;
+                    iCatNo = -1;
 
                     int iNextDocNo;
                     string strCurrentNum;

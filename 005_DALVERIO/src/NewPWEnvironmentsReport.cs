@@ -404,8 +404,9 @@ namespace DALVERIO
             }
             catch (Exception ex)
             {
-                // Export errors are only logged, so the cmdlet completes without an error record.
+                // Export errors are logged and reported as a non-terminating error record.
                 BPSUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+                WriteError(new ErrorRecord(ex, "EnvironmentReportExportFailed", ErrorCategory.WriteError, sOutFileName));
             }
         }
 

@@ -127,6 +127,10 @@ namespace DALVERIO
                       pwFolder.InstanceID = PWWrapper.aaApi_GetProjectNumericProperty(PWWrapper.ProjectProperty.PJ_PROP_RICH_INSTANCEID, 0);
                     }
                   }
+                  else
+                  {
+                    OutputError("Error upgrading folder {0} to project type '{1}', {2}", prjId, ProjectType, PWWrapper.aaApi_GetLastErrorId());
+                  }
                 }
                 else
                 {

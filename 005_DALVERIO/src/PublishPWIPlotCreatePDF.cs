@@ -137,6 +137,11 @@ namespace DALVERIO
 
                 // set value of PDFFolderID if one is specified
                 int iSourceFolderID = string.IsNullOrEmpty(PDFFileFolderPath) ? iFolderID : PWWrapper.ProjectNoFromPath(PDFFileFolderPath);
+                if (iSourceFolderID < 1)
+                {
+                    this.WriteError(new ErrorRecord(new Exception(string.Format("Specified folder '{0}' not found", PDFFileFolderPath)), "Folder not found", ErrorCategory.InvalidArgument, null));
+                    return;
+                }
 
                 // get project folder for third party data directory
                 PWWrapper.aaApi_SelectProject(iFolderID);
@@ -191,14 +196,16 @@ namespace DALVERIO
                                     lApp, lVersion, lFileSize, strFullPDFPath, strPDFFileName, strPDFFileName, PDFFileName,
                                     bstrDocMaterial, vbStoreLocal, eFlag, bstrMessage, bufferSize, ref pMessageSize))
                     {
-                        // A failed upload is only logged; the local file is still deleted and true
-                        // is still written.
+                        // A failed upload keeps the local file and writes false.
                         BPSUtilities.WriteLog("ERROR: Failed to upload PDF file to ProjectWise.");
                         BPSUtilities.WriteLog("--Detail: {0}", PWWrapper.aaApi_GetMessageByErrorId(PWWrapper.aaApi_GetLastErrorId()));
+                        BPSUtilities.WriteLog("--Local PDF kept at: {0}", strFullPDFPath);
+                        dObj.ClosePlotSet();
+                        WriteObject(false);
+                        return;
                     }
                     
-                    // The local PDF is removed whether or not the upload worked, so a failed
-                    // upload leaves no copy behind.
+                    // The local PDF is removed once the upload has worked.
                     File.Delete(strFullPDFPath);
 
                     // cleanup IPlot

@@ -346,10 +346,9 @@ namespace DALVERIO
                         {
                             foreach (ProjectWiseFolder fld in inputFolders)
                             {
-                                // Each pipeline folder replaces the table, so the script is
-                                // written from the last folder in inputFolders only, although the
-                                // documents of every folder have already been changed.
-                                dtCollectedFolders = RemoveDocumentsAndGenerateDeletesTable(fld.ProjectID, true, (bool)UseAdminPaths, true);
+                                // Each pipeline folder adds its rows to the table, so the script
+                                // covers every folder in inputFolders.
+                                dtCollectedFolders.Merge(RemoveDocumentsAndGenerateDeletesTable(fld.ProjectID, true, (bool)UseAdminPaths, true));
                                 BPSUtilities.WriteLog("Removal table has {0} entries", dtCollectedFolders.Rows.Count);
                             }
                         }

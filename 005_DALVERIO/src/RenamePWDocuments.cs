@@ -52,13 +52,13 @@ namespace DALVERIO {
         /// <para type="description">Replaces the FileName with the DocumentName</para>
         /// </summary>
         [Parameter]
-        public bool ReplaceFileNameWithDocumentName { get; set; }
+        public SwitchParameter ReplaceFileNameWithDocumentName { get; set; }
 
         /// <summary>
         /// <para type="description">Replaces the DocumentName with the FileName</para>
         /// </summary>
         [Parameter]
-        public bool ReplaceDocumentNameWithFileName { get; set; }
+        public SwitchParameter ReplaceDocumentNameWithFileName { get; set; }
 
         /// <summary>
         /// <para type="description">Part of the Document Name to replace</para>

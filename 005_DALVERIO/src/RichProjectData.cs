@@ -56,7 +56,7 @@ namespace DALVERIO
         private static bool CopyProject(int lSourceProjectId, string sSourceName, int lParentProjectId, string szProjectNameP, ref int lCreatedProjectIdP, bool bCopyDocuments, int iEnvId, int iStorageId, int iWorkflowId)
         {
             int lCopiedProjectId = 0;
-            if (PWWrapper.aaApi_CopyProject(lSourceProjectId, lParentProjectId, PWWrapper.ProjectCopyDeleteAndExportFlags.CopyAllFilesAndRelogicals
+            if (PWWrapper.aaApi_CopyProject(lSourceProjectId, lParentProjectId, (bCopyDocuments ? PWWrapper.ProjectCopyDeleteAndExportFlags.CopyAllFilesAndRelogicals : 0)
                                                                 | PWWrapper.ProjectCopyDeleteAndExportFlags.CopyUserRights | PWWrapper.ProjectCopyDeleteAndExportFlags.CreateChangePropaFile
                                                                 | (bCopyDocuments? 0: PWWrapper.ProjectCopyDeleteAndExportFlags.CheckFilesForIntegrity)
                                                                 , IntPtr.Zero, IntPtr.Zero, ref lCopiedProjectId))
@@ -72,15 +72,16 @@ namespace DALVERIO
                     if (sSourceName.ToLower() == PWWrapper.aaApi_GetProjectStringProperty(PWWrapper.ProjectProperty.Name, iChildProjects).ToLower()) // Found our new copied project id
                     {
                         lCreatedProjectIdP = PWWrapper.aaApi_GetProjectNumericProperty(PWWrapper.ProjectProperty.ProjectID, iChildProjects);
-                        // A failed rename is only logged and the method still returns true. The
-                        // caller then gets a valid id for a project that still has the template's
-                        // name.
+                        // A failed rename is logged and the method returns false, so the
+                        // caller does not take the copy that still has the template's name as
+                        // the new project.
                         if (!PWWrapper.aaApi_ModifyProject(lCreatedProjectIdP, -1, -1, -1, szProjectNameP, szProjectNameP))
                         {
                             BPSUtilities.WriteLog(string.Format("Error renaming project '{0}' to '{1}'. {2}.",
                                 PWWrapper.GetProjectNamePath(lCreatedProjectIdP),
                                 szProjectNameP,
                                 PWWrapper.aaApi_GetLastErrorId()));
+                            return false;
                         }
                         return true;
                     }

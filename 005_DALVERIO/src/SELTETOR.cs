@@ -430,7 +430,7 @@ namespace DALVERIO
             // Only two database types can be chosen: Oracle (1) when IsOracle is set, otherwise
             // SQL Server (2).
             prms.lDbType = bIsOracle ? ADO_Oracle : ADO_SQLServer;
-            prms.cbSize = 1;
+            prms.cbSize = Marshal.SizeOf(typeof(AadsrcCreateParamsDABCONNECT));
             try
             {
                 // A false return is not logged; only success and thrown exceptions leave a trace.

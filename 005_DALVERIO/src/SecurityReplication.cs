@@ -323,19 +323,20 @@ namespace DALVERIO
                                 string sNewUserListName = sUserListName.Replace(sUserListPattern, sProjectName);
                                 int iNewUserList = CopyUserList(iUserList, sNewUserListName, null);
 
+                                // The old entry is removed only after the new list has been
+                                // created and assigned, so a failure keeps the old entry.
                                 if (iNewUserList > 0)
                                 {
                                     if (!PWWrapper.aaApi_AssignAccessList((int)iType, iCurrProjId, 0, 0, 0, UserListAssignment, (int)iNewUserList, iAccessMask))
                                     {
                                         System.Diagnostics.Debug.WriteLine("Error assigning access to new user list");
                                     }
+                                    else
+                                    {
+                                        PWWrapper.aaApi_RemoveAccessList((int)iType, iCurrProjId, 0, 0, 0, UserListAssignment, iUserList);
+                                    }
 
                                 }
-
-                                // The old entry is removed even when creating the new list or
-                                // assigning to it failed, so a failure can leave the object with
-                                // neither entry.
-                                PWWrapper.aaApi_RemoveAccessList((int)iType, iCurrProjId, 0, 0, 0, UserListAssignment, iUserList);
 
                             }
                             PWWrapper.aaApi_DmsDataBufferFree(pUserList);
@@ -379,10 +380,12 @@ namespace DALVERIO
                                     {
                                         System.Diagnostics.Debug.WriteLine("Error assigning access to new user list");
                                     }
+                                    else
+                                    {
+                                        PWWrapper.aaApi_RemoveAccessList((int)iType, iCurrProjId, 0, iWorkflowId, iStateId, UserListAssignment, iUserList);
+                                    }
 
                                 }
-
-                                PWWrapper.aaApi_RemoveAccessList((int)iType, iCurrProjId, 0, iWorkflowId, iStateId, UserListAssignment, iUserList);
 
                             }
                             PWWrapper.aaApi_DmsDataBufferFree(pUserList);

@@ -82,11 +82,11 @@ namespace DALVERIO
 
                 SortedList<int, int> slSubFolders = new SortedList<int, int>();
                 int i = 1;
-                // The loop stops only when NumFolders distinct folder ids are collected; if folder
-                // creation keeps failing, or FolderDepth is zero or less, the count never grows
-                // and the loop does not end.
+                // The loop stops when NumFolders distinct folder ids are collected, or when a pass
+                // adds no new id, as when folder creation fails or FolderDepth is zero or less.
                 while (slSubFolders.Count < NumFolders)
                 {
+                    int iCountBefore = slSubFolders.Count;
                     StringBuilder sbSubPath = new StringBuilder();
                     sbSubPath.Append(SetPath);
                     sbSubPath.Append(@"\");
@@ -109,6 +109,9 @@ namespace DALVERIO
                             slSubFolders.Add(subFolderID, subFolderID);
                         sSubFolderName = string.Format(@"\Folder {0:D5} {1:D5}", i, j + 1);
                     }
+
+                    if (slSubFolders.Count == iCountBefore)
+                        break;
 
                     i++;
                 }
@@ -439,8 +442,9 @@ namespace DALVERIO
 			// Iterate through input folders, creating documents in each 
 			WriteVerbose(string.Format("Processing {0} folders...", inputFolders.Count()));
 			// Case-insensitive lookup lets attribute names match column names in any case; Add
-			// throws when two keys differ only by case, and a null Attributes throws here.
+			// throws when two keys differ only by case; a null Attributes adds nothing.
 			SortedList<string, string> sattr = new SortedList<string,string>(StringComparer.CurrentCultureIgnoreCase);
+            if (Attributes != null)
             foreach (System.Collections.DictionaryEntry de in Attributes)
             {
                 sattr.Add(de.Key.ToString(), de.Value.ToString());

@@ -38,6 +38,7 @@ namespace DALVERIO {
             set { inputDocuments = value;  }
         }
 
+        [Parameter(Mandatory = false)]
         public SwitchParameter ReturnBoolean { get; set; }
 
         /// <summary>

@@ -676,6 +676,10 @@ namespace DALVERIO
 
                                 WriteError(new ErrorRecord(ex, PWWrapper.aaApi_GetMessageByErrorId(PWWrapper.aaApi_GetLastErrorId()), ErrorCategory.NotSpecified, sNewName));
 
+                                PWWrapper.aaApi_DmsDataBufferFree(ptAccList);
+
+                                return false;
+
                             }
 
                         }

@@ -136,8 +136,13 @@ namespace DALVERIO
 
                     // Only move if folder contains documents
                     int iCount = PWWrapper.aaApi_SelectDocumentsByProjectId(iProjectNo);
-                    // A folder with no documents still gets its storage changed, and its empty
-                    // source directory is removed even when DoNotDeleteFromSourceStorage is set.
+                    if (iCount < 0)
+                    {
+                        BPSUtilities.WriteLog(string.Format("Error selecting documents {0}, {1}", PWWrapper.aaApi_GetLastErrorId(), PWWrapper.aaApi_GetLastErrorMessage()));
+                        continue;
+                    }
+                    // A folder with no documents still gets its storage changed, and its
+                    // source directory is removed unless DoNotDeleteFromSourceStorage is set.
                     if (iCount < 1)
                     {
                         // Move folder folder but no documents to move
@@ -161,7 +166,7 @@ namespace DALVERIO
                                 bContinue = false;
                             }
                         }
-                        if (bContinue)
+                        if (bContinue && !bDoNotDeleteFromSourceStorage)
                         {
                             // Try delete folder from source store
                             if (1 == PWWrapper.aaApi_SelectStorage(iFromStorageNo))

@@ -37,7 +37,7 @@ namespace DALVERIO
       {
         foreach (DictionaryEntry dEntry in ProjectProperties)
           if (!propValues.ContainsKey(dEntry.Key.ToString()))
-            propValues.Add(dEntry.Key.ToString(), dEntry.Value.ToString());
+            propValues.Add(dEntry.Key.ToString(), dEntry.Value == null ? string.Empty : dEntry.Value.ToString());
       }
 
       List<ProjectWiseFolder> fFolders = new List<ProjectWiseFolder>();

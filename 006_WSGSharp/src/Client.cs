@@ -93,9 +93,9 @@ namespace WSGSharp
             {
                 try
                 {
-                    // Blocks on the async send with .Result. Any fault in the task comes out
-                    // wrapped in an AggregateException, not as the inner exception type.
-                    response = SendAsync(request).Result;
+                    // Blocks on the async send of a fresh copy of the request, because a message
+                    // can only be sent once. Any fault comes out as the inner exception type.
+                    response = SendAsync(CloneRequest(request)).GetAwaiter().GetResult();
 
                     // A non-success status never returns a response. ThrowWsgError always throws,
                     // so on that path the break below is never reached.
@@ -125,6 +125,25 @@ namespace WSGSharp
             }
 
             return response;
+        }
+
+        private static HttpRequestMessage CloneRequest(HttpRequestMessage request)
+        {
+            var clone = new HttpRequestMessage(request.Method, request.RequestUri) { Version = request.Version };
+            foreach (var header in request.Headers)
+            {
+                clone.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+            if (request.Content != null)
+            {
+                var content = new ByteArrayContent(request.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult());
+                foreach (var header in request.Content.Headers)
+                {
+                    content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                }
+                clone.Content = content;
+            }
+            return clone;
         }
 
         private string GetObjectUrl(Type type, string repositoryId)

@@ -68,14 +68,19 @@ namespace WSGSharp
             treeBuilder.BuildSyntaxTree(accessExpression);
             // The cast assumes the nested builder is a TreeBuilder of the same element type; any
             // other implementation throws InvalidCastException.
+            var childsCleared = false;
             foreach (var expressionInput in ((TreeBuilder<TExprBld>)expressionBuilder).Data)
             {
                 // The accessed member's children are replaced by the nested builder's tree rather
-                // than merged, so with several nested inputs each pass overwrites the previous
-                // one.
-                treeBuilder.JsonNode.Childs.First().Value.Childs?.Clear();
+                // than merged, so they are cleared once before the first nested input and every
+                // nested input is then merged in.
+                if (!childsCleared)
+                {
+                    treeBuilder.JsonNode.Childs.First().Value.Childs?.Clear();
+                    treeBuilder.ObjNode.Childs.First().Value.Childs?.Clear();
+                    childsCleared = true;
+                }
                 treeBuilder.JsonNode.Childs.First().Value.MergeChilds(expressionInput.Value.JsonNode);
-                treeBuilder.ObjNode.Childs.First().Value.Childs?.Clear();
                 treeBuilder.ObjNode.Childs.First().Value.MergeChilds(expressionInput.Value.ObjNode);
             }
         }

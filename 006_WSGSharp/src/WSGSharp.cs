@@ -290,7 +290,6 @@ namespace WSGSharp
                         "Basic",
                         Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(string.Format("{0}:{1}", m_username, m_password)))
                     ),
-                    UserAgent = {ProductInfoHeaderValue.Parse("Put your application name there/1.0.0.0 (Windows NT 6.2; WOW64)")},
                     Accept = {new MediaTypeWithQualityHeaderValue("application/json")}
                 },
                 Content = new StringContent
@@ -300,6 +299,7 @@ namespace WSGSharp
                     "application/json"
                 )
             };
+            request.Headers.TryAddWithoutValidation("User-Agent", "Put your application name there/1.0.0.0 (Windows NT 6.2; WOW64)");
 
             using (var client = new HttpClient())
             {

@@ -84,7 +84,7 @@ namespace DALVERIO
                         item.CurrentTime = currentTime;
                         item.AttributeName = this.DocumentAttributeName;
                         item.KeyProjectPropertyName = this.KeyProjectProperty;
-                        item.KeyProjectPropertyValue = row[this.KeyProjectProperty].ToString();
+                        item.KeyProjectPropertyValue = string.IsNullOrEmpty(this.KeyProjectProperty) ? string.Empty : row[this.KeyProjectProperty].ToString();
                         item.IsRichProject = true;
                         item.NumberOfContainedDocuments = (int)row["DocumentCount"];
                         item.TopLevelProjectId = (int)row["ProjectId"];

@@ -23,6 +23,7 @@ namespace DALVERIO
             set { inputDocuments = value; }
         }
 
+        [Parameter]
         public SwitchParameter UseLocalTime
         {
             get; set;

@@ -36,9 +36,7 @@ namespace DALVERIO
         [Parameter(Position = 0)]
         public string OutputFileName { get; set; }
 
-        /// <summary>
-        /// Without a Parameter attribute this switch is not bound from the command line.
-        /// </summary>
+        [Parameter]
         public SwitchParameter IncludeVersions
         {
             get { return bOriginalsAndVersions; }

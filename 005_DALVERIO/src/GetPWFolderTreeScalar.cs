@@ -37,9 +37,7 @@ namespace DALVERIO
         [Parameter(Position = 1)]
         public string OutputFileName { get; set; }
 
-        /// <summary>
-        /// No Parameter attribute is applied, so PowerShell does not bind this switch by name.
-        /// </summary>
+        [Parameter]
         public SwitchParameter IncludeVersions
         {
             get { return bOriginalsAndVersions; }

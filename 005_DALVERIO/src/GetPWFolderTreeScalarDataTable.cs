@@ -32,18 +32,14 @@ namespace DALVERIO
         [Parameter(Position = 0, Mandatory = true)]
         public string DocumentAttributeName { get; set; }
 
-        /// <summary>
-        /// Carries no Parameter attribute, so it is not bound from the command line.
-        /// </summary>
+        [Parameter]
         public SwitchParameter IncludeVersions
         {
             get { return bOriginalsAndVersions; }
             set { bOriginalsAndVersions = value; }
         }
 
-        /// <summary>
-        /// Carries no Parameter attribute either, so ShowColumns stays false unless set in code.
-        /// </summary>
+        [Parameter]
         public SwitchParameter ShowColumns { get; set; }
 
         protected override void ProcessRecord()

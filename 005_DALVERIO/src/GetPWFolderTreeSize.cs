@@ -40,9 +40,7 @@ namespace DALVERIO
         [Parameter(Position = 0)]
         public string OutputFileName { get; set; }
 
-        /// <summary>
-        /// Not bound from the command line, since no Parameter attribute is applied.
-        /// </summary>
+        [Parameter]
         public SwitchParameter IncludeVersions
         {
             get { return bOriginalsAndVersions; }

@@ -108,7 +108,7 @@ namespace DALVERIO
                       // only the first one is kept.
                       foreach (DictionaryEntry dEntry in ProjectProperties)
                         if (!propValues.ContainsKey(dEntry.Key.ToString()))
-                          propValues.Add(dEntry.Key.ToString(), dEntry.Value.ToString());
+                          propValues.Add(dEntry.Key.ToString(), dEntry.Value == null ? string.Empty : dEntry.Value.ToString());
                     }
 
                     if (propValues.Count > 0)
@@ -174,7 +174,7 @@ namespace DALVERIO
               {
                 foreach (DictionaryEntry dEntry in ProjectProperties)
                   if (!propValues.ContainsKey(dEntry.Key.ToString()))
-                    propValues.Add(dEntry.Key.ToString(), dEntry.Value.ToString());
+                    propValues.Add(dEntry.Key.ToString(), dEntry.Value == null ? string.Empty : dEntry.Value.ToString());
               }
 
               if (propValues.Count > 0)
@@ -269,7 +269,7 @@ namespace DALVERIO
                 {
                   foreach (DictionaryEntry dEntry in ProjectProperties)
                     if (!propValues.ContainsKey(dEntry.Key.ToString()))
-                      propValues.Add(dEntry.Key.ToString(), dEntry.Value.ToString());
+                      propValues.Add(dEntry.Key.ToString(), dEntry.Value == null ? string.Empty : dEntry.Value.ToString());
                 }
 
                 if (propValues.Count > 0)

@@ -130,6 +130,9 @@ namespace DALVERIO.Tests
             m_module.Run(@"Get-PWDocumentsBySearch -FolderPath 'J13\A' | CheckIn-PWDocumentsOrFree");
             Assert.Equal("Checked In", Documents(@"J13\A", "-GetAttributes").Single().Properties["DocumentStatus"].Value);
             Assert.Equal("third", File.ReadAllText(Directory.GetFiles(Path.Combine(m_module.Folder, "J13S"), "final.txt", SearchOption.AllDirectories).Single()));
+            Assert.True((bool)m_module.Run(@"Get-PWDocumentsBySearch -FolderPath 'J13\A' | Update-PWDocumentProperties -ReturnBoolean").Single().BaseObject);
+            m_module.Run(@"Get-PWDocumentsBySearch -FolderPath 'J13\A' | Rename-PWDocuments -ReplaceDocumentNameWithFileName");
+            Assert.Equal(new[] { "final.txt" }, Names(Documents(@"J13\A")));
         }
 
         [Fact]
@@ -161,6 +164,8 @@ namespace DALVERIO.Tests
             m_module.Run(@"New-PWFolder 'J14\A\Sub' J14S -Environment DocAttrs; New-PWDocument -FolderPath 'J14\A\Sub' -FilePath '{0}'", NewFile(files, "sub.txt", "s"));
             m_module.Run(@"Copy-PWDocumentsByProject 'J14\A' 'J14\D'");
             Assert.Equal(new[] { "sub.txt" }, Names(Documents(@"J14\D")));
+            m_module.Run(@"Get-PWDocumentsBySearch -FolderPath 'J14\D' | Copy-PWDocumentsToFolder -TargetFolderPath 'J14\B' -CreateVersion");
+            Assert.Equal(new[] { "sub.txt" }, Names(Documents(@"J14\B")));
         }
 
         [Fact]
@@ -197,7 +202,7 @@ namespace DALVERIO.Tests
                 }
                 workbook.SaveAs(import);
             }
-            m_module.Run(@"Import-PWDocumentsBySpreadsheet '{0}' -DefaultStorage J15S -VersionIfExists", import);
+            Assert.Equal(2, m_module.Run(@"Import-PWDocumentsBySpreadsheet '{0}' -DefaultStorage J15S -VersionIfExists", import).Count);
             PSObject imported = Documents(@"J15\B").Single();
             Assert.Equal("imported", imported.Properties["Name"].Value);
             Assert.Equal(new[] { "imported bytes", "second bytes" }, Directory.GetFiles(Path.Combine(m_module.Folder, "J15S"), "imported.txt", SearchOption.AllDirectories).Select(File.ReadAllText).OrderBy(t => t));

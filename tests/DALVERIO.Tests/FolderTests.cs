@@ -107,6 +107,13 @@ namespace DALVERIO.Tests
             m_module.Run("Update-PWStorageAreaForProjectTree J24 J24To");
             Assert.All(m_module.Run("Get-PWFolders -FolderPath J24 -Slow"), f => Assert.Equal("J24To", f.Properties["Storage"].Value));
             Assert.Equal("moved", File.ReadAllText(Directory.GetFiles(target, "j24.txt", SearchOption.AllDirectories).Single()));
+            m_module.Run(@"New-PWFolder J24Keep J24From");
+            global::PWWrapper.PWWrapper.aaApi_SelectProject(global::PWWrapper.PWWrapper.ProjectNoFromPath("J24Keep"));
+            string kept = Path.Combine(m_module.Folder, "J24From", global::PWWrapper.PWWrapper.aaApi_GetProjectStringProperty(global::PWWrapper.PWWrapper.ProjectProperty.Project_foldername, 0), "left.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(kept));
+            File.WriteAllText(kept, "left");
+            m_module.Run("Update-PWStorageAreaForProjectTree J24Keep J24To -DoNotDeleteFromSourceStorage");
+            Assert.True(File.Exists(kept));
 
             File.WriteAllText(Path.Combine(target, "kept.txt"), "12345");
             PSObject usage = m_module.Run("Get-PWStorageDiskUsage -StorageAreaName J24To").Single();

@@ -75,6 +75,7 @@ namespace DALVERIO.Tests
             m_module.Run(@"Update-PWRichProjectProperties -FolderPath 'J5\Jobs\J-1' -ProjectProperties @{{Budget='2500'}}");
             Assert.Equal("Acme", Properties(@"J5\Jobs\J-1")["Client"]);
             Assert.Equal("2500", Properties(@"J5\Jobs\J-1")["Budget"]);
+            Assert.Equal(new[] { @"J5\Jobs\J-1" }, m_module.Run(@"Get-PWRichProjectStateCount -FolderPath 'J5\Jobs'").Select(p => (string)p.Properties["TopLevelFolderPath"].Value).Distinct());
 
             DataTable rows = new DataTable("Job");
             rows.Columns.Add("ExistingProjectPath");
@@ -140,6 +141,8 @@ namespace DALVERIO.Tests
             DataRow row = XLSXDataSetTools.DataSetFromXSLX(report).Tables[0].Rows[0];
             Assert.Equal("60", row["DocumentsFileSize"]);
             Assert.Equal("3", row["DocumentCount"]);
+            m_module.Run(@"'J6\Draft', 'J6\Issued' | ForEach-Object {{ Get-PWFolders -FolderPath $_ -JustOne }} | Get-PWFolderTreeDocumentSize -OutputFileName '{0}'", report);
+            Assert.Equal(2, XLSXDataSetTools.DataSetFromXSLX(report).Tables[0].Rows.Count);
         }
     }
 }

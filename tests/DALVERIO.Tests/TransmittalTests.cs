@@ -65,6 +65,7 @@ namespace DALVERIO.Tests
                 Assert.Equal("ann@example.com", row.Cell(8).GetString());
                 Assert.True(workbook.Worksheet("Transmittals").Row(3).IsEmpty());
             }
+            Assert.Contains(">other@example.com<", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(ConnectionClientToken.GetServiceAccountToken("other@example.com", "secret"))));
         }
     }
 }

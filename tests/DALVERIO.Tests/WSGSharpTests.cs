@@ -225,6 +225,7 @@ namespace DALVERIO.Tests
                     Thread.Sleep(2500);
                     Assert.NotEqual(first, client.Token.Base64);
                 }
+                Assert.Equal("Token", new ImsAuthenticationHeaderValueProvider(new Uri(m_services.BaseUrl), "tester", "secret", new Uri(m_services.BaseUrl)).GetAuthenticationHeaderValueAsync().Result.Scheme);
             }
             finally
             {

@@ -36,13 +36,33 @@ namespace DALVERIO
         [Parameter(Position = 0)]
         public string OutputFileName { get; set; }
 
-        /// <summary>
-        /// Without a Parameter attribute this switch is not bound from the command line.
-        /// </summary>
+        [Parameter]
         public SwitchParameter IncludeVersions
         {
             get { return bOriginalsAndVersions; }
             set { bOriginalsAndVersions = value; }
+        }
+
+        private DataSet dsOutputFile = null;
+
+        protected override void EndProcessing()
+        {
+            if (dsOutputFile != null)
+            {
+                try
+                {
+                    //we're outputting to the file as asked by the user.
+                    XLSXDataSetTools.DataSetToXLSXFast(dsOutputFile, OutputFileName);
+
+                    //if we write out a file, and the file exists, open it so its stick in the users face as part of the result set
+                    if (File.Exists(OutputFileName))
+                        System.Diagnostics.Process.Start(OutputFileName);
+                }
+                catch (Exception ex)
+                {
+                    BPSUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+                }
+            }
         }
 
         protected override void ProcessRecord()
@@ -149,19 +169,11 @@ namespace DALVERIO
                 //did they ask for an output file?
                 if (!String.IsNullOrEmpty(OutputFileName))
                 {
-                    try
-                    {
-                        //we're outputting to the file as asked by the user.
-                        XLSXDataSetTools.DataSetToXLSXFast(dsOutputData, OutputFileName);
-
-                        //if we write out a file, and the file exists, open it so its stick in the users face as part of the result set
-                        if (File.Exists(OutputFileName))
-                            System.Diagnostics.Process.Start(OutputFileName);
-                    }
-                    catch (Exception ex)
-                    {
-                        BPSUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
-                    }
+                    //rows from every piped record are gathered and written once in EndProcessing
+                    if (dsOutputFile == null)
+                        dsOutputFile = dsOutputData;
+                    else
+                        dsOutputFile.Tables[0].Merge(dtDocumentStateCounts);
                 }
                 else
                 {

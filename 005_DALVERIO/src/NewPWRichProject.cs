@@ -108,7 +108,7 @@ namespace DALVERIO
                       // only the first one is kept.
                       foreach (DictionaryEntry dEntry in ProjectProperties)
                         if (!propValues.ContainsKey(dEntry.Key.ToString()))
-                          propValues.Add(dEntry.Key.ToString(), dEntry.Value.ToString());
+                          propValues.Add(dEntry.Key.ToString(), dEntry.Value == null ? string.Empty : dEntry.Value.ToString());
                     }
 
                     if (propValues.Count > 0)
@@ -126,6 +126,10 @@ namespace DALVERIO
                       pwFolder.ClassID = PWWrapper.aaApi_GetProjectNumericProperty(PWWrapper.ProjectProperty.PJ_PROP_RICH_CLASSID, 0);
                       pwFolder.InstanceID = PWWrapper.aaApi_GetProjectNumericProperty(PWWrapper.ProjectProperty.PJ_PROP_RICH_INSTANCEID, 0);
                     }
+                  }
+                  else
+                  {
+                    OutputError("Error upgrading folder {0} to project type '{1}', {2}", prjId, ProjectType, PWWrapper.aaApi_GetLastErrorId());
                   }
                 }
                 else
@@ -170,7 +174,7 @@ namespace DALVERIO
               {
                 foreach (DictionaryEntry dEntry in ProjectProperties)
                   if (!propValues.ContainsKey(dEntry.Key.ToString()))
-                    propValues.Add(dEntry.Key.ToString(), dEntry.Value.ToString());
+                    propValues.Add(dEntry.Key.ToString(), dEntry.Value == null ? string.Empty : dEntry.Value.ToString());
               }
 
               if (propValues.Count > 0)
@@ -265,7 +269,7 @@ namespace DALVERIO
                 {
                   foreach (DictionaryEntry dEntry in ProjectProperties)
                     if (!propValues.ContainsKey(dEntry.Key.ToString()))
-                      propValues.Add(dEntry.Key.ToString(), dEntry.Value.ToString());
+                      propValues.Add(dEntry.Key.ToString(), dEntry.Value == null ? string.Empty : dEntry.Value.ToString());
                 }
 
                 if (propValues.Count > 0)

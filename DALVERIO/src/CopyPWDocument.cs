@@ -149,7 +149,7 @@ namespace DALVERIO
                     // failure is reported through the last API error instead.
                     try
                     {
-                        ret = PWWrapper.aaApi_CreateDocumentVersionsFromSource(IntPtr.Zero, docNewItems, IntPtr.Zero, docItems, 1, pErrorString, (PWWrapper.CreateVersionsFromSourceFlags)(32), IntPtr.Zero, -1);
+                        ret = PWWrapper.aaApi_CreateDocumentVersionsFromSource(IntPtr.Zero, docNewItems, IntPtr.Zero, docItems, 1, pErrorString, PWWrapper.CreateVersionsFromSourceFlags.Both, IntPtr.Zero, -1);
                     }
                     catch (Exception)
                     {
@@ -192,7 +192,7 @@ namespace DALVERIO
                 {
                     // Only the selected existing document is deleted. Any other same-named
                     // versions in the target remain.
-                    PWWrapper.aaApi_DeleteDocument((PWWrapper.DocumentDeleteMasks)8, iTargetProjectId, iExistingDocId);
+                    PWWrapper.aaApi_DeleteDocument(PWWrapper.DocumentDeleteMasks.IncludeVersions, iTargetProjectId, iExistingDocId);
 
                     var iNewDocId = 0;
                     if (PWWrapper.aaApi_CopyDocument(iSourceProjectId, iSourceDocId, iTargetProjectId, ref iNewDocId, null, strDocName, strDocName, null, PWWrapper.DocumentCopyFlags.aaCopy_KeepVersion))

@@ -92,7 +92,7 @@ namespace DALVERIO
                 // call.
                 if (1 == PWWrapper.aaApi_SelectDocument((int)row["ProjectID"], (int)row["DocumentId"]))
                 {
-                    var strDocName = PWWrapper.aaApi_GetDocumentStringProperty((PWWrapper.DocumentProperty)20, 0);
+                    var strDocName = PWWrapper.aaApi_GetDocumentStringProperty(PWWrapper.DocumentProperty.Name, 0);
                     var iDocType = PWWrapper.aaApi_GetDocumentNumericProperty(PWWrapper.DocumentProperty.lDocType, 0);
                     // Documents of type 12 are skipped and logged, as the log text calls them set
                     // files.
@@ -178,7 +178,7 @@ namespace DALVERIO
                             {
                                 // Index i reads the buffer filled by the name/description select
                                 // above.
-                                WriteVerbose(string.Format("Current document exists in target folder. {0}", PWWrapper.aaApi_GetDocumentStringProperty((PWWrapper.DocumentProperty)20, i).ToString()));
+                                WriteVerbose(string.Format("Current document exists in target folder. {0}", PWWrapper.aaApi_GetDocumentStringProperty(PWWrapper.DocumentProperty.Name, i).ToString()));
                                 if (bCreateVersions)
                                 {
                                     var docItems = new PWWrapper.AaDocItem[1];
@@ -194,7 +194,7 @@ namespace DALVERIO
                                     WriteVerbose("Creating new document versions.");
                                     // This passes the row's own project, so documents from
                                     // subfolders are paired with their own folder id.
-                                    var ret = PWWrapper.aaApi_CreateDocumentVersionsFromSource(IntPtr.Zero, docNewItems, IntPtr.Zero, docItems, 1, pErrorString, (PWWrapper.CreateVersionsFromSourceFlags)16, IntPtr.Zero, -1);
+                                    var ret = PWWrapper.aaApi_CreateDocumentVersionsFromSource(IntPtr.Zero, docNewItems, IntPtr.Zero, docItems, 1, pErrorString, PWWrapper.CreateVersionsFromSourceFlags.Enum_VsFlags_BumpState, IntPtr.Zero, -1);
                                     if (!ret)
                                     {
                                         WriteError(new ErrorRecord(new Exception(string.Format("Failed to created document version. {0}", PWWrapper.aaApi_GetMessageByErrorId(PWWrapper.aaApi_GetLastErrorId()).ToString())), "Version creation failed", ErrorCategory.InvalidResult, null));
@@ -206,7 +206,7 @@ namespace DALVERIO
                                 {
                                     // Every match is deleted before the single copy below, so
                                     // duplicates in the target collapse to one fresh copy.
-                                    PWWrapper.aaApi_DeleteDocument((PWWrapper.DocumentDeleteMasks)8, iTargetProjectId, PWWrapper.aaApi_GetDocumentId(i));
+                                    PWWrapper.aaApi_DeleteDocument(PWWrapper.DocumentDeleteMasks.IncludeVersions, iTargetProjectId, PWWrapper.aaApi_GetDocumentId(i));
                                 }
                             }
 

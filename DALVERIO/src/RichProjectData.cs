@@ -63,7 +63,7 @@ namespace DALVERIO
             {
                 // After the copy, the parent's children are selected again and the new project is
                 // found by the template's name. The copy still carries the source name at this
-                // point and only gets its new name on line 61. This lookup must therefore match
+                // point and only gets its new name in the rename below. This lookup must therefore match
                 // sSourceName, not szProjectNameP.
                 int cParRet = PWWrapper.aaApi_SelectChildProjects(lParentProjectId);
 

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DALVERIO.Tests
 {
-    /// <summary>Documents: settings, search, create, change, copy/move/remove, report and import (jobs J2, J11–J15).</summary>
+    /// <summary>Documents: settings, search, create, change, copy/move/remove, report and import.</summary>
     [Collection("Module")]
     public class DocumentTests
     {

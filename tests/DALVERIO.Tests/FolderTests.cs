@@ -11,7 +11,7 @@ using Xunit;
 
 namespace DALVERIO.Tests
 {
-    /// <summary>Folders, folder paths, storage areas and SQL (jobs J3, J4, J24, J30).</summary>
+    /// <summary>Folders, folder paths, storage areas and SQL.</summary>
     [Collection("Module")]
     public class FolderTests
     {

@@ -9,7 +9,7 @@ using W = global::PWWrapper.PWWrapper;
 
 namespace DALVERIO.Tests
 {
-    /// <summary>Rich projects and project / folder-tree reports (jobs J5, J6).</summary>
+    /// <summary>Rich projects and project / folder-tree reports.</summary>
     [Collection("Module")]
     public class RichProjectTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DALVERIO.Tests
 {
-    /// <summary>Folder security, access masks, access control files, users and the audit trail (jobs J19–J23).</summary>
+    /// <summary>Folder security, access masks, access control files, users and the audit trail.</summary>
     [Collection("Module")]
     public class SecurityUserAuditTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DALVERIO.Tests
 {
-    /// <summary>Flat sets and references (jobs J17, J18).</summary>
+    /// <summary>Flat sets and references.</summary>
     [Collection("Module")]
     public class SetReferenceTests
     {

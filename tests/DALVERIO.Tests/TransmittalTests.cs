@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DALVERIO.Tests
 {
-    /// <summary>Connected projects and transmittals (job J29), against the services stand-in.</summary>
+    /// <summary>Connected projects and transmittals, against the services stand-in.</summary>
     [Collection("Module")]
     public class TransmittalTests : IClassFixture<ServicesFixture>
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DALVERIO.Tests
 {
-    /// <summary>Folder environments, workflows and views; workflows and states; environments; picklists (jobs J7–J10).</summary>
+    /// <summary>Folder environments, workflows and views; workflows and states; environments; picklists.</summary>
     [Collection("Module")]
     public class WorkflowEnvironmentTests
     {

@@ -11,7 +11,7 @@ using Api = global::PWWrapper.PWWrapper;
 
 namespace DALVERIO.Tests
 {
-    /// <summary>Managed workspaces, renditions, plot sets and geo-location (jobs J25–J28).</summary>
+    /// <summary>Managed workspaces, renditions, plot sets and geo-location.</summary>
     [Collection("Module")]
     public class WorkspaceRenditionPlotGeoTests
     {

@@ -43,16 +43,19 @@ namespace DALVERIO
             set { bOriginalsAndVersions = value; }
         }
 
-        private DataSet dsOutputFile = null;
+        /// <summary>
+        /// Rows gathered from every pipeline record when an output file is requested.
+        /// </summary>
+        private DataSet dsFileOutput = null;
 
         protected override void EndProcessing()
         {
-            if (dsOutputFile != null)
+            if (dsFileOutput != null)
             {
                 try
                 {
                     //we're outputting to the file as asked by the user.
-                    XLSXDataSetTools.DataSetToXLSXFast(dsOutputFile, OutputFileName);
+                    XLSXDataSetTools.DataSetToXLSXFast(dsFileOutput, OutputFileName);
 
                     //if we write out a file, and the file exists, open it so its stick in the users face as part of the result set
                     if (File.Exists(OutputFileName))
@@ -170,10 +173,10 @@ namespace DALVERIO
                 if (!String.IsNullOrEmpty(OutputFileName))
                 {
                     //rows from every piped record are gathered and written once in EndProcessing
-                    if (dsOutputFile == null)
-                        dsOutputFile = dsOutputData;
+                    if (dsFileOutput == null)
+                        dsFileOutput = dsOutputData;
                     else
-                        dsOutputFile.Tables[0].Merge(dtDocumentStateCounts);
+                        dsFileOutput.Tables[0].Merge(dtDocumentStateCounts);
                 }
                 else
                 {

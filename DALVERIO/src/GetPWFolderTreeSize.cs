@@ -119,18 +119,11 @@ namespace DALVERIO
                 //did they ask for an output file?
                 if (!String.IsNullOrEmpty(OutputFileName))
                 {
-                    try
-                    {
-                        //collect the rows; the file is written once all pipeline input is processed.
-                        if (dsFileOutput == null)
-                            dsFileOutput = dsOutputData;
-                        else
-                            dsFileOutput.Tables[0].Merge(dtDocumentStateCounts);
-                    }
-                    catch (Exception ex)
-                    {
-                        BPSUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
-                    }
+                    //collect the rows; the file is written once all pipeline input is processed.
+                    if (dsFileOutput == null)
+                        dsFileOutput = dsOutputData;
+                    else
+                        dsFileOutput.Tables[0].Merge(dtDocumentStateCounts);
                 }
                 else
                 {

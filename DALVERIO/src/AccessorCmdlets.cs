@@ -717,13 +717,13 @@ namespace DALVERIO
                 // needed.
                 Guid gFolderGuid = PWWrapper.aaApi_DmsDataBufferGetGuidProperty(padb, Convert.ToInt32(PWWrapper.ProjectProperty.Guid), 0);
                 PWWrapper.aaApi_DmsDataBufferFree(padb);
-                // ExportFileName is overwritten with the full path, so the extension must not
-                // already be in the name. Otherwise it ends up doubled, for example "a.xlsx.xlsx".
-                ExportFileName = ExportFolder + @"\" + ExportFileName + "." + ExportFileExtension;
+                // The full path is built per record, so the extension must not already be in the
+                // name. Otherwise it ends up doubled, for example "a.xlsx.xlsx".
+                string sExportFile = ExportFolder + @"\" + ExportFileName + "." + ExportFileExtension;
                 string strTemplateFile = @"C:\Program Files (x86)\Bentley\ProjectWise\bin\projectstructure.xlsx";
                 // The template workbook is copied to the target first, overwriting any existing
                 // file, and the export then writes into that file. This is done for CSV as well.
-                if (!AccessControlMethods.aaApi_CopyFile(strTemplateFile, ExportFileName, true))
+                if (!AccessControlMethods.aaApi_CopyFile(strTemplateFile, sExportFile, true))
                 {
                     string strMsg = PWWrapper.aaApi_GetLastErrorMessage();
                     Exception strException = new Exception(strMsg);
@@ -739,7 +739,7 @@ namespace DALVERIO
                 // parameter help.
                 Int32 iMaxLevels = (AllLevels == true) ? 0 : Levels;
                 Int32 iFlags = 0;
-                if (!AccessControlMethods.aaApi_ExportAccessControl(ref gFolderGuid, ExportFileName, iExportFileType, iMaxLevels, iFlags))
+                if (!AccessControlMethods.aaApi_ExportAccessControl(ref gFolderGuid, sExportFile, iExportFileType, iMaxLevels, iFlags))
                 {
                     string strMsg = PWWrapper.aaApi_GetLastErrorMessage();
                     Exception strException = new Exception(strMsg);

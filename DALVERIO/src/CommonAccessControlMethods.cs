@@ -283,10 +283,8 @@ namespace DALVERIO
                             iAccessFlagValue = 0;
                             break;
                         default:
-                            // Any unrecognised code adds 382 to the mask instead of being
-                            // rejected.
-                            iAccessFlagValue = 382;
-                            break;
+                            // An unrecognised code rejects the whole array with -1.
+                            return -1;
                     }
 
                     // "fc" (or "full") replaces everything gathered so far and stops the loop, so

@@ -82,6 +82,7 @@ namespace DALVERIO
 					slProjectPaths.Add((int)dr["ProjectID"], PWWrapper.GetProjectNamePath2((int)dr["ProjectID"]));
 
 				string sFileName = PWWrapper.aaApi_GetDocumentStringProperty(PWWrapper.DocumentProperty.IDENTIFY, 0);
+				String sOutputFileName = PWWrapper.aaApi_GetDocumentStringProperty(PWWrapper.DocumentProperty.NAME, 0);
 
 				Int32 iCurrentProjectNo = iFolderProjectNo;
 
@@ -160,7 +161,6 @@ namespace DALVERIO
 
 					// Clear subsequent documents before doing the copy with the same name
 
-					String sOutputFileName = PWWrapper.aaApi_GetDocumentStringProperty(PWWrapper.DocumentProperty.NAME, 0);
 					if (!string.IsNullOrEmpty(sOutputFileName))
 					{
 						Int32 iQueryCount = PWWrapper.aaApi_SelectDocumentsByNameProp(iCurrentProjectNo, null, 

@@ -712,9 +712,9 @@ namespace DALVERIO
                         PWWrapper.aaApi_DeleteDocument(PWWrapper.DocumentDeleteMasks.IncludeVersions, iTargetFolder, docId); // Hard Delete
                     }
                 }
-                // A move happens only without -CreateVersion, and only after any clashing targets
-                // have been removed.
-                if(!CreateVersion)
+                // A move happens without -CreateVersion, after any clashing targets have been
+                // removed, or with it when the target folder has no document to version.
+                if(!CreateVersion || docsToRemove.Count == 0)
                 {
                     int setToState = 0;
                     int currentState = 0;

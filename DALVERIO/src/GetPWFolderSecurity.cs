@@ -225,9 +225,8 @@ namespace DALVERIO
                     continue;
 
                 #region workflow states
-                // Each state makes two extra lookups. If a lookup returns no buffer, the lists
-                // from the previous lookup stay unchanged and are written again under this state's
-                // name.
+                // Each state makes two extra lookups. A state without entries of its own writes no
+                // rows.
                 for (int iWFS = 0; iWFS < slWorkFlowStatesInOrder.Count; iWFS ++)
                 {
                     int iWorkFlowStateID = slWorkFlowStatesInOrder[iWFS].Id;
@@ -333,7 +332,11 @@ namespace DALVERIO
             ref SortedList<int, uint> slUserAccess, ref SortedList<int, uint> slGroupAccess, ref SortedList<int, uint> slUserListAccess, int iWorkflowID, int iWorkflowStateID)
         {
             // Uses every selection flag except ReadAll. A workflow and state of 0 and 0 select the
-            // plain, non-workflow permissions.
+            // plain, non-workflow permissions. The lists are emptied first, so a lookup that finds
+            // nothing leaves them empty.
+            slUserAccess = new SortedList<int, uint>();
+            slGroupAccess = new SortedList<int, uint>();
+            slUserListAccess = new SortedList<int, uint>();
             IntPtr pwAccessControl = PWWrapper.aaApi_SelectAccessControlDataBuffer((PWWrapper.AccessControlSelectionFlags.All ^ PWWrapper.AccessControlSelectionFlags.ReadAll), 
                 pwAccessObjectType, piProjectID, 0, iWorkflowID, iWorkflowStateID, PWWrapper.AccessMaskFlags.Regular);
 

@@ -159,6 +159,7 @@ namespace DALVERIO
 									-1);
 
 								Int32 iCountBuf = PWWrapper.aaApi_DmsDataBufferGetCount(pBuf);
+								int iRowsBefore = resultTable.Rows.Count;
 								if (iCountBuf > 0)
 								{
 									SortedList<Guid, Guid> slOut = new SortedList<Guid, Guid>();
@@ -250,9 +251,9 @@ namespace DALVERIO
 										}
 									}
 								}
-								else
+								if (resultTable.Rows.Count == iRowsBefore)
 								{
-									// Add master file only
+									// Add master file only, when no reference row was listed for it
 
 									DataRow drMaster = resultTable.NewRow();
 

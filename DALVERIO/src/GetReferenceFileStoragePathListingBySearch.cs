@@ -137,6 +137,7 @@ namespace DALVERIO
 							-1);
 
 						Int32 iCountBuf = PWWrapper.aaApi_DmsDataBufferGetCount(pBuf);
+						int iRowsBefore = resultTable.Rows.Count;
 						if (iCountBuf > 0)
 						{
 							SortedList<Guid, Guid> slOut = new SortedList<Guid, Guid>();
@@ -224,9 +225,9 @@ namespace DALVERIO
 								}
 							}
 						}
-						else
+						if (resultTable.Rows.Count == iRowsBefore)
 						{
-							// Add master file only
+							// Add master file only, when no reference row was listed for it
 
 							DataRow drMaster = resultTable.NewRow();
 

@@ -131,8 +131,8 @@ namespace DALVERIO
                 foreach (var doc in InputDocument)
                 {
                     string sCopiedOutFileName = string.Empty;
-                    // Documents that fail to copy out are skipped without a message and left out
-                    // of the transmittal.
+                    // Documents that fail to copy out are reported and left out of the
+                    // transmittal.
                     if (DALVERIO.PWWrapper.CopyOutDocument(doc.DocumentGUID, false, PWWrapper.FetchDocumentFlags.CheckOutAsReadOnly, ref sCopiedOutFileName))
                     {
                         WriteVerbose(string.Format("Copied out '{0}'", sCopiedOutFileName));
@@ -170,11 +170,12 @@ namespace DALVERIO
                             }
                         }
                     }
+                    else
+                        WriteError(new ErrorRecord(new Exception(string.Format("Failed to copy out '{0}'", doc.Name)), "Copy out failed", ErrorCategory.ReadError, doc));
 
                 }
-                // Throws if SendToEmails is not given, since it is not mandatory; that reaches the
-                // outer catch and ends the command.
-                foreach (var sEmail in SendToEmails)
+                // Without SendToEmails the draft has no recipients.
+                foreach (var sEmail in SendToEmails ?? new string[0])
                 {
                     try
                     {
@@ -297,15 +298,14 @@ namespace DALVERIO
 
         /// <summary>
         /// Starts issuing, then polls every 3 seconds, approving any e-mail task waiting for
-        /// approval, until every task type reports success.
+        /// approval, until every task type reports success; a failed task throws.
         /// </summary>
         private void IssueTransmittal(LantaRo.Repository wrapper, string projectId, Guid packageId, string imsToken)
         {
             WriteVerbose("2.1 Issuing the transmittal...");
             wrapper.Operations.BeginIssue(projectId, packageId, imsToken);
 
-            // There is no timeout: a task that errors or is cancelled is only logged, and the loop
-            // keeps polling.
+            // A task that errors or is cancelled ends the polling with an exception.
             while (true)
             {
                 System.Threading.Thread.Sleep(3000);
@@ -316,7 +316,7 @@ namespace DALVERIO
                 foreach (var t in tasks)
                 {
                     if (t.State == BRIRIBEX.Model.Enum.IssueTaskState.Failed || t.State == BRIRIBEX.Model.Enum.IssueTaskState.Canceled)
-                        WriteVerbose(string.Format("'{0}' failed with state '{1}'", t.TaskType, t.State));
+                        throw new Exception(string.Format("'{0}' failed with state '{1}'", t.TaskType, t.State));
                 }
 
                 var emailTask = tasks.FirstOrDefault(x => x.TaskType == BRIRIBEX.Model.Enum.IssueTaskType.WaitingForConfirmation && x.State == BRIRIBEX.Model.Enum.IssueTaskState.InProgress);

@@ -44,9 +44,11 @@ namespace DALVERIO {
                 
                 int iProjectId = PWDocument.ProjectID;
 
-                // A document with no file name produces an empty list rather than an error.
+                // A document with no file name, or whose file is there, produces an empty list
+                // rather than an error.
                 string sDocumentFile = (string.IsNullOrEmpty (PWDocument.FileName)? string.Empty : PWDocument.FileName);
-                if (sDocumentFile.Length > 0) {
+                ulong iFileSize = 0;
+                if (sDocumentFile.Length > 0 && !PWWrapper.aaApi_GetDocumentFileSize64(PWDocument.ProjectID, PWDocument.DocumentID, ref iFileSize)) {
                     if (! (listPhysicalPaths.ContainsKey (PWDocument.ProjectID))) {
                         int iReturn = PWWrapper.aaApi_SelectProject(PWDocument.ProjectID);
                         // Index 0 reads from the single project selected just above.

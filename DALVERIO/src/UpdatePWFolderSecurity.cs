@@ -206,6 +206,15 @@ namespace DALVERIO
                     g_bDocumentSecurity = true;
                 }
 
+                // Without MemberAccess or a known Role no mask was set, and -1 would grant every right.
+                if ((g_bFolderSecurity && iFolderAccessControlAccessMaskValue == -1) || (g_bDocumentSecurity && iDocumentAccessControlAccessMaskValue == -1))
+                {
+                    Exception e = new Exception("No access mask value. Please give MemberAccess or a valid Role.");
+                    WriteError(new ErrorRecord(e, "No access mask value. Please verify and try again.", ErrorCategory.InvalidArgument, "MaskValue"));
+                    WriteObject(false);
+                    return;
+                }
+
                 //Workflow ID value
                 int workflowIdValue = 0;
                 if (WorkFlowName != null)

@@ -85,10 +85,10 @@ namespace LantaRo
                 }
                 catch (StorageException ex)
                 {
-                    // A storage failure is only written to the debug output, and the file's
-                    // remaining chunks are skipped. The copy still goes on to the upload end and
-                    // create steps for that file.
+                    // A storage failure is written to the debug output and thrown again, so the
+                    // copy stops before the upload end and create steps.
                     Debug.WriteLine("Failed to upload to the block blob service. Reason: " + ex.Message);
+                    throw;
                 }
             })).ToArray());
 

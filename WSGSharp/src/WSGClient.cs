@@ -360,16 +360,19 @@ namespace WSGSharp
         {
             // The server is told the current UI culture on every call, so its messages can be
             // localised. The header is added to the request object itself, so sending the same
-            // request object twice adds the value twice.
-            request.Headers.AcceptLanguage.Add(
-                StringWithQualityHeaderValue.Parse(CultureInfo.CurrentUICulture.Name)
-            );
+            // request object twice adds the value twice. The invariant culture has no name and
+            // sends no header.
+            if (!string.IsNullOrEmpty(CultureInfo.CurrentUICulture.Name))
+                request.Headers.AcceptLanguage.Add(
+                    StringWithQualityHeaderValue.Parse(CultureInfo.CurrentUICulture.Name)
+                );
 
             // The provider is asked for a header once per call, before the retry loop, so all
-            // retries reuse the same value. A provider must be set before the first request. The
-            // constructors without credentials never set one.
-            request.Headers.Authorization =
-                await AuthenticationHeaderValueProvider.GetAuthenticationHeaderValueAsync().ConfigureAwait(false);
+            // retries reuse the same value. The constructors without credentials set no provider,
+            // and their requests go without an Authorization header.
+            if (AuthenticationHeaderValueProvider != null)
+                request.Headers.Authorization =
+                    await AuthenticationHeaderValueProvider.GetAuthenticationHeaderValueAsync().ConfigureAwait(false);
 
             // The version header carries the number given to the constructor. The public
             // constructors always pass 0, giving the header value "0".

@@ -569,6 +569,9 @@ namespace PWWrapper
             DataRow document = Db == null ? null : DocumentRow(projectId, documentId);
             if (document == null)
                 return false;
+            string file = DocumentFile(document);
+            if (file != null && !File.Exists(file))
+                return SetError(ERR_NOT_FOUND, file);
             size = Convert.ToUInt64(document["o_size"]);
             return Ok();
         }

@@ -87,6 +87,7 @@ namespace DALVERIO.Tests
             File.Delete(Directory.GetFiles(Path.Combine(m_module.Folder, "J11S"), "other.txt", SearchOption.AllDirectories).Single());
             System.Collections.Generic.SortedList<int, string> paths = (System.Collections.Generic.SortedList<int, string>)m_module.Run(@"Search-PWDocumentWithMissingFile (Get-PWDocumentsBySearch -FolderPath 'J11\B' -DocumentName other.txt)").Single().BaseObject;
             Assert.Equal(@"localhost/J11S/J11\B/other.txt", paths.Values.Single());
+            Assert.Empty((IDictionary)m_module.Run(@"Search-PWDocumentWithMissingFile (Get-PWDocumentsBySearch -FolderPath 'J11\B' -DocumentName same2.txt)").Single().BaseObject);
         }
 
         [Fact]
@@ -166,6 +167,17 @@ namespace DALVERIO.Tests
             Assert.Equal(new[] { "sub.txt" }, Names(Documents(@"J14\D")));
             m_module.Run(@"Get-PWDocumentsBySearch -FolderPath 'J14\D' | Copy-PWDocumentsToFolder -TargetFolderPath 'J14\B' -CreateVersion");
             Assert.Equal(new[] { "sub.txt" }, Names(Documents(@"J14\B")));
+
+            // A document of the same name but another file in the target is replaced.
+            m_module.Run(@"New-PWFolder 'J14\E' J14S; New-PWDocument -FolderPath 'J14\E' -FilePath '{0}'", NewFile(files, "old.txt", "o"));
+            global::PWWrapper.PWWrapper.aaApi_ExecuteSqlStatement("update dms_doc set o_itemname = 'sub.txt' where o_itemname = 'old.txt'");
+            global::PWWrapper.PWWrapper.aaApi_ExecuteSqlStatement(string.Format("insert into dms_query (o_name, o_projectno, o_docname) values ('J14 subs', {0}, 'sub*')",
+                m_module.Run(@"Get-PWFolders -FolderPath 'J14\D' -JustOne").Single().Properties["ProjectID"].Value));
+            m_module.Run(@"Copy-PWDocumentsBySearch 'J14 subs' 'J14\E'");
+            Assert.Equal("sub.txt", Assert.Single(Documents(@"J14\E")).Properties["FileName"].Value);
+
+            m_module.Run(@"Get-PWDocumentsBySearch -FolderPath 'J14\D' | Move-PWDocumentsToFolder -TargetFolderPath 'J14\C' -CreateVersion");
+            Assert.Equal(new[] { "sub.txt", "two.txt" }, Names(Documents(@"J14\C")));
         }
 
         [Fact]

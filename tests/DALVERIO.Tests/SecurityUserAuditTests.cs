@@ -57,6 +57,10 @@ namespace DALVERIO.Tests
             Assert.Contains("group|j19Team|document|382||", Security(@"J19\Doc"));
             m_module.Run("Get-PWFolders -FolderPath J19B -JustOne | Update-PWFolderSecurity -MemberType user -MemberName j19ann -MemberAccess r -FolderSecurity");
             Assert.Equal(new[] { "user|j19ann|folder|4||" }, Security("J19B"));
+            // An unknown right, or neither rights nor a role, gives no entry.
+            foreach (string access in new[] { "-MemberAccess r,rx", "" })
+                Assert.False((bool)m_module.Run("Get-PWFolders -FolderPath J19B -JustOne | Update-PWFolderSecurity -MemberType user -MemberName j19bob -FolderSecurity " + access).Single().BaseObject);
+            Assert.Equal(new[] { "user|j19ann|folder|4||" }, Security("J19B"));
 
             m_module.Run("Get-PWFolders -FolderPath J19 -JustOne | Update-PWFolderSecurityByUserListSwap -NewUserListName j19New -OldUserListName j19Old");
             Assert.Contains(@"userlist|j19New|document|4||", Security("J19"));
@@ -70,6 +74,7 @@ namespace DALVERIO.Tests
             Assert.Contains(@"userlist|j19Old|folder|4|J19Done|", Security("J19"));
             Assert.DoesNotContain(@"userlist|j19New|folder|4|J19Done|", Security("J19"));
             Assert.Contains(@"userlist|j19New|document|4||", Security("J19"));
+            Assert.DoesNotContain(Security("J19"), r => r.Contains("|J19Draft|"));
             m_module.Run("Get-PWFolders -FolderPath J19 -JustOne | Update-PWFolderSecurityByUserListSwapWithWorkflow -NewUserListName j19New -OldUserListName j19Old -JustOne");
             Assert.Contains(@"userlist|j19New|folder|4|J19Done|", Security("J19"));
 
@@ -100,6 +105,7 @@ namespace DALVERIO.Tests
             string export = Directory.CreateDirectory(Path.Combine(m_module.Folder, "J21Export")).FullName;
             m_module.Run("Export-PWAccessControlToExcel J21Src '{0}' acl -AllLevels", export);
             m_module.Run("Export-PWAccessControlToExcel J21Src '{0}' top -Levels 1", export);
+            Assert.Equal(new object[] { true, true }, m_module.Run("'J21Src', 'J21Src' | Export-PWAccessControlToExcel -ExportFolder '{0}' -ExportFileName piped", export).Select(r => r.BaseObject));
             Assert.DoesNotContain(File.ReadLines(Path.Combine(export, "top.csv")), l => l.StartsWith(@"A\"));
             Assert.Equal("Folder,ObjectType,MemberType,Member,Workflow,State,Mask", File.ReadLines(Path.Combine(export, "acl.csv")).First());
             Assert.True((bool)m_module.Run("Import-PWAccessControlFromExcel J21Dst '{0}'", Path.Combine(export, "acl.csv")).Single().BaseObject);

@@ -86,6 +86,12 @@ namespace DALVERIO.Tests
             Assert.EndsWith(Path.Combine("M", "master.dgn") + "]", sources[0]);
             Assert.EndsWith(Path.Combine("R", "ref1.dgn") + "]", sources[1]);
             Assert.EndsWith(Path.Combine("R", "ref2.dgn") + "]", sources[2]);
+
+            // A master whose references all share its folder is listed on its own.
+            global::PWWrapper.PWWrapper.aaApi_ExecuteSqlStatement("insert into dms_setm (o_settype, o_parentprojno, o_parentno, o_pdocguid, o_childprojno, o_childno, o_cdocguid) " +
+                "select 2, m.o_projectno, m.o_itemno, m.o_docguid, r.o_projectno, r.o_itemno, r.o_docguid from dms_doc m, dms_doc r where m.o_itemname = 'ref1.dgn' and r.o_itemname = 'ref2.dgn'");
+            m_module.Run(@"Get-PWReferenceFileStoragePathListing -FolderPath 'J18\R' -OutputFileName '{0}'", listing);
+            Assert.EndsWith(Path.Combine("R", "ref1.dgn") + "]", Assert.Single(File.ReadAllLines(listing), l => l.StartsWith("[SOURCE=")));
         }
     }
 }

@@ -66,6 +66,11 @@ namespace DALVERIO.Tests
                 Assert.True(workbook.Worksheet("Transmittals").Row(3).IsEmpty());
             }
             Assert.Contains(">other@example.com<", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(ConnectionClientToken.GetServiceAccountToken("other@example.com", "secret"))));
+
+            // A document without its file is reported, and a draft without recipients fails the service's data check.
+            File.Delete(Directory.GetFiles(Path.Combine(m_module.Folder, "J29S"), "B-201.txt", SearchOption.AllDirectories).Single());
+            m_module.Run(@"New-PWDMTransmittal -InputDocument (Get-PWDocumentsBySearch -FolderPath 'J29\Bridge') -ConnectedProjectId {0} -TransmittalName Draft " + c_signIn, id);
+            Assert.Equal(new[] { "Failed to copy out 'B-201.txt'", "'DataValidation' failed with state 'Failed'" }, m_module.Errors.Select(e => e.Exception.Message));
         }
     }
 }

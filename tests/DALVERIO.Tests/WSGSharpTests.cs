@@ -232,5 +232,12 @@ namespace DALVERIO.Tests
                 m_services.Host.TokenLifetime = lifetime;
             }
         }
+
+        [Fact]
+        public void ClientWithoutCredentialsSendsNoAuthorization()
+        {
+            using (var client = new WSGClient(new Uri(m_services.BaseUrl), "2.0", "Repo", "TestSchema"))
+                Assert.Contains("no Authorization header", Assert.ThrowsAny<Exception>(() => client.CanAccessRepositoryAsync().GetAwaiter().GetResult()).Message);
+        }
     }
 }

@@ -29,7 +29,7 @@ namespace DALVERIO
             set { inputFolders = value; }
         }
 
-        public static bool g_bAllSecurity = false;
+        public bool g_bAllSecurity = false;
         [Parameter()]
         public SwitchParameter AllSecurity
         {
@@ -37,7 +37,7 @@ namespace DALVERIO
             set { g_bAllSecurity = value; }
         }
 
-        public static bool g_bFolderSecurity = false;
+        public bool g_bFolderSecurity = false;
         [Parameter()]
         public SwitchParameter FolderSecurity
         {
@@ -45,7 +45,7 @@ namespace DALVERIO
             set { g_bFolderSecurity = value; }
         }
 
-        public static bool g_bDocumentSecurity = false;
+        public bool g_bDocumentSecurity = false;
         [Parameter()]
         public SwitchParameter DocumentSecurity
         {
@@ -131,9 +131,7 @@ namespace DALVERIO
 
         protected override void EndProcessing()
         {
-            // The switch values live in static fields shared by every instance in the process, so
-            // they are cleared once the pipeline ends. Otherwise a later call in the same session
-            // would inherit them.
+            // The switch values are cleared once the pipeline ends.
             g_bFolderSecurity = false;
             g_bDocumentSecurity = false;
             g_bAllSecurity = false;
@@ -664,7 +662,7 @@ namespace DALVERIO
         [Parameter(Position = 3, Mandatory = false, HelpMessage = "Used to specify the number of access control levels to export. Default value is 0 (all levels).")]
         public Int32 Levels { get { return iLevels; } set { iLevels = value; } }
 
-        public static bool g_bAllLevels = false;
+        public bool g_bAllLevels = false;
         [Parameter(Mandatory = false, HelpMessage = "When included, all access control levels are exported.")]
         public SwitchParameter AllLevels { get { return g_bAllLevels; } set { g_bAllLevels = value; } }
         #endregion

@@ -11,7 +11,7 @@ namespace DALVERIO
 {
     /// <summary>
     /// Cmdlet that grants or changes folder and document access rights for named members on each
-    /// input folder. Switch values are kept in static fields, which are reset in EndProcessing.
+    /// input folder. Switch values are kept in fields of the instance, so they hold for one call.
     /// </summary>
     [Cmdlet(VerbsData.Update, "PWFolderSecurity")]
     public class UpdatePWFolderSecurity : PSCmdlet
@@ -57,8 +57,7 @@ namespace DALVERIO
         public string Role { get; set; }
 
         /// <summary>
-        /// The backing field is static, so a value set here is still visible to
-        /// ProjectHasAccessControlItems.
+        /// The backing field is also read by ProjectHasAccessControlItems.
         /// </summary>
         [Parameter()]
         public SwitchParameter FolderSecurity
@@ -81,7 +80,7 @@ namespace DALVERIO
         public string StateName { get; set; }
 
         /// <summary>
-        /// Static backing field; ProjectHasAccessControlItems reads it to decide whether to fall
+        /// Backing field; ProjectHasAccessControlItems reads it to decide whether to fall
         /// back to inherited entries.
         /// </summary>
         [Parameter()]
@@ -457,7 +456,7 @@ namespace DALVERIO
 
         protected override void EndProcessing()
         {
-            /* Need to set the security booleans back so proper method is started on next run */
+            /* Sets the security booleans back once the run ends */
             g_bFolderSecurity = false;
             g_bDocumentSecurity = false;
             bIncludeInheritance = false;
@@ -664,9 +663,9 @@ namespace DALVERIO
         #endregion Internal Variables
 
         #region Global Variables
-        public static bool g_bFolderSecurity = false;
-        public static bool g_bDocumentSecurity = false;
-        public static bool bIncludeInheritance = false;
+        public bool g_bFolderSecurity = false;
+        public bool g_bDocumentSecurity = false;
+        public bool bIncludeInheritance = false;
         #endregion Global Variables
     }
 }

@@ -224,9 +224,11 @@ namespace PWWrapper
             return GetProjectNoFromPath(path);
         }
 
+        /// <summary>The folder's id, or -1 when no folder has that path.</summary>
         public static int aaApi_GetProjectIdByNamePath(string path)
         {
-            return GetProjectNoFromPath(path);
+            int id = GetProjectNoFromPath(path);
+            return id == 0 ? -1 : id;
         }
 
         private static int CreateProject(int parentId, string name, string description, int envId, int storageId, int workflowId)

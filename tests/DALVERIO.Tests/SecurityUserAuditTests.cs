@@ -61,6 +61,11 @@ namespace DALVERIO.Tests
             foreach (string access in new[] { "-MemberAccess r,rx", "" })
                 Assert.False((bool)m_module.Run("Get-PWFolders -FolderPath J19B -JustOne | Update-PWFolderSecurity -MemberType user -MemberName j19bob -FolderSecurity " + access).Single().BaseObject);
             Assert.Equal(new[] { "user|j19ann|folder|4||" }, Security("J19B"));
+            // A call that stops on a folder that is gone leaves no switch set for the next call.
+            const string gone = "$g = Get-PWFolders -FolderPath J19B -JustOne; $g.FullPath = 'J19Gone'; try {{ $g | ";
+            m_module.Run(gone + "Update-PWFolderSecurity -MemberType user -MemberName j19bob -Role 'Project Leader' -ErrorAction Stop }} catch {{}}; " +
+                "Get-PWFolders -FolderPath J19B -JustOne | Update-PWFolderSecurity -MemberType user -MemberName j19bob -MemberAccess r -FolderSecurity");
+            Assert.Equal(new[] { "user|j19ann|folder|4||", "user|j19bob|folder|4||" }, Security("J19B"));
 
             m_module.Run("Get-PWFolders -FolderPath J19 -JustOne | Update-PWFolderSecurityByUserListSwap -NewUserListName j19New -OldUserListName j19Old");
             Assert.Contains(@"userlist|j19New|document|4||", Security("J19"));
@@ -78,7 +83,7 @@ namespace DALVERIO.Tests
             m_module.Run("Get-PWFolders -FolderPath J19 -JustOne | Update-PWFolderSecurityByUserListSwapWithWorkflow -NewUserListName j19New -OldUserListName j19Old -JustOne");
             Assert.Contains(@"userlist|j19New|folder|4|J19Done|", Security("J19"));
 
-            m_module.Run("Get-PWFolders -FolderPath J19 -JustOne | Reset-PWFolderSecurity -DocumentSecurity");
+            m_module.Run(gone + "Reset-PWFolderSecurity -FolderSecurity -ErrorAction Stop }} catch {{}}; Get-PWFolders -FolderPath J19 -JustOne | Reset-PWFolderSecurity -DocumentSecurity");
             m_module.Run("Get-PWFolders -FolderPath J19 -JustOne | Remove-PWFolderSecurity -MemberType user -MemberName j19ann");
             Assert.Equal(new[] { @"group|j19Team|folder|102||J19" }, Security(@"J19\Sub"));
         }
@@ -104,7 +109,7 @@ namespace DALVERIO.Tests
             m_module.Run(@"New-PWFolder 'J21Dst\A\B' J21S; New-PWFolder 'J21Dst\C' J21S");
             string export = Directory.CreateDirectory(Path.Combine(m_module.Folder, "J21Export")).FullName;
             m_module.Run("Export-PWAccessControlToExcel J21Src '{0}' acl -AllLevels", export);
-            m_module.Run("Export-PWAccessControlToExcel J21Src '{0}' top -Levels 1", export);
+            m_module.Run("try {{ Export-PWAccessControlToExcel J21Gone '{0}' top -AllLevels -ErrorAction Stop }} catch {{}}; Export-PWAccessControlToExcel J21Src '{0}' top -Levels 1", export);
             Assert.Equal(new object[] { true, true }, m_module.Run("'J21Src', 'J21Src' | Export-PWAccessControlToExcel -ExportFolder '{0}' -ExportFileName piped", export).Select(r => r.BaseObject));
             Assert.DoesNotContain(File.ReadLines(Path.Combine(export, "top.csv")), l => l.StartsWith(@"A\"));
             Assert.Equal("Folder,ObjectType,MemberType,Member,Workflow,State,Mask", File.ReadLines(Path.Combine(export, "acl.csv")).First());

@@ -23,6 +23,16 @@ namespace BRIRIBEX.Model.Enum
         /// <summary>
         /// Show packages in "Completed" MyOutbox State
         /// </summary>
-        Completed = 4
+        Completed = 4,
+
+        // Package fields that a client filter name of Operations.ClientFilterToServer maps to
+        OutOfDate,
+        State,
+        Type,
+        ExtendedDescription,
+        RemoteNumber,
+        RFITitle,
+        RelatedOutgoing,
+        Stakeholder
     }
 }

@@ -101,11 +101,6 @@ return m_uploadEnd;
  		// again.
  		return response.Response.Transactions.Select(x => new UploadStartOut() { UploadTransactionId = x.TransactionId, UploadUri = x.Uri, Threshold = x.Threshold, UploadStartTime = uploadStartTime, Parts = x.Parts.Select(u => new UploadPart(u)).ToList() }).ToList();  	
 		}
-		/// <summary>
-		/// Maps client-side filter names to server PackagesFilter values; keys are case-sensitive,
-		/// so an unknown or differently cased name is not found here.
-		/// </summary>
-		private Dictionary<string, PackagesFilter> ClientFilterToServer = new Dictionary<string, PackagesFilter> { { "showAll", PackagesFilter.AllExceptArchived }, { "showAssignedToMe", PackagesFilter.AssignedToMe }, { "showCompleted", PackagesFilter.Completed }, { "showAllAll", PackagesFilter.AllWithArchived } };
 		internal Operations(WSGSharp.Client client)
 		{
 			m_client = client;

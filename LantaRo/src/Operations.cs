@@ -13,8 +13,6 @@ public partial class Operations
 {
 private UploadEndOperationClass m_uploadEnd;
 
-protected Client m_client = null;
-
 /// <summary>
 /// saveChanges defaults to false, so unless the caller asks, the copy result is returned without
 /// being saved.
